@@ -1,0 +1,38 @@
+using UnityEngine;
+using UnityEngine.UI;
+using UnityStandIn;
+
+/// <summary>
+/// The host's part of the game: the objects kept across scenes, the scene list (each scene's root objects and the
+/// scripts on them, as the scene file holds them), and the first scene.
+/// </summary>
+public static class Boot
+{
+	public static void Start()
+	{
+		Engine.Reset();
+		Facebook.Unity.FacebookStandIn.Reset();
+
+		Engine.RegisterScene("LoginScene", () =>
+		{
+			Engine.CreateSceneRoot("Canvas").AddComponent<LoginSceneScript>();
+		});
+		Engine.RegisterScene("SelectLevelScene", () =>
+		{
+			Engine.CreateSceneRoot("Canvas");
+		});
+		Engine.RegisterScene("GameScene", () =>
+		{
+			Engine.CreateSceneRoot("Canvas");
+		});
+
+		var keep = new GameObject("DontDestroy");
+		Object.DontDestroyOnLoad(keep);
+		keep.AddComponent<SDKHandle.FaceBookHandler>();
+		keep.AddComponent<AudioManager>();
+		keep.AddComponent<SynDataHandler>();
+
+		Application.LoadLevel("LoginScene");
+		Engine.Run(0.1f, Session.FrameTime);
+	}
+}
