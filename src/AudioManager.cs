@@ -1,4 +1,5 @@
 using UnityEngine;
+using System.Collections;
 
 /// <summary>
 /// Plays the game's music and sounds from Resources/Sounds. It lives on the DontDestroy object, so the mute
@@ -32,6 +33,72 @@ public class AudioManager : MonoBehaviour {
     public void PlayButtonSound()
     {
         PlaySound("button");
+    }
+
+    public void PlayIntroSound()
+    {
+        PlaySound("intro");
+    }
+
+    public void PlayInGameStar(int starNo)
+    {
+        PlaySound("star" + starNo);
+    }
+
+    public void PlayPopWindowSoundWithDelay(float delay)
+    {
+        StartCoroutine(PlaySoundWithDelay("popWindow", delay));
+    }
+
+    public void PlayBeeSwimSound()
+    {
+        PlaySound("beeSwim");
+    }
+
+    public void PlayBombSound()
+    {
+        PlaySound("bomb");
+    }
+
+    public void PlayColorBombSound()
+    {
+        PlaySound("colorBomb");
+    }
+
+    public void PlayCrossLineBlastSound()
+    {
+        PlaySound("crossLineBlast");
+    }
+
+    public void PlayElectricSound()
+    {
+        PlaySound("electric");
+    }
+
+    public void PlayLineBlastSound()
+    {
+        PlaySound("lineBlast");
+    }
+
+    public void PlayRabbit1Sound()
+    {
+        PlaySound("rabbit1");
+    }
+
+    public void PlayRestMoveToPropSound()
+    {
+        PlaySound("restMoveToProp");
+    }
+
+    public void PlayRotateWheelSound()
+    {
+        PlaySound("rotateWheel");
+    }
+
+    private IEnumerator PlaySoundWithDelay(string clipName, float delay)
+    {
+        yield return new WaitForSeconds(delay);
+        PlaySound(clipName);
     }
 
     private void PlaySound(string clipName)

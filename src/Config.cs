@@ -1,7 +1,7 @@
 /// <summary>
 /// Game-wide constants and switches.
 /// </summary>
-public class Config {
+public partial class Config {
 
     public static bool EDITOR_FLAG = false;
 

@@ -1,0 +1,199 @@
+using UnityEngine;
+using System.Collections.Generic;
+using SODA;
+
+/// <summary>
+/// A tile of any layer: an element, a cover, a dir arrow ... Its tag names its kind; elements of one colour
+/// share m_strSamekindSubTag ("elem3" for elem3, elem3_4H, elem3_bottle ...).
+/// </summary>
+public class Tile : MonoBehaviour {
+
+	public int		m_nRow				= 0;
+	public int		m_nCol				= 0;
+	public string	m_strTag			= string.Empty;
+	public string	m_dirTag			= string.Empty;
+	public int		m_nFallIndex		= 0;
+	public string	m_strSamekindSubTag	= string.Empty;
+
+	public enumPROPTYPE	m_enumPropType			= enumPROPTYPE.PropType_NULL;
+	public enumPROPTYPE	m_enumRewardPropType	= enumPROPTYPE.PropType_NULL;	// made when this tile is removed
+
+	public bool		m_bStableFlag			= true;		// not moving
+	public bool		m_bIsNeedRemove			= false;
+	public int		m_nRemoveType			= 0;		// what its removal hits around it: 1 coc, 2 trans, 4 cookie, 8 balloon, 16 pretzel
+	public bool		m_bRemoveAll			= false;
+	public bool		m_bHasRemoved			= false;
+	public bool		m_bHasRewardProp		= false;
+	public List<Vector2>	m_dropPath		= new List<Vector2>();
+	public bool		m_bMovePropElemComplete	= true;
+	public bool		m_bPlayDelElemEffect	= true;
+	public bool		m_bEnableDelScale		= true;
+	public bool		m_bGridElemFlag			= true;		// false for a bee flying free of the board
+
+	public bool		m_bUsedProp5Flag		= false;
+	public bool		m_bUseProp5Complete		= false;
+	public Tile		m_useProp5ReplaceProp	= null;
+
+	public bool		m_bFishTarget			= false;
+	public float	m_fSortValue			= 0f;
+	public bool		m_bJamBeeFlag			= false;
+	public bool		m_bNeedGrowJam			= false;
+	public bool		m_bSwap2BombFlag		= false;
+	public bool		m_bSwap2FishFlag		= false;
+	public bool		m_bUpdateGingermanFlag	= false;
+	public bool		m_bWaitingRemoveBottle	= false;
+	public bool		m_bRiseWaterFlag		= false;
+
+	public int		m_nRoundx				= 0;		// on a flow's head: how far behind it the next new element starts
+	public int		m_nRoundy				= 0;
+	public int		m_nRotationTimes		= 0;		// on a probability tile: turns it has counted
+
+	public ParticleEffectObj	m_multiClipEffect	= null;		// on a probability tile: its glow
+
+	private int m_nBreathHash	= Animator.StringToHash("breath");
+	private int m_nIdleHash		= Animator.StringToHash("idle");
+	private int m_nBlinkHash	= Animator.StringToHash("blink");
+	private int m_nRotateHash	= Animator.StringToHash("rotate");
+
+	/// <summary>
+	/// The colour of a coloured element: "elem" and its digit, for the plain piece, its specials and its
+	/// bottle. Empty for everything else (covers, nuts, gingermen, the colour bomb elem_5), which never
+	/// matches. A probability tile gets its glow here.
+	/// </summary>
+	public void initSameKindSubTag()
+	{
+		m_strSamekindSubTag	= string.Empty;
+		if( m_strTag.Contains("Prob") )
+		{
+			m_multiClipEffect	= ParticleEffectObj.playEffect( "prefabs/effects/multiClipEffect", Vector2.zero, transform );
+			return;
+		}
+		if( m_strTag.Length < 5 || !m_strTag.StartsWith("elem") || !char.IsDigit( m_strTag[4] ) || isGingerman() )
+		{
+			return;
+		}
+		m_strSamekindSubTag	= m_strTag.Substring( 0, 5 );
+	}
+
+	public bool isSameKind( Tile tile )
+	{
+		if( tile == null || m_strSamekindSubTag == string.Empty )
+		{
+			return false;
+		}
+		return m_strSamekindSubTag == tile.m_strSamekindSubTag;
+	}
+
+	// Falls with the flow: everything on the elem layer but the pieces fixed to their cell.
+	public bool canDrop()
+	{
+		return !isFixedElem();
+	}
+
+	/// <summary>
+	/// The player can swap it: an element on the board, not fixed to its cell, under no net, net terrain
+	/// or trans.
+	/// </summary>
+	public bool isCanMove()
+	{
+		if( !m_bGridElemFlag || isFixedElem() )
+		{
+			return false;
+		}
+		int nKey	= (int)( TileMap.GetInstance().MapSize.x*m_nRow + m_nCol );
+		return !SodaUtil.isNetTileKey( nKey );
+	}
+
+	// A special piece the player can swap or fire.
+	public bool isCanMoveProp()
+	{
+		return m_enumPropType != enumPROPTYPE.PropType_NULL && isCanMove();
+	}
+
+	// elem1man to elem6man.
+	public bool isGingerman()
+	{
+		return m_strTag.StartsWith("elem") && m_strTag.EndsWith("man");
+	}
+
+	public bool isBottleElem()
+	{
+		return m_strTag.Contains("_bottle");
+	}
+
+	private bool isFixedElem()
+	{
+		return m_strTag.Contains("balloon") || m_strTag == "pretzel" || m_strTag.Contains("rainbowcake");
+	}
+
+	// ---- the game loop's (#6) ----
+
+	public void drop()
+	{
+	}
+
+	public void drop( bool bOldElem )
+	{
+	}
+
+	public bool initDropPath_new( ref int nRow, ref int nCol, ref enumCheckDropType dropType )
+	{
+		return false;
+	}
+
+	public void playGingermanJump( Vector3 srcPos, Vector3 desPos, float fTime )
+	{
+	}
+
+	// ---- idle animations ----
+
+	public void playGingermanBreath()
+	{
+		playAnimation( m_nBreathHash );
+	}
+
+	public void playBottleBreathAnim()
+	{
+		playAnimation( m_nBreathHash );
+	}
+
+	public void playBubbleBearIdle()
+	{
+		playAnimation( m_nIdleHash );
+	}
+
+	public void playElemBearbreath()
+	{
+		playAnimation( m_nBreathHash );
+	}
+
+	public void playBubbleBearBreath()
+	{
+		playAnimation( m_nBreathHash );
+	}
+
+	public void playNormalIdleAni()
+	{
+		playAnimation( m_nIdleHash );
+	}
+
+	public void playGingermanBlink()
+	{
+		playAnimation( m_nBlinkHash );
+	}
+
+	public void playWheelRotateEffect()
+	{
+		playAnimation( m_nRotateHash );
+	}
+
+	private void playAnimation( int nHash )
+	{
+		Animator animator	= GetComponent<Animator>();
+		if( animator == null )
+		{
+			animator	= gameObject.AddComponent<Animator>();
+		}
+		animator.SetBool( nHash, true );
+	}
+}
