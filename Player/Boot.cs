@@ -19,7 +19,10 @@ public static class Boot
 		});
 		Engine.RegisterScene("SelectLevelScene", () =>
 		{
-			Engine.CreateSceneRoot("Canvas");
+			var canvas = Engine.CreateSceneRoot("Canvas");
+			canvas.AddComponent<MultiScreenScript>();
+			canvas.AddComponent<GraphicRaycaster>();
+			canvas.AddComponent<SelectLevelScript>();
 		});
 		Engine.RegisterScene("GameScene", () =>
 		{
@@ -31,6 +34,7 @@ public static class Boot
 		keep.AddComponent<SDKHandle.FaceBookHandler>();
 		keep.AddComponent<AudioManager>();
 		keep.AddComponent<SynDataHandler>();
+		keep.AddComponent<IabScript>();
 
 		Application.LoadLevel("LoginScene");
 		Engine.Run(0.1f, Session.FrameTime);

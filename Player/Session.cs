@@ -9,8 +9,8 @@ using UnityEngine.UI;
 using UnityStandIn;
 
 /// <summary>
-/// Runs the commands a player gives, one a line, and tells what changed on screen: the active scene, objects
-/// shown or hidden, and the texts that changed.
+/// Runs the commands a player gives, one a line, and tells what changed on screen: the active scene, the open
+/// panels (bottom first), objects shown or hidden, and the texts that changed.
 /// </summary>
 public class Session
 {
@@ -20,6 +20,7 @@ public class Session
 	Dictionary<string, string> m_Texts = new Dictionary<string, string>();
 	Dictionary<GameObject, bool> m_Active = new Dictionary<GameObject, bool>();
 	string m_Scene;
+	string m_Panels = "";
 
 	public Session()
 	{
@@ -34,6 +35,12 @@ public class Session
 		{
 			m_Scene = Engine.ActiveScene;
 			sb.AppendLine("scene " + m_Scene);
+		}
+		string panels = string.Join(" > ", PopPanel.popPanels.Reverse().Select(p => p.GetType().Name));
+		if (panels != m_Panels)
+		{
+			m_Panels = panels;
+			sb.AppendLine("panels " + (panels == "" ? "(none)" : panels));
 		}
 		var texts = new Dictionary<string, string>();
 		var active = new Dictionary<GameObject, bool>();

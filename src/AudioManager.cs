@@ -1,4 +1,5 @@
 using UnityEngine;
+using System.Collections;
 
 /// <summary>
 /// Plays the game's music and sounds from Resources/Sounds. It lives on the DontDestroy object, so the mute
@@ -29,9 +30,51 @@ public class AudioManager : MonoBehaviour {
         mSoundSource.mute = mute;
     }
 
+    public void PlayMapMusic()
+    {
+        PlayMusic("map_music");
+    }
+
+    public void PlayInGameMusic()
+    {
+        PlayMusic("ingame_music");
+    }
+
     public void PlayButtonSound()
     {
         PlaySound("button");
+    }
+
+    public void PlaySelectMapStar(int starNo)
+    {
+        PlaySound("map_star" + starNo);
+    }
+
+    public void PlayLevelUnlock()
+    {
+        PlaySound("level_unlock");
+    }
+
+    public void PlayHeartFullSound()
+    {
+        PlaySound("heart_full");
+    }
+
+    public void PlayPopWindowSoundWithDelay(float seconds)
+    {
+        StartCoroutine(DelayPlaySound("pop_window", seconds));
+    }
+
+    private IEnumerator DelayPlaySound(string clipName, float seconds)
+    {
+        yield return new WaitForSeconds(seconds);
+        PlaySound(clipName);
+    }
+
+    private void PlayMusic(string clipName)
+    {
+        mMusicSource.clip = Resources.Load<AudioClip>("Sounds/" + clipName);
+        mMusicSource.Play();
     }
 
     private void PlaySound(string clipName)

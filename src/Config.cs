@@ -5,6 +5,22 @@ public class Config {
 
     public static bool EDITOR_FLAG = false;
 
+    // false keeps locked map levels clickable, for testing.
+    public const bool RELEASE_VERSION = true;
+    // Loads level N as climb level 900 + N when not a release version.
+    public const bool EMILYFLAG = false;
+
+    public const int MAX_LEVEL_COUNT = 15;
+
+    public const int MAX_LIFE_COUNT = 5;
+    // One life comes back every LIFE_INCREASE_SEC seconds up to MAX_LIFE_COUNT.
+    public const int LIFE_INCREASE_SEC = 1800;
+
+    public const int REFILL_HEART_GEM = 30;
+    public const int RATE_BONUS_GEM = 20;
+    // Seconds the rate prompt waits after it last opened before it opens again.
+    public const int RATE_POP_INTERVAL_SEC = 86400;
+
     public const string APP_NAME = "Match Three";
 
     // Embedded in app request data as {"<key>": 1} and told apart by substring, so neither key contains the other.

@@ -13,8 +13,8 @@ public class StartPanelScript : PopPanel
     private int mLevel;
 
     /// <summary>
-    /// Order matters. A missing daily reward or a level past MAX_LEVEL_COUNT opens another panel
-    /// and returns before the guard name is set.
+    /// Order matters. A missing daily reward, a level past MAX_LEVEL_COUNT or a due rate prompt
+    /// opens another panel and returns before the guard name is set.
     /// </summary>
     public static void CreateAndShow(Transform parent, List<TargetInfo> targets, int level)
     {
@@ -41,6 +41,11 @@ public class StartPanelScript : PopPanel
         Debug.LogError("6" + DBHandler.instance.ratePopSecond);
         Debug.LogError("7" + (Util.GetSecondNow() - DBHandler.instance.ratePopSecond));
         Debug.LogError("------------>14");
+        if (!DBHandler.instance.rated && level >= DBHandler.instance.ratePopStartLevel && Util.GetSecondNow() - DBHandler.instance.ratePopSecond >= Config.RATE_POP_INTERVAL_SEC)
+        {
+            RatePanelScript.CreateAndShow(parent);
+            return;
+        }
         if (m_strCurPopPanelName == "StartPanel")
         {
             return;
@@ -136,6 +141,8 @@ public class StartPanelScript : PopPanel
         // loads.
         RamData.lastBestStarCount = LevelDropParamLoader.getInstance().getStarByScore(mLevel, lastScore);
 
+        // Clears the guard name so the panel can open again after the scene change.
+        m_strCurPopPanelName = string.Empty;
         PopPanel.popPanels.Clear();
         Application.LoadLevel("GameScene");
 

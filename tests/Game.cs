@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using UnityStandIn;
 using Xunit;
@@ -21,7 +22,27 @@ static class Game
 		File.WriteAllText(graphFile, graph ?? "{}");
 		Environment.SetEnvironmentVariable("FB_GRAPH_FILE", graphFile);
 		UnityEngine.Debug.writer = TextWriter.Null;
+		// What a new process starts with.
+		PopPanel.popPanels.Clear();
+		typeof(PopPanel).GetField("m_strCurPopPanelName", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, "");
+		PopPanelCache.m_bInitedFlag = false;
+		EffectCache.m_bInitedFlag = false;
+		RamData.level = 1;
+		RamData.enterSelectLevel = EnterSelectLevel.None;
+		RamData.lastBestStarCount = 0;
+		RamData.m_bClimbFlag = false;
 		return new Session();
+	}
+
+	/// <summary>Starts the game, lets the test set the saved data, and enters the map as a guest.</summary>
+	public static Session Map(Action setUp = null, string graph = null)
+	{
+		var s = Start(graph);
+		setUp?.Invoke();
+		s.Execute(graph == null ? "call OnGuestBtnClicked" : "call OnFbBtnClicked");
+		s.Execute("wait 0.5");
+		s.Changes();
+		return s;
 	}
 
 	public const string Friends = @"{ ""me"": {""id"": ""1000"", ""name"": ""Me""},
@@ -34,6 +55,11 @@ static class Game
 	{
 		return Engine.Roots.SelectMany(Engine.WalkAll)
 			.LastOrDefault(go => Session.PathOf(go) == path || Session.PathOf(go).EndsWith("/" + path));
+	}
+
+	public static string Text(string path)
+	{
+		return Engine.ComponentsOf(Find(path)).OfType<UnityEngine.UI.Text>().Single().text;
 	}
 
 	public static T Script<T>() where T : Component

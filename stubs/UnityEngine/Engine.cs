@@ -41,7 +41,7 @@ namespace UnityStandIn
 			foreach (var root in s_Roots.ToList()) DestroyNow(root);
 			s_Roots.Clear(); s_DestroyQueue.Clear(); s_Later.Clear(); s_Routines.Clear(); s_Scenes.Clear(); s_SceneOrder.Clear();
 			s_PendingScene = null; ActiveScene = null; FrameCount = 0; QuitRequested = false; OpenedURLs.Clear();
-			Time.Reset(); Input.Reset(); PlayerPrefs.Reload(); Resources.Reset(); LeanTween.Reset();
+			Time.Reset(); Input.Reset(); PlayerPrefs.Reload(); Resources.Reset(); LeanTween.Reset(); BillingService.Reset();
 		}
 
 		public static void RegisterScene(string name, Action build)
@@ -237,7 +237,12 @@ namespace UnityStandIn
 				}
 				foreach (var go in Walk(root, false)) if (go.name == name) return go;
 			}
-			return name.Contains("/") ? null : CreateSceneRoot(name);
+			if (name.Contains("/")) return null;
+			// What the scene would hold is made under its first root placeholder (its canvas), in a group of its own,
+			// since scene objects have a parent that the code may show or hide.
+			GameObject canvas = s_Roots.FirstOrDefault(r => r.m_Placeholder && !r.m_DontDestroy && r.m_Active && !r.m_Destroyed);
+			if (canvas == null) return CreateSceneRoot(name);
+			return CreatePlaceholder(name, CreatePlaceholder(name + "Group", canvas.m_Transform).transform);
 		}
 
 		internal static GameObject CreatePlaceholder(string name, Transform parent)

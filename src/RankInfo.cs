@@ -1,0 +1,7 @@
+/// <summary>
+/// A player's score on one level, for the friends' ranking.
+/// </summary>
+public class RankInfo {
+    public string fbid;
+    public int score;
+}
