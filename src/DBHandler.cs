@@ -204,12 +204,12 @@ public class DBHandler {
     #region Climb
 
     /// <summary>
-    /// The climb event runs for three days from its start time.
+    /// The climb event runs for three days from its start time, until its last level is passed.
     /// </summary>
     public bool isClimbEnable()
     {
         DateTime start = DateTime.ParseExact(getClimbCurTimeStr(), CLIMB_TIME_FORMAT, CultureInfo.InvariantCulture);
-        return DateTime.Now < start.AddDays(3);
+        return DateTime.Now < start.AddDays(3) && nClimbLevelLeft > 0;
     }
 
     /// <summary>
