@@ -30,9 +30,39 @@ public class AudioManager : MonoBehaviour {
         mSoundSource.mute = mute;
     }
 
+    public void PlayMapMusic()
+    {
+        PlayMusic("map_music");
+    }
+
+    public void PlayInGameMusic()
+    {
+        PlayMusic("ingame_music");
+    }
+
     public void PlayButtonSound()
     {
         PlaySound("button");
+    }
+
+    public void PlaySelectMapStar(int starNo)
+    {
+        PlaySound("map_star" + starNo);
+    }
+
+    public void PlayLevelUnlock()
+    {
+        PlaySound("level_unlock");
+    }
+
+    public void PlayHeartFullSound()
+    {
+        PlaySound("heart_full");
+    }
+
+    public void PlayPopWindowSoundWithDelay(float seconds)
+    {
+        StartCoroutine(DelayPlaySound("pop_window", seconds));
     }
 
     public void PlayIntroSound()
@@ -42,17 +72,12 @@ public class AudioManager : MonoBehaviour {
 
     public void PlayInGameStar(int starNo)
     {
-        PlaySound("star" + starNo);
-    }
-
-    public void PlayPopWindowSoundWithDelay(float delay)
-    {
-        StartCoroutine(PlaySoundWithDelay("popWindow", delay));
+        PlaySound("ingame_star" + starNo);
     }
 
     public void PlayBeeSwimSound()
     {
-        PlaySound("beeSwim");
+        PlaySound("bee_swim");
     }
 
     public void PlayBombSound()
@@ -62,12 +87,12 @@ public class AudioManager : MonoBehaviour {
 
     public void PlayColorBombSound()
     {
-        PlaySound("colorBomb");
+        PlaySound("color_bomb");
     }
 
     public void PlayCrossLineBlastSound()
     {
-        PlaySound("crossLineBlast");
+        PlaySound("cross_line_blast");
     }
 
     public void PlayElectricSound()
@@ -77,7 +102,7 @@ public class AudioManager : MonoBehaviour {
 
     public void PlayLineBlastSound()
     {
-        PlaySound("lineBlast");
+        PlaySound("line_blast");
     }
 
     public void PlayRabbit1Sound()
@@ -87,18 +112,24 @@ public class AudioManager : MonoBehaviour {
 
     public void PlayRestMoveToPropSound()
     {
-        PlaySound("restMoveToProp");
+        PlaySound("rest_move_to_prop");
     }
 
     public void PlayRotateWheelSound()
     {
-        PlaySound("rotateWheel");
+        PlaySound("rotate_wheel");
     }
 
-    private IEnumerator PlaySoundWithDelay(string clipName, float delay)
+    private IEnumerator DelayPlaySound(string clipName, float seconds)
     {
-        yield return new WaitForSeconds(delay);
+        yield return new WaitForSeconds(seconds);
         PlaySound(clipName);
+    }
+
+    private void PlayMusic(string clipName)
+    {
+        mMusicSource.clip = Resources.Load<AudioClip>("Sounds/" + clipName);
+        mMusicSource.Play();
     }
 
     private void PlaySound(string clipName)

@@ -1,0 +1,106 @@
+using System;
+
+/// <summary>
+/// Small helpers shared by the scenes.
+/// </summary>
+public class Util {
+
+    /// <summary>
+    /// The clock in whole seconds (Unix time).
+    /// </summary>
+    public static int GetSecondNow()
+    {
+        return (int)DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+    }
+
+    public class FLURRYPARAM {
+        public int nGameLevelID;
+
+        public void reset()
+        {
+            nGameLevelID = 0;
+        }
+    }
+
+    /// <summary>
+    /// Analytics: only logged.
+    /// </summary>
+    public static void setFlurryInfo(string eventName, FLURRYPARAM param)
+    {
+        CookieLog.Log("flurry: " + eventName + " level " + param.nGameLevelID);
+    }
+
+    /// <summary>
+    /// The level file's name under Resources/levels (or levels/OneLife5Levels for climb ids), without extension.
+    /// </summary>
+    public static string getLevelNamesByLevelID(int levelId)
+    {
+        return "level" + levelId;
+    }
+
+    /// <summary>
+    /// Levels that open with a walk-through: the rabbits, the bottles, the three boosters, the jam and the bear.
+    /// </summary>
+    public static bool isNeedGuideInfo(int level)
+    {
+        return level == 1 || level == 4 || level == 6 || level == 7 || level == 10 || level == 12 || level == 15;
+    }
+
+    /// <summary>
+    /// The first level shows which way the pieces fall.
+    /// </summary>
+    public static bool isNeedDirTip(int level)
+    {
+        return level == 1;
+    }
+
+    /// <summary>
+    /// The game scene's background: one per five levels, three in turn.
+    /// </summary>
+    public static string getInGameBackImage(int level)
+    {
+        return "ui/ingame/background" + ((level - 1) / 5 % 3 + 1);
+    }
+
+    /// <summary>
+    /// Which of the four loading tips shows.
+    /// </summary>
+    public static int getLevelTipIndex()
+    {
+        return UnityEngine.Random.Range(0, 4);
+    }
+
+    // Boosters 1, 2 and 3 unlock at these levels.
+    private static readonly int[] BOOSTER_UNLOCK_LEVELS = { 6, 12, 15 };
+
+    /// <summary>
+    /// boosterNo is 1-based. A booster counts as unlocked on its own level and on every level after it that the
+    /// player has reached.
+    /// </summary>
+    public static bool isBoosterUnlocked(int boosterNo)
+    {
+        int reachedLevel = Math.Max(RamData.level, DBHandler.instance.GetMaxPassedLevel() + 1);
+        return reachedLevel >= BOOSTER_UNLOCK_LEVELS[boosterNo - 1];
+    }
+
+    /// <summary>
+    /// How many nuts may be on the board at once: two nut1, no nut2.
+    /// </summary>
+    public static int getRefreshNutValue(int levelId, string nutTag)
+    {
+        if (nutTag == "nut1")
+        {
+            return 2;
+        }
+        return 0;
+    }
+
+    /// <summary>
+    /// The coloured pieces (elem1 to elem7, their specials, bottles and the colour bomb elem_5) are drawn a little
+    /// smaller than their cell.
+    /// </summary>
+    public static bool isNeedScaleElem(string tileTag)
+    {
+        return tileTag.Length > 4 && tileTag.StartsWith("elem") && (char.IsDigit(tileTag[4]) || tileTag[4] == '_');
+    }
+}
