@@ -403,9 +403,16 @@ public class TileMap : MonoBehaviour {
 		m_enumGameStatus	= enumGameStatus.STATUS_RUNNING;
 	}
 
-	// The guide panel (GuidInfoPanelScript), once it is in the build.
+	// The level's walk-through; it clears m_bGuidTime when closed.
 	public void delayShowGuideInfo( float fDelay )
 	{
+		StartCoroutine( showGuideInfo( fDelay ) );
+	}
+
+	private IEnumerator showGuideInfo( float fDelay )
+	{
+		yield return new WaitForSeconds( fDelay );
+		GuidInfoPanelScript.CreateAndShow( LevelDataMapUtil.instance.m_GameSceneUI.transform );
 	}
 
 	// ---- play ----

@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using UnityEngine;
 
 /// <summary>
 /// Small helpers shared by the scenes.
@@ -102,5 +104,43 @@ public class Util {
     public static bool isNeedScaleElem(string tileTag)
     {
         return tileTag.Length > 4 && tileTag.StartsWith("elem") && (char.IsDigit(tileTag[4]) || tileTag[4] == '_');
+    }
+
+    /// <summary>
+    /// Pages of a level's walk-through panel.
+    /// </summary>
+    public static int getGuidCount(int level)
+    {
+        return 1;
+    }
+
+    /// <summary>
+    /// The prefab of a level's guide step.
+    /// </summary>
+    public static string getGuide2PanelPath(int level, int guide2Index)
+    {
+        return "prefabs/guide/guide" + level + "_" + guide2Index;
+    }
+
+    /// <summary>
+    /// Where the guide's hand points: the middle tile of the step's guide mask on the board; the centre when the
+    /// level has none.
+    /// </summary>
+    public static Vector2 getGuideHandPos(int level, int guide2Index)
+    {
+        List<Tile> maskTiles;
+        if (!LevelDataMapUtil.instance.m_mapGuideMaskTiles.TryGetValue("guideMask" + guide2Index, out maskTiles))
+        {
+            return Vector2.zero;
+        }
+        return maskTiles[maskTiles.Count / 2].transform.position;
+    }
+
+    /// <summary>
+    /// The guide's text: two cells above its hand.
+    /// </summary>
+    public static Vector2 getGuideInfoPos(int level, int guide2Index)
+    {
+        return getGuideHandPos(level, guide2Index) + new Vector2(0, 2);
     }
 }
