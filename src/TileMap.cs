@@ -244,11 +244,6 @@ public class TileMap : MonoBehaviour {
 	/// </summary>
 	public void InitMetaCellMap()
 	{
-		Transform cellMap	= transform.Find("cellMap");
-		if( cellMap != null )
-		{
-			Destroy( cellMap.gameObject );
-		}
 		GameObject cellMapObj	= new GameObject("cellMap");
 		cellMapObj.transform.SetParent( transform );
 		cellMapObj.transform.position	= transform.position;
