@@ -26,7 +26,13 @@ public static class Boot
 		});
 		Engine.RegisterScene("GameScene", () =>
 		{
-			Engine.CreateSceneRoot("Canvas");
+			var ui = Engine.CreateSceneRoot("Canvas").AddComponent<GameSceneUIScript>();
+			// The target preview object carries its script in the scene.
+			ui.targetPreview.AddComponent<TargetPreviewScript>();
+			Engine.CreateSceneRoot("Level").AddComponent<LevelDataMapUtil>();
+			var camera = Engine.CreateSceneRoot("Main Camera");
+			camera.tag = "MainCamera";
+			camera.AddComponent<Camera>();
 		});
 
 		var keep = new GameObject("DontDestroy");

@@ -96,6 +96,7 @@ public class Session
 					Engine.SetMouse(false, new Vector3(F(words[1]), F(words[2]), 0)); break;
 				case "key": Engine.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), words[1])); break;
 				case "wait": Engine.Run(F(words[1]), FrameTime); break;
+				case "board": return Board();
 				default: return "unknown command: " + words[0] + "\n";
 			}
 			Engine.Run(AfterCommand, FrameTime);
@@ -108,6 +109,32 @@ public class Session
 	}
 
 	static float F(string s) { return float.Parse(s, CultureInfo.InvariantCulture); }
+
+	/// <summary>The current board's elements by row, top row first, each row with the world y of its cells and the
+	/// columns with their world x; "." is an empty cell.</summary>
+	static string Board()
+	{
+		TileMap map = LevelDataMapUtil.instance == null ? null : LevelDataMapUtil.instance.m_curTileMap;
+		if (map == null) throw new PlayerException("no board on screen");
+		SODA.SodaUtil.InitTileMapInstance(map);
+		int width = (int)map.MapSize.x, height = (int)map.MapSize.y;
+		Tile[] tiles = map.m_dictTileLayers["elem"].Tiles;
+		var sb = new StringBuilder("x:");
+		for (int col = 0; col < width; col++)
+			sb.Append(' ').Append(SODA.SodaUtil.GetGridIndexPosInWorldSpace(new Vector2(col, 0)).x.ToString("0.##", CultureInfo.InvariantCulture));
+		sb.AppendLine();
+		for (int row = height - 1; row >= 0; row--)
+		{
+			sb.Append("y=" + SODA.SodaUtil.GetGridIndexPosInWorldSpace(new Vector2(0, row)).y.ToString("0.##", CultureInfo.InvariantCulture) + ":");
+			for (int col = 0; col < width; col++)
+			{
+				Tile tile = tiles[row * width + col];
+				sb.Append(' ').Append(tile == null ? "." : tile.m_strTag);
+			}
+			sb.AppendLine();
+		}
+		return sb.ToString();
+	}
 
 	class PlayerException : Exception { public PlayerException(string m) : base(m) { } }
 

@@ -10,7 +10,7 @@ public class LEVELDROPPARAM {
     // Weights of elem1 to elem7 dropping, in percent.
     public float[] fElemProbs = new float[7];
     public float fBottleProb;
-    // The base element that replaces random drops when set; empty when none.
+    // The base element of the bonus specials when set; empty when none.
     public string strCustomBaseDropTag = string.Empty;
 }
 

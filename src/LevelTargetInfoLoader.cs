@@ -59,11 +59,26 @@ public class LevelTargetInfoLoader {
                 TargetInfo target = new TargetInfo();
                 target.key = pair[0];
                 target.targetCount = int.Parse(pair[1]);
-                target.targetImagePath = "ui/icon/" + target.key + "_target";
+                target.targetImagePath = "ui/icon/" + getTargetIconName(target.key) + "_target";
                 info.targets.Add(target);
                 setFlag(info, target.key);
             }
             m_mapLevelTargetInfos[int.Parse(words[0])] = info;
+        }
+    }
+
+    // The goal icons the game scene shows.
+    private static string getTargetIconName(string key)
+    {
+        switch (key)
+        {
+            case "net": return "irontrap";
+            case "netTerrain": return "bubblegum";
+            case "bear": return "rabbit";
+            case "elemBear": return "elembear";
+            case "coc": return "whitecoc";
+            case "cookie": return "box";
+            default: return key;
         }
     }
 

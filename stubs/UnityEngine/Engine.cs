@@ -258,7 +258,8 @@ namespace UnityStandIn
 		}
 
 		/// <summary>Gives a component added to a placeholder what the scene or prefab would have wired to it: a
-		/// placeholder for each serialized reference field that is null (children named after the fields, blank art).</summary>
+		/// placeholder for each serialized field of an engine type that is null (children named after the fields, blank
+		/// art).</summary>
 		internal static void FillPlaceholderFields(Component c)
 		{
 			if (s_FillDepth > 4) return;
@@ -286,7 +287,8 @@ namespace UnityStandIn
 		{
 			if (IsArt(t)) return Resources.Blank(t, name);
 			if (t == typeof(GameObject)) return CreatePlaceholder(name, owner.transform);
-			if (typeof(Component).IsAssignableFrom(t) && !t.IsAbstract)
+			// Engine components only: a field of one of the game's own scripts is wired by the scene or found by the code.
+			if (typeof(Component).IsAssignableFrom(t) && !t.IsAbstract && t.Assembly == typeof(Engine).Assembly)
 				return CreatePlaceholder(name, owner.transform).GetComponent(t);
 			return null;
 		}
