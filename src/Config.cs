@@ -31,6 +31,9 @@ public class Config {
 
     // Booster keys, in the order of the game scene's booster buttons.
     public static readonly string[] GAMEITEM_KEY = { "booster1", "booster2", "booster3" };
+    // A booster bought in game: GAMEITEM_BUY_COUNT of it for GAMEITEM_PRICE gems.
+    public const int GAMEITEM_BUY_COUNT = 3;
+    public const int GAMEITEM_PRICE = 40;
 
     // Seconds the loading overlay stays up when a level opens.
     public const float LOADINGTIME = 1.0f;

@@ -158,7 +158,12 @@ public class DBHandler {
 
     public void useGameItem(string key)
     {
-        PlayerPrefs.SetInt("item_" + key, GetGameItemCount(key) - 1);
+        AddGameItem(key, -1);
+    }
+
+    public void AddGameItem(string key, int count)
+    {
+        PlayerPrefs.SetInt("item_" + key, GetGameItemCount(key) + count);
     }
 
     #endregion

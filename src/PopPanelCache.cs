@@ -11,7 +11,8 @@ public class PopPanelCache {
 
     private static readonly string[] PANEL_NAMES = {
         "RatePanel", "RefillHeartPanel", "ShopPanel", "StartPanel", "StartClimbLevelPanel", "MessagesPanel",
-        "NoticePanel", "DailyBonusPanel", "InfoPanel", "ClimbInfoPanel",
+        "NoticePanel", "DailyBonusPanel", "InfoPanel", "ClimbInfoPanel", "LevelCompletePanel", "OutMovePanel", "QuitPanel",
+        "PurchaseItemPanel",
     };
 
     private static Dictionary<string, GameObject> mCachePanels = new Dictionary<string, GameObject>();

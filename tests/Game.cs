@@ -76,3 +76,53 @@ class Listener : MonoBehaviour
 	public void OnFBLogoutNotifictation() { count++; }
 	public void OnAvatarNotifictation(NotificationCenter.Notification n) { count++; last = n; }
 }
+
+/// <summary>Plays levels as the start panel does.</summary>
+static class Levels
+{
+	/// <summary>Enters the map, then the level, and waits until its board is ready (preview over).</summary>
+	public static Session Play(int level, float wait = 6)
+	{
+		var s = Game.Map(() => DBHandler.instance.dailyReward = true);
+		RamData.level = level;
+		RamData.m_bClimbFlag = level > 900;
+		PopPanel.popPanels.Clear();
+		Application.LoadLevel("GameScene");
+		s.Execute("wait " + wait);
+		return s;
+	}
+
+	/// <summary>Replaces a level's file, until disposed, with one written as the level editor writes them: one map
+	/// whose layers hold the given tags by row (row 0 first, "." for none), with the layers the loader reads.</summary>
+	public static IDisposable Write(int level, params (string layer, string[] rows)[] layers)
+	{
+		int height = layers[0].rows.Length, width = layers[0].rows[0].Split(' ').Length;
+		var data = new LevelData { nVersion = 1, nLevelID = level, nMapSizex = width, nMapSizey = height };
+		string[] needed = { "elem", "ice", "coc", "soda", "trans", "cookie", "netTerrain", "dir", "meta", "portal", "net", "bubble", "elemBear", "bear" };
+		foreach (string name in needed.Concat(layers.Select(l => l.layer)).Distinct())
+		{
+			var layer = new LayerData { strLayerName = name };
+			foreach (var l in layers.Where(l => l.layer == name))
+				for (int row = 0; row < height; row++)
+				{
+					string[] tags = l.rows[row].Split(' ');
+					for (int col = 0; col < width; col++)
+						if (tags[col] != ".") layer.listTileParam.Add(new TileParam { nRow = row, nCol = col, strTag = tags[col] });
+				}
+			data.listLayerData.Add(layer);
+		}
+		string path = Path.Combine(Resources.root, "levels", Util.getLevelNamesByLevelID(level) + ".bytes");
+		byte[] original = File.ReadAllBytes(path);
+#pragma warning disable SYSLIB0011
+		using (var file = File.Create(path)) new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter().Serialize(file, data);
+#pragma warning restore SYSLIB0011
+		return new Restore(() => File.WriteAllBytes(path, original));
+	}
+
+	class Restore : IDisposable
+	{
+		readonly Action m_Action;
+		public Restore(Action action) { m_Action = action; }
+		public void Dispose() { m_Action(); }
+	}
+}
