@@ -81,9 +81,9 @@ class Listener : MonoBehaviour
 static class Levels
 {
 	/// <summary>Enters the map, then the level, and waits until its board is ready (preview over).</summary>
-	public static Session Play(int level, float wait = 6)
+	public static Session Play(int level, float wait = 6, Action setUp = null)
 	{
-		var s = Game.Map(() => DBHandler.instance.dailyReward = true);
+		var s = Game.Map(() => { DBHandler.instance.dailyReward = true; setUp?.Invoke(); });
 		RamData.level = level;
 		RamData.m_bClimbFlag = level > 900;
 		PopPanel.popPanels.Clear();

@@ -81,7 +81,6 @@ public class GameSceneTests
 	[Fact]
 	public void ClimbLevelsLoadFromTheirFolderAndMissingLevelsFallBack()
 	{
-		DBHandler.instance.nClimbLevelLeft = 5;
 		var s = Levels.Play(905, 1);
 		Assert.Equal(905, Level.m_nLevelID);
 		Assert.Equal("Level 1", Game.Text("LevelTitle"));
