@@ -120,6 +120,16 @@ public class AudioManager : MonoBehaviour {
         PlaySound("rotate_wheel");
     }
 
+    public void PlayCreateItemSound()
+    {
+        PlaySound("create_item");
+    }
+
+    public void PlayTwoUFOBlastSound()
+    {
+        PlaySound("two_ufo_blast");
+    }
+
     private IEnumerator DelayPlaySound(string clipName, float seconds)
     {
         yield return new WaitForSeconds(seconds);

@@ -55,6 +55,8 @@ public class Tile : MonoBehaviour {
 	private int m_nBlinkHash	= Animator.StringToHash("blink");
 	private int m_nRotateHash	= Animator.StringToHash("rotate");
 
+	private const float	DROP_SPEED	= 8f;		// world units (cells) a second
+
 	/// <summary>
 	/// The colour of a coloured element: "elem" and its digit, for the plain piece, its specials and its
 	/// bottle. Empty for everything else (covers, nuts, gingermen, the colour bomb elem_5), which never
@@ -126,23 +128,156 @@ public class Tile : MonoBehaviour {
 		return m_strTag.Contains("balloon") || m_strTag == "pretzel" || m_strTag.Contains("rainbowcake");
 	}
 
-	// ---- the game loop's (#6) ----
+	// ---- falling ----
 
+	/// <summary>
+	/// A new element falls: it first goes as far down its flow as it can now.
+	/// </summary>
 	public void drop()
 	{
+		drop( false );
 	}
 
+	/// <summary>
+	/// Falls along m_dropPath, the world points of the cells it passes (the first where it starts); it is
+	/// not stable until it lands. bOldElem: an element of the board, whose path the drop sweep has built;
+	/// a new element builds its own first.
+	/// </summary>
 	public void drop( bool bOldElem )
 	{
+		if( !bOldElem )
+		{
+			int nRow	= m_nRow;
+			int nCol	= m_nCol;
+			enumCheckDropType dropType	= enumCheckDropType.CheckDropType_LEFT;
+			while( initDropPath_new( ref nRow, ref nCol, ref dropType ) )
+			{
+			}
+		}
+		if( m_dropPath.Count < 2 )
+		{
+			return;
+		}
+		m_bStableFlag	= false;
 	}
 
+	/// <summary>
+	/// One step of the element (in the cell nRow, nCol) down its flow, if it can take it now: into the next
+	/// cell of the flow when that is empty and takes elements, or else into the empty cell beside that one,
+	/// on the dropType side, when nothing can reach that cell down its own flow. The element takes the cell
+	/// in the elem layer at once (nRow and nCol follow it) and the cell's point is added to its path. False
+	/// when it stays: it is marked for removal, gathering into a special, moving otherwise, or held by a
+	/// net, net terrain or trans.
+	/// </summary>
 	public bool initDropPath_new( ref int nRow, ref int nCol, ref enumCheckDropType dropType )
 	{
-		return false;
+		TileMap tileMap	= TileMap.GetInstance();
+		int nWidth	= (int)tileMap.MapSize.x;
+		int nKey	= nWidth*nRow + nCol;
+		if( m_bIsNeedRemove || !m_bMovePropElemComplete || ( !m_bStableFlag && m_dropPath.Count == 0 ) || SodaUtil.isNetTileKey( nKey ) )
+		{
+			return false;
+		}
+		int nNextKey	= SodaUtil.getNextDirKey( nRow, nCol );
+		if( nNextKey < 0 )
+		{
+			return false;
+		}
+		TileLayer elemLayer	= SodaUtil.getLayerByName("elem");
+		int nNextRow	= nNextKey / nWidth;
+		int nNextCol	= nNextKey % nWidth;
+		if( elemLayer.Tiles[nNextKey] == null && SodaUtil.isCanDropGrid( nNextRow, nNextCol ) )
+		{
+			moveToGrid( elemLayer, ref nRow, ref nCol, nNextRow, nNextCol );
+			return true;
+		}
+
+		int nSide		= ( dropType == enumCheckDropType.CheckDropType_LEFT ) ? -1 : 1;
+		int nSideRow	= nNextRow;
+		int nSideCol	= nNextCol;
+		if( nNextCol == nCol )
+		{
+			nSideCol	+= nSide;
+		}
+		else
+		{
+			nSideRow	+= nSide;
+		}
+		if( nSideRow < 0 || nSideCol < 0 || nSideRow >= tileMap.MapSize.y || nSideCol >= nWidth )
+		{
+			return false;
+		}
+		if( elemLayer.Tiles[ nWidth*nSideRow + nSideCol ] != null || !SodaUtil.isCanDropGrid( nSideRow, nSideCol ) || !SodaUtil.isNoDrop( nSideRow, nSideCol ) )
+		{
+			return false;
+		}
+		moveToGrid( elemLayer, ref nRow, ref nCol, nSideRow, nSideCol );
+		return true;
 	}
 
+	// The element leaves its cell for the next one; its flow tag is the new cell's.
+	private void moveToGrid( TileLayer elemLayer, ref int nRow, ref int nCol, int nToRow, int nToCol )
+	{
+		int nWidth	= (int)TileMap.GetInstance().MapSize.x;
+		elemLayer.Tiles[ nWidth*nRow + nCol ]		= null;
+		elemLayer.Tiles[ nWidth*nToRow + nToCol ]	= this;
+		if( m_dropPath.Count == 0 )
+		{
+			m_dropPath.Add( transform.position );
+		}
+		m_dropPath.Add( SodaUtil.GetGridIndexPosInWorldSpace( new Vector2( nToCol, nToRow ) ) );
+		nRow	= nToRow;
+		nCol	= nToCol;
+		m_nRow	= nToRow;
+		m_nCol	= nToCol;
+		m_dirTag	= SodaUtil.getDirTagByGrid( nToRow, nToCol );
+		gameObject.name	= "Tile_" + nToCol + "_" + nToRow;
+	}
+
+	// A falling element moves down its path; it is stable again on its last point.
+	void Update()
+	{
+		if( m_bStableFlag || m_dropPath.Count < 2 )
+		{
+			return;
+		}
+		float fStep	= DROP_SPEED * Time.deltaTime;
+		Vector3 pos	= transform.position;
+		while( m_dropPath.Count > 1 )
+		{
+			Vector3 nextPos	= new Vector3( m_dropPath[1].x, m_dropPath[1].y, pos.z );
+			float fDis	= Vector3.Distance( pos, nextPos );
+			if( fDis > fStep )
+			{
+				pos	= pos + ( nextPos - pos ) * ( fStep / fDis );
+				break;
+			}
+			fStep	-= fDis;
+			pos		= nextPos;
+			m_dropPath.RemoveAt( 0 );
+		}
+		transform.position	= pos;
+		if( m_dropPath.Count < 2 )
+		{
+			m_dropPath.Clear();
+			m_bStableFlag	= true;
+		}
+	}
+
+	/// <summary>
+	/// Called on the element a gingerman hops onto (SodaUtil.gingerManJump): the gingerman at srcPos and
+	/// this element change cells, and each moves to the other's place.
+	/// </summary>
 	public void playGingermanJump( Vector3 srcPos, Vector3 desPos, float fTime )
 	{
+		TileMap tileMap	= TileMap.GetInstance();
+		Vector2 gridIndex	= SodaUtil.TransformPositionToGridIndex( srcPos );
+		Tile gingerman	= SodaUtil.getLayerByName("elem").Tiles[ (int)( tileMap.MapSize.x*gridIndex.y + gridIndex.x ) ];
+		Tile srcTile	= gingerman;
+		Tile desTile	= this;
+		SodaUtil.swapTileInMemory( ref srcTile, ref desTile );
+		LeanTween.move( gingerman.gameObject, desPos, fTime );
+		LeanTween.move( gameObject, srcPos, fTime );
 	}
 
 	// ---- idle animations ----
