@@ -604,7 +604,10 @@ public class TileMap : MonoBehaviour {
 			SodaUtil.dropNewElement_newFunc();
 			SodaUtil.sodaNewElement();
 		}
-		SwapCookieUtil.CheckAutoMatch();
+		if( !isElemGathering() )
+		{
+			SwapCookieUtil.CheckAutoMatch();
+		}
 
 		m_bGridStableFlag	= isGridStable();
 		if( !m_bGridStableFlag )
@@ -648,6 +651,20 @@ public class TileMap : MonoBehaviour {
 		SodaUtil.randomElemNormalIdleAni( "elem" );
 		SodaUtil.gingerManRandomBlink();
 		updateInput();
+	}
+
+	// Pieces of a chain fly into the special it earned: until they are gone they are no match of the special's.
+	private bool isElemGathering()
+	{
+		TileLayer elemLayer	= SodaUtil.getLayerByName("elem");
+		for( int ii=0; ii<elemLayer.Tiles.Length; ii++ )
+		{
+			if( elemLayer.Tiles[ii] != null && !elemLayer.Tiles[ii].m_bMovePropElemComplete )
+			{
+				return true;
+			}
+		}
+		return false;
 	}
 
 	// All still: no element moving, marked, gathering or waiting for a bolt, no cover marked, no bee, ring
@@ -833,7 +850,6 @@ public class TileMap : MonoBehaviour {
 			collectTarget( strTag );
 		}
 		Destroy( tile.gameObject );
-		tile	= null;
 	}
 
 	// A new tile takes the cell in the layer.
