@@ -35,6 +35,11 @@ public static class Boot
 			camera.AddComponent<Camera>();
 		});
 
+		// The guide panel's effects carry the script their animation clips call, wired to the panel.
+		GameObject guidePanel = Resources.Load<GameObject>("prefabs/Panel/GuidInfoPanel");
+		foreach (string effect in new[] { "guide_tap", "guide_rabbit", "guide_bottle", "guide_jam", "guide_bear", "guide_booster1", "guide_booster2", "guide_booster3" })
+			guidePanel.transform.Find("guideEffects/" + effect).gameObject.AddComponent<GuidEffectScript>().m_guidInfoPanelGameObj = guidePanel;
+
 		var keep = new GameObject("DontDestroy");
 		Object.DontDestroyOnLoad(keep);
 		keep.AddComponent<SDKHandle.FaceBookHandler>();
