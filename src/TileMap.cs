@@ -650,7 +650,20 @@ public class TileMap : MonoBehaviour {
 		SodaUtil.BubbleElemBearRandomAni();
 		SodaUtil.randomElemNormalIdleAni( "elem" );
 		SodaUtil.gingerManRandomBlink();
+		showGuide2Step();
 		updateInput();
+	}
+
+	// A level's guide steps show one after the other, each once the board is still after the last one closed;
+	// the player's move closes a step.
+	private void showGuide2Step()
+	{
+		if( m_bGuid2Time || m_nCurGuid2Index >= Util.getGuide2Count( RamData.level ) )
+		{
+			return;
+		}
+		GuidInfo2PanelScript.CreateAndShow( LevelDataMapUtil.instance.m_GameSceneUI.transform, m_nCurGuid2Index+1 );
+		LevelDataMapUtil.instance.initGuideMaskLayer( m_nCurGuid2Index );
 	}
 
 	// Pieces of a chain fly into the special it earned: until they are gone they are no match of the special's.

@@ -115,6 +115,18 @@ public class Util {
     }
 
     /// <summary>
+    /// How many guide steps a level has: levels 2 to 5 show two, levels 1, 6 and 7 one.
+    /// </summary>
+    public static int getGuide2Count(int level)
+    {
+        if (level >= 2 && level <= 5)
+        {
+            return 2;
+        }
+        return level == 1 || level == 6 || level == 7 ? 1 : 0;
+    }
+
+    /// <summary>
     /// The prefab of a level's guide step.
     /// </summary>
     public static string getGuide2PanelPath(int level, int guide2Index)

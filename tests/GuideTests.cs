@@ -36,4 +36,50 @@ public class GuideTests
 		s.Execute("wait 1.5");
 		Assert.DoesNotContain(effect.transform.Cast<Transform>(), t => t.name.StartsWith("Guide_elem2bottle_crush"));
 	}
+
+	static TileMap Map { get { return LevelDataMapUtil.instance.m_curTileMap; } }
+
+	/// <summary>Makes a move the board allows, as the player would.</summary>
+	static void Move(Session s)
+	{
+		SODA.SodaUtil.InitTileMapInstance(Map);
+		Assert.True(SODA.SwapCookieUtil.isMatch3Enable(out Tile a, out Tile b, false));
+		Vector3 p1 = a.transform.position, p2 = b.transform.position;
+		s.Execute(string.Format(System.Globalization.CultureInfo.InvariantCulture, "drag {0} {1} {2} {3}", p1.x, p1.y, p2.x, p2.y));
+	}
+
+	[Fact]
+	public void GuideStepsShowWithTheirMaskAndTheMoveClosesThem()
+	{
+		var s = Levels.Play(4, 4);
+		s.Execute("call GuidInfoPanelScript.OnStartClicked");
+		s.Execute("wait 1");
+		var masks = LevelDataMapUtil.instance.m_mapGuideMaskTiles;
+		Assert.True(Map.m_bGuid2Time);
+		Assert.Equal("Now tap a match of 7 gummies!", Game.Text("guide4_1(Clone)/m_strGuidInfoText"));
+		Assert.True(Game.Find("guide4_1(Clone)/m_goGuideHand").activeSelf);
+		Assert.Equal((Vector2)masks["guideMask1"][masks["guideMask1"].Count / 2].transform.position, (Vector2)Game.Find("guide4_1(Clone)/m_goGuideHand").transform.position);
+		Assert.All(masks["guideMask1"], t => Assert.True(t.gameObject.activeSelf));
+		Assert.All(masks["guideMask2"], t => Assert.False(t.gameObject.activeSelf));
+
+		Move(s);
+		Assert.Null(Game.Find("guide4_1(Clone)"));
+		s.Execute("wait 4");
+		Assert.Equal("Excellent! Tap the bomb to clear its neighbors!", Game.Text("guide4_2(Clone)/m_strGuidInfoText"));
+		Assert.All(masks["guideMask1"], t => Assert.False(t.gameObject.activeSelf));
+		Assert.All(masks["guideMask2"], t => Assert.True(t.gameObject.activeSelf));
+	}
+
+	[Fact]
+	public void LevelSevenGuideStartsWithItsButton()
+	{
+		var s = Levels.Play(7, 4);
+		s.Execute("call GuidInfoPanelScript.OnStartClicked");
+		s.Execute("wait 1");
+		Assert.Equal("Bring the pandas to the ground to collect them!", Game.Text("guide7_1(Clone)/m_strGuidInfoText"));
+		Assert.True(Game.Find("guide7_1(Clone)/m_goStartButton").activeSelf);
+		Assert.False(Game.Find("guide7_1(Clone)/m_goGuideHand").activeSelf);
+		s.Execute("call GuidInfo2PanelScript.OnStartClicked");
+		Assert.False(Map.m_bGuid2Time);
+	}
 }
