@@ -86,10 +86,12 @@ public class Tile : MonoBehaviour {
 		return m_strSamekindSubTag == tile.m_strSamekindSubTag;
 	}
 
-	// Falls with the flow: everything on the elem layer but the pieces fixed to their cell.
+	// Falls with the flow: everything on the elem layer but the pieces fixed to their cell and the ones a
+	// net, net terrain or trans holds.
 	public bool canDrop()
 	{
-		return !isFixedElem();
+		int nKey	= (int)( TileMap.GetInstance().MapSize.x*m_nRow + m_nCol );
+		return !isFixedElem() && !SodaUtil.isNetTileKey( nKey );
 	}
 
 	/// <summary>
@@ -166,15 +168,14 @@ public class Tile : MonoBehaviour {
 	/// cell of the flow when that is empty and takes elements, or else into the empty cell beside that one,
 	/// on the dropType side, when nothing can reach that cell down its own flow. The element takes the cell
 	/// in the elem layer at once (nRow and nCol follow it) and the cell's point is added to its path. False
-	/// when it stays: it is marked for removal, gathering into a special, moving otherwise, or held by a
-	/// net, net terrain or trans.
+	/// when it stays: it is marked for removal, gathering into a special, moving otherwise, or does not
+	/// drop.
 	/// </summary>
 	public bool initDropPath_new( ref int nRow, ref int nCol, ref enumCheckDropType dropType )
 	{
 		TileMap tileMap	= TileMap.GetInstance();
 		int nWidth	= (int)tileMap.MapSize.x;
-		int nKey	= nWidth*nRow + nCol;
-		if( m_bIsNeedRemove || !m_bMovePropElemComplete || ( !m_bStableFlag && m_dropPath.Count == 0 ) || SodaUtil.isNetTileKey( nKey ) )
+		if( m_bIsNeedRemove || !m_bMovePropElemComplete || ( !m_bStableFlag && m_dropPath.Count == 0 ) || !canDrop() )
 		{
 			return false;
 		}

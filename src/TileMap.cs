@@ -872,7 +872,7 @@ public class TileMap : MonoBehaviour {
 	}
 
 	// The count on screen of the goal of the tag.
-	public void showTargetCount( string strTag )
+	private void showTargetCount( string strTag )
 	{
 		string strKey	= LevelTargetInfoLoader.getInstance().getTargetKeyByTag( strTag );
 		List<TargetInfo> targetInfoList	= LevelDataMapUtil.instance.m_targetInfoList;

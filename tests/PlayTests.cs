@@ -242,6 +242,27 @@ public class PlayTests
 		Assert.True(Full());
 	}
 
+	[Fact]
+	public void CocGrowsAtTheEndOfATurnThatDidNotHitIt()
+	{
+		var s = Play(6);
+		Tile[] coc = Map.m_dictTileLayers["coc"].Tiles;
+		Fill();
+		Put(6, 0, "elem7"); Put(6, 1, "elem7"); Put(7, 2, "elem7");
+		AssertNoMatch();
+		Drag(s, 7, 2, 6, 2);
+		s.Execute("wait 2");
+		Assert.Equal(new[] { "coc2", "coc2", "coc1", "coc1", "coc1", "coc1" }, Enumerable.Range(1, 6).Select(col => coc[col].m_strTag));
+
+		Fill();
+		Put(1, 4, "elem7"); Put(1, 5, "elem7"); Put(2, 6, "elem7");
+		AssertNoMatch();
+		Drag(s, 2, 6, 1, 6);
+		s.Execute("wait 2");
+		Assert.Equal(new[] { "coc2", "coc2", "coc1", null, null, null }, Enumerable.Range(1, 6).Select(col => coc[col] == null ? null : coc[col].m_strTag));
+		Assert.Equal("3", Game.Text("TargetCount"));
+	}
+
 	// ---- the rules ----
 
 	[Fact]
