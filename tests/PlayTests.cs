@@ -190,6 +190,29 @@ public class PlayTests
 	}
 
 	[Fact]
+	public void AGingermanThatRunsAwayEndsTheLevel()
+	{
+		var s = Play(2);
+		Fill();
+		Tile gingerman = Put(5, 3, "elem1man");
+		Put(1, 0, "elem7"); Put(1, 1, "elem7"); Put(0, 2, "elem7");
+		AssertNoMatch();
+		Drag(s, 0, 2, 1, 2);
+		s.Execute("wait 2");
+		// A turn's end: the gingerman hops a row on.
+		Assert.Same(gingerman, At(6, 3));
+		Assert.Equal(SodaUtil.GetGridIndexPosInWorldSpace(new Vector2(3, 6)), (Vector2)gingerman.transform.position);
+
+		Fill();
+		Put(1, 0, "elem7"); Put(1, 1, "elem7"); Put(0, 2, "elem7");
+		Drag(s, 0, 2, 1, 2);
+		s.Execute("wait 2");
+		Assert.True(gingerman == null);
+		Assert.Equal(enumGameStatus.STATUS_OVER_OUTMOVE, Map.m_enumGameStatus);
+		Assert.Equal(22, Moves);
+	}
+
+	[Fact]
 	public void TappingASpecialFiresItForAMove()
 	{
 		var s = Play(2);
