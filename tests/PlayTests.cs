@@ -159,7 +159,8 @@ public class PlayTests
 		s.Execute("wait 1.5");
 		Assert.True(LevelDataMapUtil.instance.isLevelTargetFinished());
 		Assert.Equal(enumGameStatus.STATUS_PASS, Map.m_enumGameStatus);
-		s.Execute("wait 10");
+		// The bonus takes its own time: restMoveToProp seeds the randomness from the clock.
+		for (int i = 0; i < 120 && Map.m_enumGameStatus == enumGameStatus.STATUS_PASS; i++) s.Execute("wait 0.5");
 
 		Assert.Equal(enumGameStatus.STATUS_OVER_PASS, Map.m_enumGameStatus);
 		Assert.Equal(0, Moves);
