@@ -159,7 +159,8 @@ public class PlayTests
 		s.Execute("wait 1.5");
 		Assert.True(LevelDataMapUtil.instance.isLevelTargetFinished());
 		Assert.Equal(enumGameStatus.STATUS_PASS, Map.m_enumGameStatus);
-		s.Execute("wait 10");
+		// The bonus takes its own time: restMoveToProp seeds the randomness from the clock.
+		for (int i = 0; i < 120 && Map.m_enumGameStatus == enumGameStatus.STATUS_PASS; i++) s.Execute("wait 0.5");
 
 		Assert.Equal(enumGameStatus.STATUS_OVER_PASS, Map.m_enumGameStatus);
 		Assert.Equal(0, Moves);
@@ -187,6 +188,29 @@ public class PlayTests
 		Tile tile = At(3, 2);
 		Drag(s, 3, 2, 4, 2);
 		Assert.Same(tile, At(3, 2));
+	}
+
+	[Fact]
+	public void AGingermanThatRunsAwayEndsTheLevel()
+	{
+		var s = Play(2);
+		Fill();
+		Tile gingerman = Put(5, 3, "elem1man");
+		Put(1, 0, "elem7"); Put(1, 1, "elem7"); Put(0, 2, "elem7");
+		AssertNoMatch();
+		Drag(s, 0, 2, 1, 2);
+		s.Execute("wait 2");
+		// A turn's end: the gingerman hops a row on.
+		Assert.Same(gingerman, At(6, 3));
+		Assert.Equal(SodaUtil.GetGridIndexPosInWorldSpace(new Vector2(3, 6)), (Vector2)gingerman.transform.position);
+
+		Fill();
+		Put(1, 0, "elem7"); Put(1, 1, "elem7"); Put(0, 2, "elem7");
+		Drag(s, 0, 2, 1, 2);
+		s.Execute("wait 2");
+		Assert.True(gingerman == null);
+		Assert.Equal(enumGameStatus.STATUS_OVER_OUTMOVE, Map.m_enumGameStatus);
+		Assert.Equal(22, Moves);
 	}
 
 	[Fact]
@@ -240,6 +264,27 @@ public class PlayTests
 		// The bottle raised the soda a row.
 		Assert.Equal(0, SodaUtil.getSodaLine());
 		Assert.True(Full());
+	}
+
+	[Fact]
+	public void CocGrowsAtTheEndOfATurnThatDidNotHitIt()
+	{
+		var s = Play(6);
+		Tile[] coc = Map.m_dictTileLayers["coc"].Tiles;
+		Fill();
+		Put(6, 0, "elem7"); Put(6, 1, "elem7"); Put(7, 2, "elem7");
+		AssertNoMatch();
+		Drag(s, 7, 2, 6, 2);
+		s.Execute("wait 2");
+		Assert.Equal(new[] { "coc2", "coc2", "coc1", "coc1", "coc1", "coc1" }, Enumerable.Range(1, 6).Select(col => coc[col].m_strTag));
+
+		Fill();
+		Put(1, 4, "elem7"); Put(1, 5, "elem7"); Put(2, 6, "elem7");
+		AssertNoMatch();
+		Drag(s, 2, 6, 1, 6);
+		s.Execute("wait 2");
+		Assert.Equal(new[] { "coc2", "coc2", "coc1", null, null, null }, Enumerable.Range(1, 6).Select(col => coc[col] == null ? null : coc[col].m_strTag));
+		Assert.Equal("3", Game.Text("TargetCount"));
 	}
 
 	// ---- the rules ----
