@@ -13,7 +13,7 @@ static class Game
 {
 	public static Session Start(string graph = null, bool keepPrefs = false)
 	{
-		string dir = Path.Combine(Path.GetTempPath(), "match3-tests");
+		string dir = Path.Combine(Path.GetTempPath(), "match3-tests-" + Environment.ProcessId);
 		Directory.CreateDirectory(dir);
 		string prefs = Path.Combine(dir, "prefs.json");
 		if (!keepPrefs) File.Delete(prefs);
