@@ -596,6 +596,7 @@ public class TileMap : MonoBehaviour {
 		}
 
 		removeNeedRemoveTiles();
+		removeNutsOut();
 		findBears();
 		updateProp5();
 		SodaUtil.dropOldElement_newFunc();
@@ -895,6 +896,36 @@ public class TileMap : MonoBehaviour {
 			{
 				LevelDataMapUtil.instance.m_GameSceneUI.SetCollectedCount( strKey, targetInfoList[ii].collectCount, targetInfoList[ii].targetCount );
 			}
+		}
+	}
+
+	// A nut that has come to rest on a way out (nutOut of the nutInfo layer) leaves the board: it counts for
+	// its goal and is no longer on the map.
+	private void removeNutsOut()
+	{
+		TileLayer nutInfoLayer	= SodaUtil.getLayerByName("nutInfo");
+		if( nutInfoLayer == null )
+		{
+			return;
+		}
+		TileLayer elemLayer	= SodaUtil.getLayerByName("elem");
+		for( int ii=0; ii<elemLayer.Tiles.Length; ii++ )
+		{
+			Tile tile	= elemLayer.Tiles[ii];
+			if( tile == null || !tile.m_strTag.StartsWith("nut") || !tile.m_bStableFlag || tile.m_dropPath.Count > 0
+				|| nutInfoLayer.Tiles[ii] == null || nutInfoLayer.Tiles[ii].m_strTag != "nutOut" )
+			{
+				continue;
+			}
+			if( tile.m_strTag == "nut1" )
+			{
+				m_nCurLevelNut1--;
+			}
+			else
+			{
+				m_nCurLevelNut2--;
+			}
+			removeTile( tile.gameObject );
 		}
 	}
 

@@ -10,7 +10,7 @@ public class PlayTests
 {
 	/// <summary>Opens a level from the map (the ones before it passed), starts it with the game's randomness seeded,
 	/// closes its walk-through, and waits until the board takes moves.</summary>
-	static Session Play(int level, System.Action setUp = null)
+	internal static Session Play(int level, System.Action setUp = null)
 	{
 		var s = Game.Map(() =>
 		{
@@ -28,14 +28,14 @@ public class PlayTests
 		return s;
 	}
 
-	static TileMap Map { get { return LevelDataMapUtil.instance == null ? null : LevelDataMapUtil.instance.m_curTileMap; } }
-	static int Width { get { return (int)Map.MapSize.x; } }
-	static Tile At(int row, int col) { return Map.m_dictTileLayers["elem"].Tiles[row * Width + col]; }
-	static string TagAt(int row, int col) { Tile t = At(row, col); return t == null ? null : t.m_strTag; }
-	static int Moves { get { return LevelDataMapUtil.instance.m_nCurMoves; } }
+	internal static TileMap Map { get { return LevelDataMapUtil.instance == null ? null : LevelDataMapUtil.instance.m_curTileMap; } }
+	internal static int Width { get { return (int)Map.MapSize.x; } }
+	internal static Tile At(int row, int col) { return Map.m_dictTileLayers["elem"].Tiles[row * Width + col]; }
+	internal static string TagAt(int row, int col) { Tile t = At(row, col); return t == null ? null : t.m_strTag; }
+	internal static int Moves { get { return LevelDataMapUtil.instance.m_nCurMoves; } }
 
 	/// <summary>Puts a piece on a cell through the game's own functions, a special with its type.</summary>
-	static Tile Put(int row, int col, string tag)
+	internal static Tile Put(int row, int col, string tag)
 	{
 		SodaUtil.InitTileMapInstance(Map);
 		Tile tile = SodaUtil.getTileByTag(tag);
@@ -48,14 +48,14 @@ public class PlayTests
 
 	/// <summary>Colours of elem1 to elem6 with no match, moves, and no match made by columns falling after one
 	/// (rows: 1 2 5 6 3 4 1 ..., then 4 5 2 3 6 1 4 ..., in turn).</summary>
-	static int Steady(int row, int col) { return (3 * row + col + 2 * (col / 2)) % 6 + 1; }
+	internal static int Steady(int row, int col) { return (3 * row + col + 2 * (col / 2)) % 6 + 1; }
 	/// <summary>elem1 to elem5 only, in pairs along a row, one up a row (1 1 2 2 3 3 4, then 2 2 3 3 4 4 5, ...).</summary>
-	static int Pairs(int row, int col) { return (col / 2 + row) % 5 + 1; }
+	internal static int Pairs(int row, int col) { return (col / 2 + row) % 5 + 1; }
 	/// <summary>elem1 to elem6 with no move at all (1 2 3 4 5 6 1, then 3 4 5 6 1 2 3, ...).</summary>
-	static int Deadlock(int row, int col) { return (2 * row + col) % 6 + 1; }
+	internal static int Deadlock(int row, int col) { return (2 * row + col) % 6 + 1; }
 
 	/// <summary>Every coloured element (and colour bomb) of the board by a pattern.</summary>
-	static void Fill(System.Func<int, int, int> colour = null)
+	internal static void Fill(System.Func<int, int, int> colour = null)
 	{
 		for (int row = 0; row < Map.MapSize.y; row++)
 			for (int col = 0; col < Width; col++)
@@ -63,23 +63,23 @@ public class PlayTests
 					Put(row, col, "elem" + (colour ?? Steady)(row, col));
 	}
 
-	static void AssertNoMatch()
+	internal static void AssertNoMatch()
 	{
 		for (int row = 0; row < Map.MapSize.y; row++)
 			for (int col = 0; col < Width; col++)
 				Assert.False(SwapCookieUtil.isCanMatch3(At(row, col)), "a match at " + row + "," + col);
 	}
 
-	static string Cell(int row, int col)
+	internal static string Cell(int row, int col)
 	{
 		Vector2 p = SodaUtil.GetGridIndexPosInWorldSpace(new Vector2(col, row));
 		return p.x.ToString(CultureInfo.InvariantCulture) + " " + p.y.ToString(CultureInfo.InvariantCulture);
 	}
 
-	static string Drag(Session s, int row1, int col1, int row2, int col2) { return s.Execute("drag " + Cell(row1, col1) + " " + Cell(row2, col2)); }
-	static string Tap(Session s, int row, int col) { return s.Execute("tap " + Cell(row, col)); }
+	internal static string Drag(Session s, int row1, int col1, int row2, int col2) { return s.Execute("drag " + Cell(row1, col1) + " " + Cell(row2, col2)); }
+	internal static string Tap(Session s, int row, int col) { return s.Execute("tap " + Cell(row, col)); }
 
-	static string Dump()
+	internal static string Dump()
 	{
 		var sb = new System.Text.StringBuilder();
 		for (int row = (int)Map.MapSize.y - 1; row >= 0; row--)
@@ -90,7 +90,7 @@ public class PlayTests
 		return sb.ToString();
 	}
 
-	static bool Full()
+	internal static bool Full()
 	{
 		for (int row = 0; row < Map.MapSize.y; row++)
 			for (int col = 0; col < Width; col++)

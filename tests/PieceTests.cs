@@ -1,0 +1,250 @@
+using System.Linq;
+using SODA;
+using UnityEngine;
+using UnityStandIn;
+using Xunit;
+using static PlayTests;
+
+/// <summary>Each goal piece as the board's rules have it, played by a drag or a tap, and its goal's count.</summary>
+public class PieceTests
+{
+	static Tile Cover(string layer, int row, int col) { return Map.m_dictTileLayers[layer].Tiles[row * Width + col]; }
+	static string Count { get { return Game.Text("TargetCount"); } }
+	static int Covers(string layer, string tag) { return Map.m_dictTileLayers[layer].Tiles.Count(t => t != null && t.m_strTag == tag); }
+	/// <summary>Rows of a level's elem layer with no match, "." at the cells given.</summary>
+	static string[] Elems(int width, int height, params (int row, int col)[] holes)
+	{
+		return Enumerable.Range(0, height).Select(row => string.Join(" ", Enumerable.Range(0, width)
+			.Select(col => holes.Contains((row, col)) ? "." : "elem" + Steady(row, col)))).ToArray();
+	}
+	static string[] Layer(int width, int height, string tag, params (int row, int col)[] cells)
+	{
+		return Enumerable.Range(0, height).Select(row => string.Join(" ", Enumerable.Range(0, width)
+			.Select(col => cells.Contains((row, col)) ? tag : "."))).ToArray();
+	}
+
+	[Fact]
+	public void ARabbitOfTwoCellsIsFoundOnlyWhenBothIcesAreGone()
+	{
+		var s = Play(1);
+		Fill();
+		Put(4, 1, "elem7"); Put(4, 2, "elem7"); Put(5, 3, "elem7");
+		AssertNoMatch();
+		Drag(s, 5, 3, 4, 3);
+		s.Execute("wait 2");
+		Assert.Null(Cover("ice", 4, 3));
+		Assert.NotNull(Cover("bear", 3, 3));
+		Assert.Equal("2", Count);
+
+		Fill();
+		Put(3, 1, "elem7"); Put(3, 2, "elem7"); Put(2, 3, "elem7");
+		AssertNoMatch();
+		Drag(s, 2, 3, 3, 3);
+		s.Execute("wait 2");
+		Assert.Null(Cover("bear", 3, 3));
+		Assert.Equal("1", Count);
+	}
+
+	[Fact]
+	public void IceOfTwoLayersTakesTwoHitsAndCountsOnce()
+	{
+		using (Levels.Write(2,
+			("elem", Elems(7, 7)), ("ice", Layer(7, 7, "ice2", (0, 2)))))
+		{
+			var s = Play(2);
+			Fill();
+			Assert.Equal("ice2", Cover("ice", 0, 2).m_strTag);
+			Put(0, 0, "elem7"); Put(0, 1, "elem7"); Put(1, 2, "elem7");
+			AssertNoMatch();
+			Drag(s, 1, 2, 0, 2);
+			s.Execute("wait 2");
+			Assert.Equal("ice1", Cover("ice", 0, 2).m_strTag);
+
+			Fill();
+			Put(0, 0, "elem7"); Put(0, 1, "elem7"); Put(1, 2, "elem7");
+			AssertNoMatch();
+			Drag(s, 1, 2, 0, 2);
+			s.Execute("wait 2");
+			Assert.Null(Cover("ice", 0, 2));
+			Assert.Equal(1, LevelDataMapUtil.instance.m_targetInfoList[0].collectCount);
+		}
+	}
+
+	[Fact]
+	public void ABottleABlastHitsCountsAndRaisesTheSoda()
+	{
+		var s = Play(4);
+		Fill();
+		Put(6, 1, "elem1_bottle");
+		int line = SodaUtil.getSodaLine();
+		Put(6, 4, "elem2_4H");
+		s.Execute("wait 1");
+		Tap(s, 6, 4);
+		s.Execute("wait 3");
+
+		Assert.Equal("3", Count);
+		Assert.Equal(line + 1, SodaUtil.getSodaLine());
+	}
+
+	[Fact]
+	public void WhiteCocNotHitThickensAtTheTurnsEnd()
+	{
+		var s = Play(6);
+		Fill();
+		Put(5, 0, "elem7"); Put(5, 1, "elem7"); Put(6, 2, "elem7");
+		AssertNoMatch();
+		Drag(s, 6, 2, 5, 2);
+		s.Execute("wait 3");
+
+		// Two coc1 turn coc2; none grows over an element while one thickens.
+		Assert.Equal(2, Covers("coc", "coc2"));
+		Assert.Equal(4, Covers("coc", "coc1"));
+		Assert.Equal("6", Count);
+	}
+
+	[Fact]
+	public void AMatchThroughANetFreesTheElementAndCounts()
+	{
+		var s = Play(5);
+		Fill();
+		Tile netted = Put(3, 2, "elem7");
+		Put(2, 2, "elem7"); Put(4, 1, "elem7");
+		AssertNoMatch();
+		Drag(s, 4, 1, 4, 2);
+		s.Execute("wait 2");
+
+		Assert.Null(Cover("net", 3, 2));
+		// The netted element stays, free: the pieces above it go, and it falls.
+		Assert.Same(netted, At(2, 2));
+		Assert.Equal(Covers("net", "net").ToString(), Count);
+	}
+
+	[Fact]
+	public void NetTerrainNotHitGrowsAtTheTurnsEnd()
+	{
+		var s = Play(8);
+		Fill();
+		Put(5, 0, "elem7"); Put(5, 1, "elem7"); Put(6, 2, "elem7");
+		AssertNoMatch();
+		Drag(s, 6, 2, 5, 2);
+		s.Execute("wait 3");
+
+		Assert.Equal(7, Covers("netTerrain", "netTerrain"));
+		Assert.Equal("7", Count);
+	}
+
+	[Fact]
+	public void ACookieOfTwoLayersNextToAMatchCrumblesToOne()
+	{
+		using (Levels.Write(3,
+			("elem", Elems(7, 7, (0, 2))), ("cookie", Layer(7, 7, "cookie2", (0, 2)))))
+		{
+			var s = Play(3);
+			Fill();
+			Assert.Equal("1", Count);
+			Put(1, 1, "elem7"); Put(1, 3, "elem7"); Put(2, 2, "elem7");
+			AssertNoMatch();
+			Drag(s, 2, 2, 1, 2);
+			s.Execute("wait 2");
+			Assert.Equal("cookie1", Cover("cookie", 0, 2).m_strTag);
+			Assert.Equal("1", Count);
+
+			Fill();
+			Put(1, 1, "elem7"); Put(1, 3, "elem7"); Put(2, 2, "elem7");
+			AssertNoMatch();
+			Drag(s, 2, 2, 1, 2);
+			s.Execute("wait 2");
+			Assert.Null(Cover("cookie", 0, 2));
+		}
+	}
+
+	[Fact]
+	public void ABalloonNextToAMatchPops()
+	{
+		var s = Play(11);
+		Fill();
+		Assert.Equal("balloon", TagAt(3, 3));
+		Put(2, 2, "elem7"); Put(2, 4, "elem7"); Put(1, 3, "elem7");
+		AssertNoMatch();
+		Drag(s, 1, 3, 2, 3);
+		s.Execute("wait 2");
+
+		Assert.NotEqual("balloon", TagAt(3, 3));
+		Assert.Equal(1, LevelDataMapUtil.instance.m_targetInfoList[0].collectCount);
+	}
+
+	[Fact]
+	public void ARainbowCakeNextToAMatchIsHit()
+	{
+		var s = Play(12);
+		Fill();
+		Tile cake = At(3, 2);
+		Put(2, 1, "elem7"); Put(2, 3, "elem7"); Put(1, 2, "elem7");
+		AssertNoMatch();
+		Drag(s, 1, 2, 2, 2);
+		s.Execute("wait 2");
+
+		Assert.True(cake == null || TagAt(3, 2) != "rainbowcake");
+		Assert.Equal("1", Count);
+	}
+
+	[Fact]
+	public void BubblesABlastCrossesBurst()
+	{
+		var s = Play(13);
+		Fill();
+		Put(4, 0, "elem2_4H");
+		s.Execute("wait 1");
+		Tap(s, 4, 0);
+		s.Execute("wait 3");
+
+		Assert.Equal(0, Covers("bubble", "bubble"));
+		Assert.Equal(6, LevelDataMapUtil.instance.m_targetInfoList[0].collectCount);
+	}
+
+	[Fact]
+	public void AMatchOnJamSpreadsItOverTheMatch()
+	{
+		var s = Play(7);
+		Fill();
+		Assert.Null(Cover("jam", 3, 1));
+		Put(2, 1, "elem6"); Put(3, 1, "elem6"); Put(4, 0, "elem6");
+		AssertNoMatch();
+		Drag(s, 4, 0, 4, 1);
+		s.Execute("wait 3");
+
+		Assert.NotNull(Cover("jam", 3, 1));
+		Assert.NotNull(Cover("jam", 4, 1));
+		Assert.Equal(2, LevelDataMapUtil.instance.m_targetInfoList[0].collectCount);
+	}
+
+	[Fact]
+	public void ANutFallsToTheBottomAndLeaves()
+	{
+		var s = Play(14);
+		Fill();
+		Tile nut = Put(1, 1, "nut1");
+		Put(0, 0, "elem7"); Put(0, 2, "elem7"); Put(0, 3, "elem7");
+		AssertNoMatch();
+		Drag(s, 0, 0, 0, 1);
+		s.Execute("wait 3");
+
+		Assert.True(nut == null);
+		Assert.Equal(1, LevelDataMapUtil.instance.m_targetInfoList[0].collectCount);
+		Assert.Equal(1, LevelDataMapUtil.instance.m_targetInfoList[0].collectCount);
+	}
+
+	[Fact]
+	public void BlackCocNotHitGrowsAtTheTurnsEnd()
+	{
+		var s = Play(9);
+		Fill();
+		Put(5, 0, "elem7"); Put(5, 1, "elem7"); Put(6, 2, "elem7");
+		AssertNoMatch();
+		Drag(s, 6, 2, 5, 2);
+		s.Execute("wait 3");
+
+		Assert.Equal(5, Covers("coc", "blackcoc"));
+		Assert.Equal("5", Count);
+	}
+}
