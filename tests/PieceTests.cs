@@ -247,4 +247,38 @@ public class PieceTests
 		Assert.Equal(5, Covers("coc", "blackcoc"));
 		Assert.Equal("5", Count);
 	}
+
+	[Fact]
+	public void AWheelTurnsItsFourPiecesAtTheTurnsEnd()
+	{
+		using (Levels.Write(2, ("elem", Elems(7, 7)), ("wheel", Layer(7, 7, "wheel", (4, 3))), ("ice", Layer(7, 7, "ice1", (6, 0)))))
+		{
+			var s = Play(2);
+			Fill();
+			Tile[] square = { At(4, 3), At(4, 4), At(5, 4), At(5, 3) };
+			Put(0, 0, "elem7"); Put(0, 1, "elem7"); Put(1, 2, "elem7");
+			AssertNoMatch();
+			Drag(s, 1, 2, 0, 2);
+			s.Execute("wait 3");
+
+			Assert.Equal(new[] { square[3], square[0], square[1], square[2] }, new[] { At(4, 3), At(4, 4), At(5, 4), At(5, 3) });
+			Assert.Equal((Vector2)SodaUtil.GetGridIndexPosInWorldSpace(new Vector2(4, 4)), (Vector2)square[0].transform.position);
+		}
+	}
+
+	[Fact]
+	public void AGingermanOnTheLastRowRunsAwayAndEndsTheLevel()
+	{
+		var s = Play(2);
+		Fill();
+		Tile gingerman = Put(6, 3, "elem1man");
+		Put(0, 0, "elem7"); Put(0, 1, "elem7"); Put(1, 2, "elem7");
+		AssertNoMatch();
+		Drag(s, 1, 2, 0, 2);
+		s.Execute("wait 3");
+
+		Assert.True(gingerman == null);
+		Assert.Equal(enumGameStatus.STATUS_OVER_OUTMOVE, Map.m_enumGameStatus);
+		Assert.Equal("The gingerman ran away!", Game.Script<OutMoveScript>().titleText.text);
+	}
 }
