@@ -281,4 +281,20 @@ public class PieceTests
 		Assert.Equal(enumGameStatus.STATUS_OVER_OUTMOVE, Map.m_enumGameStatus);
 		Assert.Equal("The gingerman ran away!", Game.Script<OutMoveScript>().titleText.text);
 	}
+
+	[Fact]
+	public void APretzelStopsALineBlastAndGoes()
+	{
+		var s = Play(2);
+		Fill();
+		Tile pretzel = Put(3, 3, "pretzel");
+		Tile[] beyond = { At(3, 4), At(3, 5), At(3, 6) };
+		Put(3, 0, "elem2_4H");
+		s.Execute("wait 1");
+		Tap(s, 3, 0);
+		s.Execute("wait 3");
+
+		Assert.True(pretzel == null);
+		Assert.Equal(beyond, new[] { At(3, 4), At(3, 5), At(3, 6) });
+	}
 }
