@@ -93,7 +93,7 @@ static class Levels
 	}
 
 	/// <summary>Replaces a level's file, until disposed, with one written as the level editor writes them: one map
-	/// whose layers hold the given tags by row (row 0 first, "." for none), with the layers the loader reads.</summary>
+	/// whose layers hold the given tags by row (row 0 first, "." for none; "tag@n" for a fall index n), with the layers the loader reads.</summary>
 	public static IDisposable Write(int level, params (string layer, string[] rows)[] layers)
 	{
 		int height = layers[0].rows.Length, width = layers[0].rows[0].Split(' ').Length;
@@ -107,7 +107,11 @@ static class Levels
 				{
 					string[] tags = l.rows[row].Split(' ');
 					for (int col = 0; col < width; col++)
-						if (tags[col] != ".") layer.listTileParam.Add(new TileParam { nRow = row, nCol = col, strTag = tags[col] });
+						if (tags[col] != ".")
+						{
+							string[] tag = tags[col].Split('@');
+							layer.listTileParam.Add(new TileParam { nRow = row, nCol = col, strTag = tag[0], nFallIndex = tag.Length > 1 ? int.Parse(tag[1]) : 0 });
+						}
 				}
 			data.listLayerData.Add(layer);
 		}

@@ -297,4 +297,30 @@ public class PieceTests
 		Assert.True(pretzel == null);
 		Assert.Equal(beyond, new[] { At(3, 4), At(3, 5), At(3, 6) });
 	}
+
+	[Fact]
+	public void PiecesFallThroughAPortalToTheFlowsOtherEnd()
+	{
+		// A flow down column 1 to the portal at row 4, on from row 2 of column 5; every other cell in its
+		// column's flow, from the top row down.
+		string[] dir = Enumerable.Range(0, 7).Select(row => string.Join(" ", Enumerable.Range(0, 7).Select(col =>
+			col == 1 && row >= 4 ? "dir8@" + (6 - row) : col == 5 && row <= 2 ? "dir8@" + (5 - row)
+			: col == 1 ? "dir2@" + (3 - row) : col == 5 ? "dir6@" + (6 - row) : "dir" + (col + 1) + "@" + (6 - row)))).ToArray();
+		string[] portal = Layer(7, 7, "portalIn", (4, 1)).Zip(Layer(7, 7, "portalOut", (2, 5)), (a, b) => string.Join(" ", a.Split(' ').Zip(b.Split(' '), (x, y) => x == "." ? y : x))).ToArray();
+		using (Levels.Write(2, ("elem", Elems(7, 7)), ("ice", Layer(7, 7, "ice1", (6, 0))), ("dir", dir), ("portal", portal)))
+		{
+			var s = Play(2);
+			Fill();
+			Tile[] above = { At(4, 1), At(5, 1), At(6, 1) };
+			Tile stays = At(3, 5);
+			Put(0, 5, "elem7"); Put(1, 5, "elem7"); Put(2, 4, "elem7");
+			AssertNoMatch();
+			Drag(s, 2, 4, 2, 5);
+			s.Execute("wait 3");
+
+			Assert.Equal(above, new[] { At(0, 5), At(1, 5), At(2, 5) });
+			Assert.Same(stays, At(3, 5));
+			Assert.True(Full());
+		}
+	}
 }
