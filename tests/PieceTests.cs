@@ -323,4 +323,21 @@ public class PieceTests
 			Assert.True(Full());
 		}
 	}
+
+	[Fact]
+	public void AnElementBearHoldsItsCellAndTheCellBelowFillsFromTheSide()
+	{
+		var s = Play(10);
+		Fill();
+		Tile bear = Cover("elemBear", 4, 1);
+		Put(3, 0, "elem7"); Put(3, 2, "elem7"); Put(2, 1, "elem7");
+		AssertNoMatch();
+		Drag(s, 2, 1, 3, 1);
+		s.Execute("wait 3");
+
+		Assert.Same(bear, Cover("elemBear", 4, 1));
+		Assert.Null(At(4, 1));
+		Assert.NotNull(At(3, 1));
+		Assert.Equal("3", Count);
+	}
 }
