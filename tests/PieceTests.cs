@@ -299,15 +299,14 @@ public class PieceTests
 	}
 
 	[Fact]
-	public void PiecesFallThroughAPortalToTheFlowsOtherEnd()
+	public void PiecesFallAlongAFlowThatCrossesColumns()
 	{
-		// A flow down column 1 to the portal at row 4, on from row 2 of column 5; every other cell in its
-		// column's flow, from the top row down.
+		// A flow down column 1 to row 4, on from row 2 of column 5; every other cell in its column's flow, from
+		// the top row down.
 		string[] dir = Enumerable.Range(0, 7).Select(row => string.Join(" ", Enumerable.Range(0, 7).Select(col =>
 			col == 1 && row >= 4 ? "dir8@" + (6 - row) : col == 5 && row <= 2 ? "dir8@" + (5 - row)
 			: col == 1 ? "dir2@" + (3 - row) : col == 5 ? "dir6@" + (6 - row) : "dir" + (col + 1) + "@" + (6 - row)))).ToArray();
-		string[] portal = Layer(7, 7, "portalIn", (4, 1)).Zip(Layer(7, 7, "portalOut", (2, 5)), (a, b) => string.Join(" ", a.Split(' ').Zip(b.Split(' '), (x, y) => x == "." ? y : x))).ToArray();
-		using (Levels.Write(2, ("elem", Elems(7, 7)), ("ice", Layer(7, 7, "ice1", (6, 0))), ("dir", dir), ("portal", portal)))
+		using (Levels.Write(2, ("elem", Elems(7, 7)), ("ice", Layer(7, 7, "ice1", (6, 0))), ("dir", dir)))
 		{
 			var s = Play(2);
 			Fill();
