@@ -15,9 +15,6 @@ public class LevelEndTests
 		Assert.Equal(2900, DBHandler.instance.GetScore(2));
 		Assert.Equal(2, DBHandler.instance.GetMaxPassedLevel());
 		Assert.Equal(EnterSelectLevel.PassNewLevel, RamData.enterSelectLevel);
-		Assert.Contains("scene SelectLevelScene", s.Execute("call OnContinueClicked"));
-		// The map walks on to level 3 and opens its start panel.
-		Assert.Contains("levelTitle = Level 3", s.Execute("wait 2"));
 
 		// A replay: a lower score is not saved; more stars than before are played on the map.
 		s = Levels.Play(2, 1, () => { DBHandler.instance.SetMaxPassedLevel(2); DBHandler.instance.SetScore(2, 2900); });
@@ -31,19 +28,6 @@ public class LevelEndTests
 		typeof(PopPanel).GetField("m_strCurPopPanelName", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, "");
 		UI.ShowLevelComplete(2, 2000);
 		Assert.Equal(EnterSelectLevel.None, RamData.enterSelectLevel);
-	}
-
-	[Fact]
-	public void OutOfMovesRetriesFromTheMap()
-	{
-		var s = Levels.Play(2, 4);
-		var targets = LevelDataMapUtil.instance.m_targetInfoList;
-		UI.ShowOutMove(ref targets, false);
-		Assert.Contains("Out of moves!", s.Execute("wait 0.1"));
-		Assert.True(Game.Find("singleTargetPrefab(Clone)/crossImage").activeSelf);
-		string back = s.Execute("call OnRetryClicked");
-		Assert.Contains("scene SelectLevelScene", back);
-		Assert.Contains("levelTitle = Level 2", back);
 	}
 
 	[Fact]

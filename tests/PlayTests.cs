@@ -168,6 +168,14 @@ public class PlayTests
 		Assert.True(LevelDataMapUtil.instance.m_nTotalScore >= 20 * 80);
 		// ShowLevelComplete gives back the life the level took.
 		Assert.Equal(5, DBHandler.instance.GetLifeInfo().lifeCount);
+		Assert.IsType<LevelCompleteScript>(PopPanel.popPanels.Peek());
+
+		// Back on the map the level's stars show and the next level's start panel opens.
+		string map = s.Execute("call OnContinueClicked") + s.Execute("wait 2");
+		Assert.Contains("scene SelectLevelScene", map);
+		Assert.Contains("levelTitle = Level 2", map);
+		Assert.Equal(1, DBHandler.instance.GetMaxPassedLevel());
+		Assert.True(Game.Find("levelsContainer/Child0(Clone)/StarsContainer/Child0").activeSelf);
 	}
 
 	[Fact]
@@ -188,6 +196,12 @@ public class PlayTests
 		Tile tile = At(3, 2);
 		Drag(s, 3, 2, 4, 2);
 		Assert.Same(tile, At(3, 2));
+
+		Assert.Contains("Out of moves!", Game.Text("titleText"));
+		Assert.True(Game.Find("singleTargetPrefab(Clone)/crossImage").activeSelf);
+		string map = s.Execute("call OnRetryClicked");
+		Assert.Contains("scene SelectLevelScene", map);
+		Assert.Contains("levelTitle = Level 2", map);
 	}
 
 	[Fact]
