@@ -231,7 +231,6 @@ public class PieceTests
 
 		Assert.True(nut == null);
 		Assert.Equal(1, LevelDataMapUtil.instance.m_targetInfoList[0].collectCount);
-		Assert.Equal(1, LevelDataMapUtil.instance.m_targetInfoList[0].collectCount);
 	}
 
 	[Fact]
