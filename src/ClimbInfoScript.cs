@@ -1,5 +1,4 @@
 using System;
-using System.Globalization;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -58,7 +57,7 @@ public class ClimbInfoScript : PopPanel
             return;
         }
 
-        DateTime start = DateTime.ParseExact(DBHandler.instance.getClimbCurTimeStr(), "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
+        DateTime start = DateTime.Parse(DBHandler.instance.getClimbCurTimeStr());
         int stage = Math.Min(3, (DateTime.Now - start).Days + 1);
 
         Transform parent = transform.parent;
