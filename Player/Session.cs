@@ -81,34 +81,35 @@ public class Session
 	{
 		string[] words = line.Trim().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
 		if (words.Length == 0) return "";
+		// Only the command's own words give the usage line; the game's exceptions show as themselves.
+		string W(int i) => i < words.Length ? words[i] : throw new PlayerException("usage: " + line);
+		float N(int i) => float.TryParse(W(i), NumberStyles.Float, CultureInfo.InvariantCulture, out float v) ? v : throw new PlayerException("usage: " + line);
 		try
 		{
 			switch (words[0])
 			{
-				case "call": Call(words[1], words.Length > 2 ? string.Join(" ", words.Skip(2)) : null); break;
+				case "call": Call(W(1), words.Length > 2 ? string.Join(" ", words.Skip(2)) : null); break;
 				case "click": Click(string.Join(" ", words.Skip(1))); break;
 				case "drag":
-					Engine.SetMouse(true, new Vector3(F(words[1]), F(words[2]), 0)); Engine.Step(FrameTime);
-					Engine.SetMouse(true, new Vector3(F(words[3]), F(words[4]), 0)); Engine.Step(FrameTime);
-					Engine.SetMouse(false, new Vector3(F(words[3]), F(words[4]), 0)); break;
+					Engine.SetMouse(true, new Vector3(N(1), N(2), 0)); Engine.Step(FrameTime);
+					Engine.SetMouse(true, new Vector3(N(3), N(4), 0)); Engine.Step(FrameTime);
+					Engine.SetMouse(false, new Vector3(N(3), N(4), 0)); break;
 				case "tap":
-					Engine.SetMouse(true, new Vector3(F(words[1]), F(words[2]), 0)); Engine.Step(FrameTime);
-					Engine.SetMouse(false, new Vector3(F(words[1]), F(words[2]), 0)); break;
-				case "key": Engine.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), words[1])); break;
-				case "wait": Engine.Run(F(words[1]), FrameTime); break;
+					Engine.SetMouse(true, new Vector3(N(1), N(2), 0)); Engine.Step(FrameTime);
+					Engine.SetMouse(false, new Vector3(N(1), N(2), 0)); break;
+				case "key": Engine.PressKey(Enum.TryParse(W(1), out KeyCode key) ? key : throw new PlayerException("usage: " + line)); break;
+				case "wait": Engine.Run(N(1), FrameTime); break;
 				case "board": return Board();
 				default: return "unknown command: " + words[0] + "\n";
 			}
 			Engine.Run(AfterCommand, FrameTime);
 		}
-		catch (Exception e) when (e is PlayerException || e is IndexOutOfRangeException || e is FormatException)
+		catch (PlayerException e)
 		{
-			return (e is PlayerException ? e.Message : "usage: " + line) + "\n";
+			return e.Message + "\n";
 		}
 		return Changes();
 	}
-
-	static float F(string s) { return float.Parse(s, CultureInfo.InvariantCulture); }
 
 	/// <summary>The current board's elements by row, top row first, each row with the world y of its cells and the
 	/// columns with their world x; "." is an empty cell.</summary>

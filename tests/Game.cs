@@ -16,7 +16,11 @@ static class Game
 		string dir = Path.Combine(Path.GetTempPath(), "match3-tests-" + Environment.ProcessId);
 		Directory.CreateDirectory(dir);
 		string prefs = Path.Combine(dir, "prefs.json");
-		if (!keepPrefs) File.Delete(prefs);
+		if (!keepPrefs)
+		{
+			File.Delete(prefs);
+			File.Delete(Path.Combine(dir, "fbsession.txt"));
+		}
 		Environment.SetEnvironmentVariable("PLAYERPREFS_FILE", prefs);
 		string graphFile = Path.Combine(dir, "graph.json");
 		File.WriteAllText(graphFile, graph ?? "{}");

@@ -73,4 +73,19 @@ public class LoginTests
 		Assert.Empty(SynDataHandler.instance.friendScores);
 		Assert.Null(FaceBookHandler.instance.mUser.MUserID);
 	}
+
+	[Fact]
+	public void FacebookSessionIsKeptAcrossStartsUntilLogout()
+	{
+		var s = Game.Start(Game.Friends);
+		s.Execute("call OnFbBtnClicked");
+
+		Game.Start(Game.Friends, keepPrefs: true);
+		Assert.True(FaceBookHandler.instance.IsLogin());
+		Assert.False(Game.Find("Canvas/fbLoginBtnGameObject").activeSelf);
+
+		FaceBookHandler.instance.LogoutFaceBook();
+		Game.Start(Game.Friends, keepPrefs: true);
+		Assert.True(Game.Find("Canvas/fbLoginBtnGameObject").activeSelf);
+	}
 }

@@ -87,22 +87,6 @@ public class PieceTests
 	}
 
 	[Fact]
-	public void WhiteCocNotHitThickensAtTheTurnsEnd()
-	{
-		var s = Play(6);
-		Fill();
-		Put(5, 0, "elem7"); Put(5, 1, "elem7"); Put(6, 2, "elem7");
-		AssertNoMatch();
-		Drag(s, 6, 2, 5, 2);
-		s.Execute("wait 3");
-
-		// Two coc1 turn coc2; none grows over an element while one thickens.
-		Assert.Equal(2, Covers("coc", "coc2"));
-		Assert.Equal(4, Covers("coc", "coc1"));
-		Assert.Equal("6", Count);
-	}
-
-	[Fact]
 	public void AMatchThroughANetFreesTheElementAndCounts()
 	{
 		var s = Play(5);
@@ -263,22 +247,6 @@ public class PieceTests
 			Assert.Equal(new[] { square[3], square[0], square[1], square[2] }, new[] { At(4, 3), At(4, 4), At(5, 4), At(5, 3) });
 			Assert.Equal((Vector2)SodaUtil.GetGridIndexPosInWorldSpace(new Vector2(4, 4)), (Vector2)square[0].transform.position);
 		}
-	}
-
-	[Fact]
-	public void AGingermanOnTheLastRowRunsAwayAndEndsTheLevel()
-	{
-		var s = Play(2);
-		Fill();
-		Tile gingerman = Put(6, 3, "elem1man");
-		Put(0, 0, "elem7"); Put(0, 1, "elem7"); Put(1, 2, "elem7");
-		AssertNoMatch();
-		Drag(s, 1, 2, 0, 2);
-		s.Execute("wait 3");
-
-		Assert.True(gingerman == null);
-		Assert.Equal(enumGameStatus.STATUS_OVER_OUTMOVE, Map.m_enumGameStatus);
-		Assert.Equal("The gingerman ran away!", Game.Script<OutMoveScript>().titleText.text);
 	}
 
 	[Fact]

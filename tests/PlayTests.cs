@@ -225,6 +225,7 @@ public class PlayTests
 		Assert.True(gingerman == null);
 		Assert.Equal(enumGameStatus.STATUS_OVER_OUTMOVE, Map.m_enumGameStatus);
 		Assert.Equal(22, Moves);
+		Assert.Equal("The gingerman ran away!", Game.Script<OutMoveScript>().titleText.text);
 	}
 
 	[Fact]

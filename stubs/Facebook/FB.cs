@@ -8,6 +8,8 @@
 //   "requests": [ {"id": "r1", "to": "1000", "from": {"id": "2001", "name": "Ann"}, "message": "Give you one heart", "data": "{\"sendheart\": 1}"} ] }
 // "cancelLogin": true makes every login a cancel. "scores" (per-level best scores, index = level-1) is read only by
 // ScoreServer. Callbacks run at the start of a later frame of the engine stand-in, as the SDK answers later.
+// The SDK keeps its session across starts: who logged in is kept in fbsession.txt beside the saved data
+// (PLAYERPREFS_FILE) until LogOut, and FB.Init starts logged in as them.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -37,7 +39,7 @@ namespace Facebook.Unity {
 		static readonly JsonSerializerOptions Options = new JsonSerializerOptions { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
 	}
 
-	public enum HttpMethod { GET, POST, DELETE }
+	public enum HttpMethod { GET, DELETE }
 
 	public class AccessToken {
 		public static AccessToken CurrentAccessToken { get; internal set; }
@@ -117,8 +119,14 @@ namespace Facebook.Unity {
 		public static bool IsInitialized { get; internal set; }
 		public static bool IsLoggedIn { get; internal set; }
 
+		static string SessionFile => Path.Combine(Path.GetDirectoryName(UnityEngine.PlayerPrefs.FilePath), "fbsession.txt");
+
 		public static void Init(InitDelegate onInitComplete = null, HideUnityDelegate onHideUnity = null, string authResponse = null) {
 			Graph.Load();
+			if (File.Exists(SessionFile)) {
+				IsLoggedIn = true;
+				AccessToken.CurrentAccessToken = new AccessToken(File.ReadAllText(SessionFile));
+			}
 			IsInitialized = true;
 			onInitComplete?.Invoke();
 		}
@@ -141,12 +149,14 @@ namespace Facebook.Unity {
 			}
 			IsLoggedIn = true;
 			AccessToken.CurrentAccessToken = new AccessToken(Graph.Me.Id);
+			File.WriteAllText(SessionFile, Graph.Me.Id);
 			Reply(callback, Result.Ok(new Dictionary<string, object> { ["user_id"] = Graph.Me.Id }));
 		}
 
 		public static void LogOut() {
 			IsLoggedIn = false;
 			AccessToken.CurrentAccessToken = null;
+			File.Delete(SessionFile);
 		}
 
 		public static void API(string query, HttpMethod method, FacebookDelegate<IGraphResult> callback = null, IDictionary<string, string> formData = null) {
@@ -191,11 +201,12 @@ namespace Facebook.Unity {
 		}
 	}
 
-	/// <summary>Puts FB back to its state at process start, so a process can boot the game twice.</summary>
+	/// <summary>Puts FB back to its state at process start (the kept session stays), so a process can boot the game twice.</summary>
 	public static class FacebookStandIn {
 		public static void Reset() {
 			FB.IsInitialized = false;
-			FB.LogOut();
+			FB.IsLoggedIn = false;
+			AccessToken.CurrentAccessToken = null;
 			Graph.Drop();
 		}
 	}

@@ -16,7 +16,6 @@ namespace Facebook.MiniJSON {
 			}
 		}
 
-		public static string Serialize(object obj) => JsonSerializer.Serialize(obj);
 
 		static object Convert(JsonElement e) {
 			switch (e.ValueKind) {

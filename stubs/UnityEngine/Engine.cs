@@ -132,7 +132,6 @@ namespace UnityStandIn
 			foreach (var b in AllBehaviours()) SendMessage(b, "OnLevelWasLoaded", index);
 		}
 
-		public static int SceneIndex(string name) { return s_SceneOrder.IndexOf(name); }
 
 		/// <summary>A root object of the scene being built, as a scene file holds it: a placeholder for its content.</summary>
 		public static GameObject CreateSceneRoot(string name) { return new GameObject(name, true, false, null); }
@@ -416,7 +415,6 @@ namespace UnityStandIn
 			return r.handle;
 		}
 
-		internal static void StopCoroutines(MonoBehaviour owner) { s_Routines.RemoveAll(r => r.owner == owner); }
 
 		static void Advance(Routine r)
 		{

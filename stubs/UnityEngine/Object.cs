@@ -88,7 +88,6 @@ namespace UnityEngine
 			if (activeInHierarchy) Engine.AwakeTree(this);
 		}
 
-		public bool CompareTag(string tag) { return m_Tag == tag; }
 
 		public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
 		public Component AddComponent(Type componentType)
@@ -169,7 +168,6 @@ namespace UnityEngine
 		internal bool m_Awoken, m_Started;
 
 		public Coroutine StartCoroutine(IEnumerator routine) { return Engine.StartCoroutine(this, routine); }
-		public void StopAllCoroutines() { Engine.StopCoroutines(this); }
 	}
 
 	public sealed class Coroutine : YieldInstruction

@@ -51,9 +51,7 @@ namespace UnityEngine
 
 	public class ParticleSystem : Component
 	{
-		public bool isPlaying { get; private set; }
-		public void Play() { isPlaying = true; }
-		public void Stop() { isPlaying = false; }
+		public void Play() { }
 	}
 
 	public struct AnimatorStateInfo
@@ -87,11 +85,7 @@ namespace UnityEngine
 		public AudioClip clip { get; set; }
 		public bool mute { get; set; }
 		public bool loop { get; set; }
-		public bool isPlaying { get; private set; }
-		/// <summary>What was heard, newest last: the clips played while not muted.</summary>
-		public readonly List<string> played = new List<string>();
-		public void Play() { isPlaying = true; if (!mute && clip != null) played.Add(clip.name); }
-		public void Stop() { isPlaying = false; }
-		public void PlayOneShot(AudioClip c) { if (!mute && c != null) played.Add(c.name); }
+		public void Play() { }
+		public void PlayOneShot(AudioClip c) { }
 	}
 }

@@ -24,7 +24,6 @@ namespace UnityEngine
 	{
 		public static TextWriter writer = Console.Error;
 		public static void Log(object message) { writer.WriteLine(message); }
-		public static void LogWarning(object message) { writer.WriteLine("Warning: " + message); }
 		public static void LogError(object message) { writer.WriteLine("Error: " + message); }
 	}
 
@@ -91,7 +90,6 @@ namespace UnityEngine
 	{
 		public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
 		public static void LoadLevel(string name) { Engine.LoadLevel(name); }
-		public static string loadedLevelName { get { return Engine.ActiveScene; } }
 		public static void OpenURL(string url) { Engine.OpenedURLs.Add(url); }
 		public static void Quit() { Engine.QuitRequested = true; }
 	}
@@ -124,12 +122,11 @@ namespace UnityEngine
 		class Store
 		{
 			public Dictionary<string, int> ints { get; set; } = new Dictionary<string, int>();
-			public Dictionary<string, float> floats { get; set; } = new Dictionary<string, float>();
 			public Dictionary<string, string> strings { get; set; } = new Dictionary<string, string>();
 		}
 		static Store s_Store;
 
-		static string FilePath
+		internal static string FilePath
 		{
 			get { return Environment.GetEnvironmentVariable("PLAYERPREFS_FILE") ?? Path.Combine(Directory.GetCurrentDirectory(), "playerprefs.json"); }
 		}
@@ -148,12 +145,9 @@ namespace UnityEngine
 		public static void Save() { File.WriteAllText(FilePath, JsonSerializer.Serialize(Data)); }
 
 		public static int GetInt(string key, int defaultValue = 0) { return Data.ints.TryGetValue(key, out int v) ? v : defaultValue; }
-		public static float GetFloat(string key, float defaultValue = 0) { return Data.floats.TryGetValue(key, out float v) ? v : defaultValue; }
 		public static string GetString(string key, string defaultValue = "") { return Data.strings.TryGetValue(key, out string v) ? v : defaultValue; }
 		public static void SetInt(string key, int value) { Data.ints[key] = value; Save(); }
-		public static void SetFloat(string key, float value) { Data.floats[key] = value; Save(); }
 		public static void SetString(string key, string value) { Data.strings[key] = value; Save(); }
-		public static bool HasKey(string key) { return Data.ints.ContainsKey(key) || Data.floats.ContainsKey(key) || Data.strings.ContainsKey(key); }
 		public static void DeleteAll() { s_Store = new Store(); Save(); }
 	}
 

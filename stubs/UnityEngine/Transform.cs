@@ -51,7 +51,6 @@ namespace UnityEngine
 		public Vector3 localPosition { get { return m_LocalPosition; } set { m_LocalPosition = value; } }
 		public Vector3 localScale { get { return m_LocalScale; } set { m_LocalScale = value; } }
 		public Quaternion rotation { get { return m_LocalRotation; } set { m_LocalRotation = value; } }
-		public Quaternion localRotation { get { return m_LocalRotation; } set { m_LocalRotation = value; } }
 
 		public Vector3 position
 		{
@@ -102,13 +101,6 @@ namespace UnityEngine
 			if (m_Parent == null) return;
 			m_Parent.m_Children.Remove(this);
 			m_Parent.m_Children.Add(this);
-		}
-
-		public void SetAsFirstSibling()
-		{
-			if (m_Parent == null) return;
-			m_Parent.m_Children.Remove(this);
-			m_Parent.m_Children.Insert(0, this);
 		}
 
 		public IEnumerator GetEnumerator() { return new List<Transform>(m_Children).GetEnumerator(); }
