@@ -70,6 +70,7 @@ public class TileMap : MonoBehaviour {
 	private bool	m_bTouchMoved	= false;	// the press has left its cell: a swap was tried
 
 	private const float	STABLE_TIME	= 0.5f;		// seconds the board is still before its turn ends
+	private const float	OPERATE_GUIDE_TIME	= 10f;	// seconds without a move before the operate guide shows
 
 	// the tag ending of a special of a colour ("elem3_4H")
 	private static readonly Dictionary<enumPROPTYPE, string>	PROP_TAG_SUFFIXES	= new Dictionary<enumPROPTYPE, string>() {
@@ -652,7 +653,21 @@ public class TileMap : MonoBehaviour {
 		SodaUtil.randomElemNormalIdleAni( "elem" );
 		SodaUtil.gingerManRandomBlink();
 		showGuide2Step();
+		showOperateGuide();
 		updateInput();
+	}
+
+	// On a level with no walk-through, a player who has not moved for a while is shown how, once a level.
+	private void showOperateGuide()
+	{
+		LevelDataMapUtil levelMap	= LevelDataMapUtil.instance;
+		if( m_fStableTime < OPERATE_GUIDE_TIME || levelMap.m_nOperateGuidNum > 0
+			|| Util.isNeedGuideInfo( RamData.level ) || Util.getGuide2Count( RamData.level ) > 0 )
+		{
+			return;
+		}
+		levelMap.m_nOperateGuidNum++;
+		GuidInfoPanelScript.CreateAndShow( levelMap.m_GameSceneUI.transform, true );
 	}
 
 	// A level's guide steps show one after the other, each once the board is still after the last one closed;

@@ -37,6 +37,21 @@ public class GuideTests
 		Assert.DoesNotContain(effect.transform.Cast<Transform>(), t => t.name.StartsWith("Guide_elem2bottle_crush"));
 	}
 
+	[Fact]
+	public void OperateGuideShowsOnceWhenThePlayerWaitsOnALevelWithNoWalkThrough()
+	{
+		var s = Levels.Play(8);
+		s.Execute("wait 10");
+		Assert.True(Map.m_bGuidTime);
+		Assert.Equal("Tap on 2 or more matched gummies to smash them!", Game.Text("GuidInfoPanel(Clone)/m_strGuidInfoText"));
+		Assert.Equal("Continue", Game.Text("GuidInfoPanel(Clone)/m_strGuidButtonText"));
+
+		s.Execute("call GuidInfoPanelScript.OnStartClicked");
+		Assert.False(Map.m_bGuidTime);
+		s.Execute("wait 15");
+		Assert.Null(Game.Find("GuidInfoPanel(Clone)"));
+	}
+
 	static TileMap Map { get { return LevelDataMapUtil.instance.m_curTileMap; } }
 
 	/// <summary>Makes a move the board allows, as the player would.</summary>
