@@ -79,8 +79,8 @@ public class TileMap : MonoBehaviour {
 		{ enumPROPTYPE.PropType_T, "_T" },
 	};
 
-	// the covers over (or under) an element, that removeNonBaseElemTile takes off
-	private static readonly string[]	COVER_LAYERS	= { "net", "netTerrain", "trans", "cookie", "coc", "ice", "bubble" };
+	// the covers over (or under) an element, and the element bears, that removeNonBaseElemTile takes off
+	private static readonly string[]	COVER_LAYERS	= { "net", "netTerrain", "trans", "cookie", "coc", "ice", "bubble", "elemBear" };
 
 	private const float	BIG_SCALE	= 1.08f;
 
@@ -794,6 +794,7 @@ public class TileMap : MonoBehaviour {
 		collectTarget( tile.m_strTag );
 		if( tile.isBottleElem() )
 		{
+			tile.m_bRiseWaterFlag	= true;
 			SodaUtil.useSodaBottle( tile );
 		}
 		if( tile.m_enumRewardPropType != enumPROPTYPE.PropType_NULL )
@@ -820,9 +821,9 @@ public class TileMap : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// A cover goes: net, net terrain, trans, cookie, coc, ice or bubble; a cover of the second level
-	/// (cookie2, coc2, ice2) turns into the first instead. A cover that goes scores and counts for its
-	/// goal. A coc or net terrain hit does not grow this turn.
+	/// A cover goes: net, net terrain, trans, cookie, coc, ice or bubble, or an element bear; a cover of the
+	/// second level (cookie2, coc2, ice2) turns into the first instead. A cover that goes scores and counts
+	/// for its goal. A coc or net terrain hit does not grow this turn.
 	/// </summary>
 	public void removeNonBaseElemTile( ref Tile tile )
 	{

@@ -71,12 +71,14 @@ public class PieceTests
 	}
 
 	[Fact]
-	public void ABottleABlastHitsCountsAndRaisesTheSoda()
+	public void ABottleABlastHitsCountsAndRaisesTheSodaAndItsWater()
 	{
 		var s = Play(4);
 		Fill();
 		Put(6, 1, "elem1_bottle");
 		int line = SodaUtil.getSodaLine();
+		Water2DScript water = LevelDataMapUtil.instance.m_goSoda1.GetComponent<Water2DScript>();
+		float top = water.m_fWaterTop;
 		Put(6, 4, "elem2_4H");
 		s.Execute("wait 1");
 		Tap(s, 6, 4);
@@ -84,6 +86,7 @@ public class PieceTests
 
 		Assert.Equal("3", Count);
 		Assert.Equal(line + 1, SodaUtil.getSodaLine());
+		Assert.Equal(top + 1, water.m_fWaterTop);
 	}
 
 	[Fact]
@@ -323,19 +326,19 @@ public class PieceTests
 	}
 
 	[Fact]
-	public void AnElementBearHoldsItsCellAndTheCellBelowFillsFromTheSide()
+	public void AMatchNextToAnElementBearFreesItAndItsCellFills()
 	{
 		var s = Play(10);
 		Fill();
-		Tile bear = Cover("elemBear", 4, 1);
+		Assert.NotNull(Cover("elemBear", 4, 1));
+		Assert.Null(At(4, 1));
 		Put(3, 0, "elem7"); Put(3, 2, "elem7"); Put(2, 1, "elem7");
 		AssertNoMatch();
 		Drag(s, 2, 1, 3, 1);
 		s.Execute("wait 3");
 
-		Assert.Same(bear, Cover("elemBear", 4, 1));
-		Assert.Null(At(4, 1));
-		Assert.NotNull(At(3, 1));
-		Assert.Equal("3", Count);
+		Assert.Null(Cover("elemBear", 4, 1));
+		Assert.NotNull(At(4, 1));
+		Assert.Equal("2", Count);
 	}
 }

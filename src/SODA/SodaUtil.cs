@@ -1751,6 +1751,7 @@ namespace SODA
 
             //-- Mark the adjacent cookie tiles as removable
 			TileLayer layerCookie = getLayerByName("cookie");
+			TileLayer layerElemBear = getLayerByName("elemBear");
 			if(layerCookie != null && bTop)
             {
                 for (int iii = 0; iii < 4; iii++)
@@ -1760,6 +1761,10 @@ namespace SODA
                         continue;
                     }
                     var gideElem = layerCookie.Tiles[dirKey[iii]];
+					if (gideElem == null)
+					{
+						gideElem = layerElemBear.Tiles[dirKey[iii]];
+					}
 					if (gideElem != null)
 					{
 						bool bHasNetGrid = handleNetTile(dirKey[iii]);
