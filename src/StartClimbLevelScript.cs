@@ -162,6 +162,7 @@ public class StartClimbLevelScript : PopPanel
 
     public void OnCloseClicked()
     {
+        RamData.m_bClimbFlag = false;
         HideAndDestroy();
         AudioManager.instance.PlayButtonSound();
     }

@@ -965,6 +965,11 @@ public class TileMap : MonoBehaviour {
 		for( int ii=m_listActiveProp5s.Count-1; ii>=0; ii-- )
 		{
 			Tile prop5	= m_listActiveProp5s[ii];
+			if( prop5 != null && prop5.m_enumPropType != enumPROPTYPE.PropType_5 )
+			{
+				m_listActiveProp5s.RemoveAt( ii );
+				continue;
+			}
 			if( prop5 != null && ( !prop5.m_bStableFlag || prop5.m_dropPath.Count > 0 ) )
 			{
 				continue;

@@ -43,6 +43,19 @@ public class ClimbTests
 	}
 
 	[Fact]
+	public void ClosingTheClimbPanelLeavesOrdinaryLevelsOrdinary()
+	{
+		var s = Game.Map(() => { PlayerPrefs.SetString("climbStartTime", DaysAgo(1.5)); DBHandler.instance.dailyReward = true; DBHandler.instance.SetMaxPassedLevel(1); });
+		s.Execute("call OnClimbClicked");
+		s.Execute("call ClimbInfoScript.OnStartClicked");
+		s.Execute("call StartClimbLevelScript.OnCloseClicked");
+		s.Execute("click Child1(Clone)");
+		Assert.Contains("scene GameScene", s.Execute("call OnStartClicked") + s.Execute("wait 6"));
+		Assert.Equal(2, LevelDataMapUtil.instance.m_nLevelID);
+		Assert.Equal(enumGameStatus.STATUS_RUNNING, LevelDataMapUtil.instance.m_curTileMap.m_enumGameStatus);
+	}
+
+	[Fact]
 	public void ClimbEndsAfterItsLastLevel()
 	{
 		var s = Game.Map(() => DBHandler.instance.nClimbLevelLeft = 0);

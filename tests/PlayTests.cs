@@ -247,6 +247,23 @@ public class PlayTests
 	}
 
 	[Fact]
+	public void AColourBombQueuedByABlastAndFiredMeanwhileFiresOnce()
+	{
+		var s = Play(2);
+		Fill();
+		Tile bomb = Put(3, 3, "elem_5");
+		s.Execute("wait 1");
+		// A blast queues it, and the bonus fires it before the queue does.
+		SodaUtil.useRemovePropInKey(3 * Width + 3);
+		SodaUtil.useAutoProp();
+		s.Execute("wait 4");
+
+		Assert.True(bomb == null);
+		Assert.Empty(Map.m_listActiveProp5s);
+		Assert.True(Full());
+	}
+
+	[Fact]
 	public void ABoosterChosenIsUsedOnTheTileTappedForNoMove()
 	{
 		var s = Play(6, () => PlayerPrefs.SetInt("item_booster1", 2));
