@@ -68,7 +68,7 @@ public class GameSceneTests
 	[Fact]
 	public void BigBoardPansToItsFirstSubBoard()
 	{
-		Levels.Play(15, 2);
+		Levels.Play(13, 2);
 		Assert.True(Level.m_bBigBoardFlag);
 		Assert.True(Level.m_curTileMap.m_bBigBoardMovingFlag);
 		Vector3 start = Level.m_curTileMap.transform.position;

@@ -191,7 +191,7 @@ public class PieceTests
 	[Fact]
 	public void BubblesABlastCrossesBurst()
 	{
-		var s = Play(13);
+		var s = Play(15);
 		Fill();
 		Put(4, 0, "elem2_4H");
 		s.Execute("wait 1");
@@ -319,6 +319,36 @@ public class PieceTests
 			Assert.Equal(above, new[] { At(0, 5), At(1, 5), At(2, 5) });
 			Assert.Same(stays, At(3, 5));
 			Assert.True(Full());
+		}
+	}
+
+	[Fact]
+	public void NewPiecesComeInThroughAPortalExitAndTurnDownItsFlow()
+	{
+		// Column 5 is fed from the top right cell, a portal exit, whose flow turns left into it; column 6 starts a row lower.
+		string[] dir = Enumerable.Range(0, 7).Select(row => string.Join(" ", Enumerable.Range(0, 7).Select(col =>
+			row == 6 && col == 6 ? "dir6" : col == 5 ? "dir6@" + (7 - row) : col == 6 ? "dir7@" + (5 - row) : "dir" + (col + 1) + "@" + (6 - row)))).ToArray();
+		using (Levels.Write(2, ("elem", Elems(7, 7)), ("ice", Layer(7, 7, "ice1", (6, 0))), ("dir", dir), ("portal", Layer(7, 7, "portalOut", (6, 6)))))
+		{
+			var s = Play(2);
+			Fill();
+			Put(0, 5, "elem7"); Put(1, 5, "elem7"); Put(2, 4, "elem7");
+			AssertNoMatch();
+			var old = Map.m_dictTileLayers["elem"].Tiles.Where(t => t != null).ToList();
+			Drag(s, 2, 4, 2, 5);
+			Vector2 exit = SodaUtil.GetGridIndexPosInWorldSpace(new Vector2(6, 6));
+			var seen = new System.Collections.Generic.List<Vector2>();
+			for (int i = 0; i < 90; i++)
+			{
+				Engine.Step(Session.FrameTime);
+				seen.AddRange(Map.m_dictTileLayers["elem"].Tiles.Where(t => t != null && !old.Contains(t)).Select(t => (Vector2)t.transform.position));
+			}
+
+			// They enter from above the exit, not from beside it along the flow, and go on left and down column 5.
+			Assert.Contains(seen, p => p.x == exit.x && p.y > exit.y);
+			Assert.DoesNotContain(seen, p => p.x > exit.x);
+			Assert.DoesNotContain(At(5, 5), old);
+			Assert.DoesNotContain(At(6, 5), old);
 		}
 	}
 

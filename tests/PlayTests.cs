@@ -459,7 +459,7 @@ public class PlayTests
 	[Fact]
 	public void AFinishedSubBoardPansToTheNext()
 	{
-		var s = Play(15);
+		var s = Play(13);
 		Assert.Equal(0, Map.m_nCurSubBoardIndex);
 		Fill();
 		Put(1, 4, "elem2_4H");
