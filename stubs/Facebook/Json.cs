@@ -16,7 +16,6 @@ namespace Facebook.MiniJSON {
 			}
 		}
 
-
 		static object Convert(JsonElement e) {
 			switch (e.ValueKind) {
 				case JsonValueKind.Object:

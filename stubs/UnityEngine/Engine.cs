@@ -132,7 +132,6 @@ namespace UnityStandIn
 			foreach (var b in AllBehaviours()) SendMessage(b, "OnLevelWasLoaded", index);
 		}
 
-
 		/// <summary>A root object of the scene being built, as a scene file holds it: a placeholder for its content.</summary>
 		public static GameObject CreateSceneRoot(string name) { return new GameObject(name, true, false, null); }
 
@@ -414,7 +413,6 @@ namespace UnityStandIn
 			if (!r.handle.m_Done) s_Routines.Add(r);
 			return r.handle;
 		}
-
 
 		static void Advance(Routine r)
 		{

@@ -88,7 +88,6 @@ namespace UnityEngine
 			if (activeInHierarchy) Engine.AwakeTree(this);
 		}
 
-
 		public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
 		public Component AddComponent(Type componentType)
 		{
