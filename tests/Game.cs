@@ -91,6 +91,8 @@ static class Levels
 		RamData.level = level;
 		RamData.m_bClimbFlag = level > 900;
 		PopPanel.popPanels.Clear();
+		// The same board each run, as Play in PlayTests has: a lucky cascade can't end a level a test plays on.
+		UnityEngine.Random.seed = 1;
 		Application.LoadLevel("GameScene");
 		s.Execute("wait " + wait);
 		return s;
