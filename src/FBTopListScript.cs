@@ -10,6 +10,7 @@ public class FBTopListScript : MonoBehaviour
 
 	private GameObject mNotLoginPart;
 	private GameObject mHasLoginPart;
+	private GameObject mInviteLong;
 
 	List<RankInfo> mRankInfoList = new List<RankInfo>();
 	int mLevelNum;
@@ -20,6 +21,7 @@ public class FBTopListScript : MonoBehaviour
 		mHasLoginPart = transform.Find("HasLogin").gameObject;
 
 		Button closeButton = mNotLoginPart.transform.Find("FBLoginButton").GetComponent<Button>();
+		closeButton.onClick.RemoveAllListeners();
 		closeButton.onClick.AddListener( () => {OnFBClicked();} );
 
 		// Observers are removed in Hide and in OnDestroy; calling Show again adds them again.
@@ -46,11 +48,15 @@ public class FBTopListScript : MonoBehaviour
 
 		mRankInfoList.Clear();
 
-		// Clears the items from any earlier call, since this runs again on each score sync
-		// notification.
+		// Clears the items and the long invite button from any earlier call, since this runs again
+		// on each score sync notification.
 		foreach (Transform child in scrollContent)
 		{
 			GameObject.Destroy(child.gameObject);
+		}
+		if (mInviteLong != null)
+		{
+			GameObject.Destroy(mInviteLong);
 		}
 
 		foreach (KeyValuePair<string, List<int>> item in SynDataHandler.instance.friendScores)
@@ -93,6 +99,7 @@ public class FBTopListScript : MonoBehaviour
 			Button closeButton2 = inviteInfoPrefab.GetComponent<Button>();
 			closeButton2.onClick.AddListener( () => {OnInviteClicked();} );
 			inviteInfoPrefab.transform.SetParent(mHasLoginPart.transform, false);
+			mInviteLong = inviteInfoPrefab;
 			return;
 		}
 

@@ -31,11 +31,12 @@ public class SDKMgr
     #region Android Method
 
     /// <summary>
-    /// This looks up the current activity on each call and works only on Android.
+    /// This looks up the current activity on each call and works only on Android; the caller
+    /// disposes it.
     /// </summary>
     private AndroidJavaObject GetJaveObj()
     {
-        AndroidJavaClass jc = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
+        using AndroidJavaClass jc = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
         AndroidJavaObject jo = jc.GetStatic<AndroidJavaObject>("currentActivity");
 
         return jo;
@@ -47,7 +48,7 @@ public class SDKMgr
         // Off Android this call does nothing.
         if (Application.platform == RuntimePlatform.Android)
         {
-            AndroidJavaObject jo = GetJaveObj();
+            using AndroidJavaObject jo = GetJaveObj();
             // The level number goes over as a string while the state stays an int, so the native
             // SetLevState must take (int, String) or the call fails.
             jo.Call("SetLevState",_lev_state, _lev_num.ToString());
@@ -59,7 +60,7 @@ public class SDKMgr
     {
         if (Application.platform == RuntimePlatform.Android)
         {
-            AndroidJavaObject jo = GetJaveObj();
+            using AndroidJavaObject jo = GetJaveObj();
             jo.Call("PlayerLogin", _player_id);
         }
     }
@@ -69,7 +70,7 @@ public class SDKMgr
     {
         if (Application.platform == RuntimePlatform.Android)
         {
-            AndroidJavaObject jo = GetJaveObj();
+            using AndroidJavaObject jo = GetJaveObj();
             // The native method is named PlayerLogOut, with a capital O.
             jo.Call("PlayerLogOut");
         }
@@ -80,7 +81,7 @@ public class SDKMgr
     {
         if(Application.platform == RuntimePlatform.Android)
         {
-            AndroidJavaObject jo = GetJaveObj();
+            using AndroidJavaObject jo = GetJaveObj();
             // The name, count and price are sent as string, int and double, so the native UserItem
             // must match those types. A null item data throws here.
             jo.Call("UserItem", _item_data.itemName, _item_data.itemNum, _item_data.itemPrice);
@@ -92,7 +93,7 @@ public class SDKMgr
     {
         if (Application.platform == RuntimePlatform.Android)
         {
-            AndroidJavaObject jo = GetJaveObj();
+            using AndroidJavaObject jo = GetJaveObj();
             jo.Call("BuyItem", _item_data.itemName, _item_data.itemNum, _item_data.itemPrice);
         }
     }
@@ -102,7 +103,7 @@ public class SDKMgr
     {
         if (Application.platform == RuntimePlatform.Android)
         {
-            AndroidJavaObject jo = GetJaveObj();
+            using AndroidJavaObject jo = GetJaveObj();
             jo.Call("AwardItemBonus", _award_item_num);
         }
     }

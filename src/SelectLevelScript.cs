@@ -125,6 +125,11 @@ public class SelectLevelScript : MonoBehaviour
 
 				int myscore = DBHandler.instance.GetScore(i + 1);
 				int passstar = LevelDropParamLoader.getInstance().getStarByScore(i + 1, myscore);
+				// The level just played shows only its earlier best; its new stars pop in later.
+				if (i + 1 == RamData.level && (RamData.enterSelectLevel == EnterSelectLevel.PassNewLevel || RamData.enterSelectLevel == EnterSelectLevel.MoreStars))
+				{
+					passstar = RamData.lastBestStarCount;
+				}
 				for (int l = 0; l < 3; ++l)
 				{
 					star.transform.GetChild(l).gameObject.SetActive(passstar > l ? true : false);
@@ -154,7 +159,7 @@ public class SelectLevelScript : MonoBehaviour
 		else if (RamData.enterSelectLevel == EnterSelectLevel.Retry)
 		{
 			int life = DBHandler.instance.GetLifeInfo().lifeCount;
-            if (life <= 0)
+            if (life <= 0 && !DBHandler.instance.CheckUnlimitedLife())
             {
                 RefillHeartScript.CreateAndShow(transform);
             }

@@ -116,13 +116,23 @@ public class MapTests
 	[Fact]
 	public void StartPanelRanksFriendsWhenLoggedIn()
 	{
-		var s = Game.Map(() => { DBHandler.instance.dailyReward = true; DBHandler.instance.SetMaxPassedLevel(1); DBHandler.instance.SetScore(1, 3500); }, Game.Friends);
+		var s = Game.Map(() => { DBHandler.instance.dailyReward = true; DBHandler.instance.SetMaxPassedLevel(2); DBHandler.instance.SetScore(1, 3500); }, Game.Friends);
 		s.Execute("click Child0(Clone)");
 		Assert.True(Game.Find("StartPanel(Clone)/HasLogin").activeSelf);
 		Assert.False(Game.Find("StartPanel(Clone)/NotLogin").activeSelf);
 		var names = Game.Find("StartPanel(Clone)/scrollContent").transform.Cast<Transform>()
 			.Where(t => t.name.StartsWith("RankItemPrefab")).Select(t => t.Find("FBName").GetComponent<Text>().text).ToList();
 		Assert.Equal(new[] { "Me", "Ann", "Bob" }, names);
+
+		// Nobody has a score on level 3: one long invite, however often the scores sync, gone once a rank comes.
+		s.Execute("call OnCloseClicked");
+		s.Execute("click Child2(Clone)");
+		s.Execute("call FBTopListScript.OnSynScoreSuccessNotifictation");
+		s.Execute("call FBTopListScript.OnSynScoreSuccessNotifictation");
+		Assert.Single(Game.Find("StartPanel(Clone)/HasLogin").transform.Cast<Transform>(), t => t.name.StartsWith("RankInviteLong"));
+		SynDataHandler.instance.friendScores["2001"].Add(5000);
+		s.Execute("call FBTopListScript.OnSynScoreSuccessNotifictation");
+		Assert.DoesNotContain(Game.Find("StartPanel(Clone)/HasLogin").transform.Cast<Transform>(), t => t.name.StartsWith("RankInviteLong"));
 	}
 
 	[Fact]
@@ -139,15 +149,15 @@ public class MapTests
 	[Fact]
 	public void BackFromALevelPlaysItsOutcome()
 	{
-		// A new level passed: its stars show, the avatar walks on and the next level's start panel opens.
-		var s = Game.Map(() =>
-		{
-			DBHandler.instance.dailyReward = true;
-			DBHandler.instance.SetMaxPassedLevel(1);
-			DBHandler.instance.SetScore(1, 2500);
-			RamData.level = 1;
-			RamData.enterSelectLevel = EnterSelectLevel.PassNewLevel;
-		});
+		// A new level passed: its stars pop in one after the other, the avatar walks on and the next level's start panel opens.
+		var s = Game.Start();
+		DBHandler.instance.dailyReward = true;
+		DBHandler.instance.SetMaxPassedLevel(1);
+		DBHandler.instance.SetScore(1, 2500);
+		RamData.level = 1;
+		RamData.enterSelectLevel = EnterSelectLevel.PassNewLevel;
+		s.Execute("call OnGuestBtnClicked");
+		Assert.Contains("show Canvas/levelsContainer/Child0(Clone)/StarsContainer/Child1", s.Execute("wait 0.5"));
 		Assert.Equal(2, Stars(1));
 		Assert.Contains("Level 2", s.Execute("wait 2"));
 		Assert.True(LevelButton(2).enabled);

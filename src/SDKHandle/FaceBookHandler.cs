@@ -158,16 +158,19 @@ namespace SDKHandle{
 		}
 
         /// <summary>
-        /// Loads a 128x128 picture, caches it by id and posts OnAvatarNotifictation with the id in
-        /// a Hashtable.
+        /// Loads a 128x128 picture, caches it by id when it loaded and posts OnAvatarNotifictation
+        /// with the id in a Hashtable.
         /// </summary>
         IEnumerator LoadPictureEnumerator(string id){
 			string url =  string.Format("http://graph.facebook.com/{0}/picture?width=128&height=128", id);
-            WWW www = new WWW (url);
+            using WWW www = new WWW (url);
             yield return www;
             Hashtable data = new Hashtable ();
             data ["id"] = id;
-            mAvatars [id] = www.texture;
+            if (string.IsNullOrEmpty (www.error))
+            {
+                mAvatars [id] = www.texture;
+            }
 			NotificationCenter.defaultCenter.PostNotification (this, "OnAvatarNotifictation", data);
 		}
 

@@ -11,6 +11,7 @@ namespace UnityEngine.Events
 	{
 		readonly List<UnityAction> m_Calls = new List<UnityAction>();
 		public void AddListener(UnityAction call) { m_Calls.Add(call); }
+		public void RemoveAllListeners() { m_Calls.Clear(); }
 		public void Invoke() { foreach (var call in m_Calls.ToArray()) call(); }
 	}
 }

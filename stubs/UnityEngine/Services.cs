@@ -166,15 +166,18 @@ namespace UnityEngine
 		public Vector3 ScreenToWorldPoint(Vector3 position) { return position; }
 	}
 
-	public sealed class WWW
+	public sealed class WWW : IDisposable
 	{
 		readonly string m_Url;
 		public WWW(string url) { m_Url = url; }
 		public Texture2D texture { get { return new Texture2D { name = m_Url }; } }
+		public string error { get { return null; } }
+		public void Dispose() { }
 	}
 
-	public class AndroidJavaObject
+	public class AndroidJavaObject : IDisposable
 	{
+		public void Dispose() { }
 		public FieldType GetStatic<FieldType>(string fieldName) { return default(FieldType); }
 		public void Call(string methodName, params object[] args) { }
 	}
