@@ -187,7 +187,7 @@ public class LevelDataMapUtil : MonoBehaviour {
 			// The view is centred on the last sub-board so the preview can travel back to the
 			// first. Example: width 9, height 27, centre (4, 22) gives (4.5-4-0.5, 13.5-22-0.5) =
 			// (0, -9).
-			if( nSubBoardCount > 1 )
+			if( nSubBoardCount > 0 )
 			{
 				subBoardInfo	subInfo	= m_curTileMap.m_listSubBoardInfos[ nSubBoardCount-1 ];
 				float	cx			= subInfo.m_nCentx;
@@ -197,15 +197,15 @@ public class LevelDataMapUtil : MonoBehaviour {
 			else
 			{
 				// With no sub-boards a 9x9 window is used, 4 being its centre cell. The window
-				// starts at the top when the followed nut sits in the top 9 rows, else at the
-				// bottom.
+				// starts at the top when the followed nut sits in the top 9 rows or there is no
+				// nut, else at the bottom.
 				float	cx	= 4f;
 				float	cy	= 4f;
 
 				Vector3 vec1;
 				Vector3 vec2;
 				Tile	tile	= instance.getFollowNutTile();
-				int		nRow	= tile.m_nRow;
+				int		nRow	= tile == null ? 0 : tile.m_nRow;
 
 				// Example, height 18: a nut on row 10 (> 9) starts the view with its 9-row window
 				// at rows 9..17, because 9 - 13.5 = -4.5 puts that window's centre at the origin.
@@ -1061,6 +1061,13 @@ public class LevelDataMapUtil : MonoBehaviour {
 		int nMapWidth	= m_curTileMap.m_nTotalMapWidth;
 		int	nMapHeight	= m_curTileMap.m_nTotalMapHeight;
 		m_curTileMap.gameObject.transform.position	= new Vector3( (nMapWidth/2.0f-cx-0.5f),(nMapHeight/2.0f-cy-0.5f), 0 );
+		// A single sub-board has nowhere to pan to, so play starts on it.
+		if( nSubBoardCount == 1 )
+		{
+			m_curTileMap.m_bBigBoardMovingFlag	= false;
+			initBigBoardRunInfo();
+			return;
+		}
 
 
 		// Four points per hop: start, start, end, end. Control points equal to the end points give

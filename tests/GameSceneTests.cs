@@ -76,6 +76,24 @@ public class GameSceneTests
 		Assert.False(Level.m_curTileMap.m_bBigBoardMovingFlag);
 		Assert.NotEqual(start, Level.m_curTileMap.transform.position);
 		Assert.Equal(0, Level.m_curTileMap.m_nCurSubBoardIndex);
+
+		// A single sub-board has nowhere to pan: play starts on it.
+		using (Levels.Write(13, ("elem", PieceTests.Elems(9, 12)), ("ice", PieceTests.Layer(9, 12, "ice1", (8, 4))),
+			("boardNum", PieceTests.Layer(9, 12, "board0", (7, 4))), ("probability", PieceTests.Layer(9, 12, ""))))
+		{
+			Levels.Play(13, 6);
+			Assert.False(Level.m_curTileMap.m_bBigBoardMovingFlag);
+			Assert.Equal(new Vector2(0, -1.5f), (Vector2)Level.m_curTileMap.transform.position);
+			Assert.Equal(3, Level.m_curTileMap.getSubBoardStartY());
+		}
+		// With no sub-board and no nut to follow, the scene still starts, on the top window.
+		using (Levels.Write(13, ("elem", PieceTests.Elems(9, 12)), ("ice", PieceTests.Layer(9, 12, "ice1", (8, 4))),
+			("boardNum", PieceTests.Layer(9, 12, "board0")), ("probability", PieceTests.Layer(9, 12, ""))))
+		{
+			Levels.Play(13, 2);
+			Assert.Equal("26", Game.Text("MoveCount"));
+			Assert.Equal(0, Level.m_curTileMap.m_gridSubBoardStart.nRow);
+		}
 	}
 
 	[Fact]

@@ -12,12 +12,12 @@ public class PieceTests
 	static string Count { get { return Game.Text("TargetCount"); } }
 	static int Covers(string layer, string tag) { return Map.m_dictTileLayers[layer].Tiles.Count(t => t != null && t.m_strTag == tag); }
 	/// <summary>Rows of a level's elem layer with no match, "." at the cells given.</summary>
-	static string[] Elems(int width, int height, params (int row, int col)[] holes)
+	internal static string[] Elems(int width, int height, params (int row, int col)[] holes)
 	{
 		return Enumerable.Range(0, height).Select(row => string.Join(" ", Enumerable.Range(0, width)
 			.Select(col => holes.Contains((row, col)) ? "." : "elem" + Steady(row, col)))).ToArray();
 	}
-	static string[] Layer(int width, int height, string tag, params (int row, int col)[] cells)
+	internal static string[] Layer(int width, int height, string tag, params (int row, int col)[] cells)
 	{
 		return Enumerable.Range(0, height).Select(row => string.Join(" ", Enumerable.Range(0, width)
 			.Select(col => cells.Contains((row, col)) ? tag : "."))).ToArray();

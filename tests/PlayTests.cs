@@ -179,6 +179,26 @@ public class PlayTests
 	}
 
 	[Fact]
+	public void TheBonusSkipsABeesTargetAndEndsWithMoreMovesThanTiles()
+	{
+		var s = Play(2);
+		var tiles = new System.Collections.Generic.List<Tile>();
+		Map.getAllBasicTiles(ref tiles);
+		Tile target = tiles[0];
+		Map.m_dictTileLayers["dir"].Tiles[target.m_nRow * Width + target.m_nCol].m_bFishTarget = true;
+		LevelDataMapUtil.instance.m_nCurMoves = tiles.Count + 5;
+		// The choice of tiles runs at once; it must end once every tile is chosen or a bee's target.
+		var choice = new System.Threading.Thread(() => SodaUtil.restMoveToProp()) { IsBackground = true };
+		choice.Start();
+		Assert.True(choice.Join(5000), "the choice never ends");
+		s.Execute("wait " + (tiles.Count * 0.2f + 1).ToString(CultureInfo.InvariantCulture));
+
+		Assert.Equal(6, Moves);
+		Assert.Same(target, At(target.m_nRow, target.m_nCol));
+		Assert.Equal(tiles.Count - 1, Map.m_dictTileLayers["elem"].Tiles.Count(t => t != null && t.m_strTag.EndsWith("_4H") || t != null && t.m_strTag.EndsWith("_4V")));
+	}
+
+	[Fact]
 	public void TheLastMoveWithGoalsLeftEndsWithTheOutOfMovesPanel()
 	{
 		var s = Play(2);
@@ -317,6 +337,20 @@ public class PlayTests
 		s.Execute("wait 2");
 		Assert.Equal(new[] { "coc2", "coc2", "coc1", null, null, null }, Enumerable.Range(1, 6).Select(col => coc[col] == null ? null : coc[col].m_strTag));
 		Assert.Equal("3", Game.Text("TargetCount"));
+
+		// On a big board the window is smaller than the map: coc grows next to itself there too.
+		using (Levels.Write(13, ("elem", PieceTests.Elems(9, 18)), ("coc", PieceTests.Layer(9, 18, "coc2", (15, 0))), ("ice", PieceTests.Layer(9, 18, "ice1", (17, 8))),
+			("boardNum", PieceTests.Layer(9, 18, "board0", (13, 4))), ("boardNum", PieceTests.Layer(9, 18, "board1", (4, 4))), ("probability", PieceTests.Layer(9, 18, ""))))
+		{
+			s = Play(13);
+			coc = Map.m_dictTileLayers["coc"].Tiles;
+			Fill();
+			Put(10, 4, "elem7"); Put(10, 5, "elem7"); Put(11, 6, "elem7");
+			AssertNoMatch();
+			Drag(s, 11, 6, 10, 6);
+			s.Execute("wait 4");
+			Assert.Equal(2, new[] { 14 * 9, 15 * 9 + 1, 16 * 9 }.Count(i => coc[i] != null && coc[i].m_strTag == "coc1"));
+		}
 	}
 
 	// ---- the rules ----

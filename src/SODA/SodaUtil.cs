@@ -1510,7 +1510,7 @@ namespace SODA
 					}
 					else
 					{
-						middlePos += new Vector3(0.0f, offSet, 0.0f);
+						middlePos += new Vector3(offSet, 0.0f, 0.0f);
 					}
 				}
 				else
@@ -3881,9 +3881,9 @@ namespace SODA
 				int nEndPosY = TileMap.GetInstance().getSubBoardEndY();
 				//-- Check from the bottom row
 				List<Grid> nutRowindex = new List<Grid>();
-				for (var row = nEndPosY - 1; row >= nStartPosY; row--)
+				for (var col = nStartPosX; col < nEndPosX; col++)
 				{
-					for (var col = nStartPosX; col < nEndPosX; col++)
+					for (var row = nEndPosY - 1; row >= nStartPosY; row--)
 					{
 						var key = (int)(m_tileMapInstance.MapSize.x * row + col);
 						Tile iterTile = layerElem.Tiles[key];
@@ -4875,17 +4875,18 @@ namespace SODA
 						}
 
 
+						// The list was built in sub-board order, so a neighbour's entry is found
+						// by its row and column within the sub-board.
+						int nIndex = (dirKey[iii] / (int)m_tileMapInstance.MapSize.x - nStartPosY) * (nEndPosX - nStartPosX) + dirKey[iii] % (int)m_tileMapInstance.MapSize.x - nStartPosX;
 						if ((int)gideElem.m_enumPropType != (int)enumPROPTYPE.PropType_NULL)
 						{
-							// The list was built in sub-board order, so indexing it by map key
-							// matches only when the sub-board covers the whole map.
-							listJointInfos[dirKey[iii]].nJointValue += 1;
+							listJointInfos[nIndex].nJointValue += 1;
 						}
 						else
 						{
-							listJointInfos[dirKey[iii]].nJointValue += 10;
+							listJointInfos[nIndex].nJointValue += 10;
 						}
-						listJointInfos[dirKey[iii]].nKey = dirKey[iii];
+						listJointInfos[nIndex].nKey = dirKey[iii];
 					}
 				}
 			}
@@ -5771,15 +5772,16 @@ namespace SODA
 			List<Tile> allBasicTiles = new List<Tile>();
 			m_tileMapInstance.getAllBasicTiles(ref allBasicTiles);
 			List<int> randomIndexs = new List<int>();
+			List<int> fishIndexs = new List<int>();
 
 			//-- Get a random number of elements from the full screen
-			int nBasicTileCount = allBasicTiles.Count - 1;
+			int nBasicTileCount = allBasicTiles.Count;
             // The seed is reset from the clock, so randomness after this point depends on the
             // current second.
             UnityEngine.Random.seed = Util.GetSecondNow();
 			do {
 				int nRandomTileIndex = UnityEngine.Random.Range(0, nBasicTileCount);
-				bool isFish = randomIndexs.Contains(nRandomTileIndex);
+				bool isFish = randomIndexs.Contains(nRandomTileIndex) || fishIndexs.Contains(nRandomTileIndex);
 				if(!isFish)
 				{
 					int nTileKey = (int)(LevelDataMapUtil.instance.m_curTileMap.MapSize.x * allBasicTiles[nRandomTileIndex].m_nRow + allBasicTiles[nRandomTileIndex].m_nCol);
@@ -5787,12 +5789,17 @@ namespace SODA
 					{
 						randomIndexs.Add(nRandomTileIndex);
 					}
+					else
+					{
+						fishIndexs.Add(nRandomTileIndex);
+					}
 				}
 				if(randomIndexs.Count == LevelDataMapUtil.instance.m_nCurMoves)
 				{
 					break;
 				}
-				if(randomIndexs.Count == nBasicTileCount)
+				// Every tile has been chosen or is a bee's target.
+				if(randomIndexs.Count + fishIndexs.Count == nBasicTileCount)
 				{
 					break;
 				}

@@ -705,7 +705,7 @@ namespace SODA
             }
             else
             {
-                if (tile1.m_enumPropType == enumPROPTYPE.PropType_5)
+                if (tile1.m_strTag == "elem_5")
                 {
                     ltMoveDesTile.setOnComplete(SodaUtil.setStableFlag).setOnCompleteParam(tile2.gameObject);
                 }
@@ -3010,7 +3010,7 @@ namespace SODA
                                 if (bFind)
                                 {
                                     m_listAutoMatchResChain.Clear();
-                                    bool bFind5 = isCanAutoMatch5(ref m_listAutoMatchChain, ref m_listAutoMatchResChain);
+                                    bool bFind5 = isCanAutoMatch5(ref m_listAutoMatchSquareChain, ref m_listAutoMatchResChain);
                                     if (bFind5)
                                     {
                                         int nPropIndex = getModifyPropTilepos(ref m_listAutoMatchResChain);
@@ -3021,7 +3021,7 @@ namespace SODA
                                     }
                                     else
                                     {
-                                        bool bFindT = isCanAutoMatchT(ref m_listAutoMatchChain, ref m_listAutoMatchResChain);
+                                        bool bFindT = isCanAutoMatchT(ref m_listAutoMatchSquareChain, ref m_listAutoMatchResChain);
                                         if (bFindT)
                                         {
                                             int nPropIndex = getModifyPropTilepos(ref m_listAutoMatchResChain);
@@ -3032,7 +3032,7 @@ namespace SODA
                                         else
                                         {
                                             bool bVflag = false;
-                                            bool bFind4 = isCanAutoMatch4(ref m_listAutoMatchChain, ref m_listAutoMatchResChain, out bVflag);
+                                            bool bFind4 = isCanAutoMatch4(ref m_listAutoMatchSquareChain, ref m_listAutoMatchResChain, out bVflag);
                                             if (bFind4)
                                             {
                                                 int nPropIndex = getModifyPropTilepos(ref m_listAutoMatchResChain);
