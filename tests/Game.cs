@@ -100,12 +100,15 @@ static class Levels
 
 	/// <summary>Replaces a level's file, until disposed, with one written as the level editor writes them: one map
 	/// whose layers hold the given tags by row (row 0 first, "." for none; "tag@n" for a fall index n), with the layers the loader reads.
-	/// A map over 9 cells a side is a big board, which the editor writes as a level of one sub-level.</summary>
+	/// A map over 9 cells a side is a big board, which the editor writes as a level of one sub-level, with a probability layer.</summary>
 	public static IDisposable Write(int level, params (string layer, string[] rows)[] layers)
 	{
 		int height = layers[0].rows.Length, width = layers[0].rows[0].Split(' ').Length;
 		var data = new LevelData { nVersion = 1, nLevelID = level, nMapSizex = width, nMapSizey = height };
 		string[] needed = { "elem", "ice", "coc", "soda", "trans", "cookie", "netTerrain", "dir", "meta", "portal", "net", "bubble", "elemBear", "bear" };
+		bool big = width > 9 || height > 9;
+		// A big board's loader also reads its probability layer.
+		if (big) needed = needed.Append("probability").ToArray();
 		foreach (string name in needed.Concat(layers.Select(l => l.layer)).Distinct())
 		{
 			var layer = new LayerData { strLayerName = name };
@@ -125,7 +128,7 @@ static class Levels
 		string path = Path.Combine(Resources.root, "levels", Util.getLevelNamesByLevelID(level) + ".bytes");
 		byte[] original = File.ReadAllBytes(path);
 #pragma warning disable SYSLIB0011
-		object content = width > 9 || height > 9 ? new LevelDataMultiLevel { nVersion = 1, nLevelID = level,
+		object content = big ? new LevelDataMultiLevel { nVersion = 1, nLevelID = level,
 			listSubLevelData = { new SubLevelData { nMapSizex = width, nMapSizey = height, listLayerData = data.listLayerData } } } : data;
 		using (var file = File.Create(path)) new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter().Serialize(file, content);
 #pragma warning restore SYSLIB0011

@@ -79,7 +79,7 @@ public class GameSceneTests
 
 		// A single sub-board has nowhere to pan: play starts on it.
 		using (Levels.Write(13, ("elem", PieceTests.Elems(9, 12)), ("ice", PieceTests.Layer(9, 12, "ice1", (8, 4))),
-			("boardNum", PieceTests.Layer(9, 12, "board0", (7, 4))), ("probability", PieceTests.Layer(9, 12, ""))))
+			("boardNum", PieceTests.Layer(9, 12, "board0", (7, 4)))))
 		{
 			Levels.Play(13, 6);
 			Assert.False(Level.m_curTileMap.m_bBigBoardMovingFlag);
@@ -88,7 +88,7 @@ public class GameSceneTests
 		}
 		// With no sub-board and no nut to follow, the scene still starts, on the top window.
 		using (Levels.Write(13, ("elem", PieceTests.Elems(9, 12)), ("ice", PieceTests.Layer(9, 12, "ice1", (8, 4))),
-			("boardNum", PieceTests.Layer(9, 12, "board0")), ("probability", PieceTests.Layer(9, 12, ""))))
+			("boardNum", PieceTests.Layer(9, 12, "board0"))))
 		{
 			Levels.Play(13, 2);
 			Assert.Equal("26", Game.Text("MoveCount"));

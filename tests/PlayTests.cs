@@ -195,7 +195,7 @@ public class PlayTests
 
 		Assert.Equal(6, Moves);
 		Assert.Same(target, At(target.m_nRow, target.m_nCol));
-		Assert.Equal(tiles.Count - 1, Map.m_dictTileLayers["elem"].Tiles.Count(t => t != null && t.m_strTag.EndsWith("_4H") || t != null && t.m_strTag.EndsWith("_4V")));
+		Assert.Equal(tiles.Count - 1, Map.m_dictTileLayers["elem"].Tiles.Count(t => t != null && (t.m_strTag.EndsWith("_4H") || t.m_strTag.EndsWith("_4V"))));
 	}
 
 	[Fact]
@@ -340,7 +340,7 @@ public class PlayTests
 
 		// On a big board the window is smaller than the map: coc grows next to itself there too.
 		using (Levels.Write(13, ("elem", PieceTests.Elems(9, 18)), ("coc", PieceTests.Layer(9, 18, "coc2", (15, 0))), ("ice", PieceTests.Layer(9, 18, "ice1", (17, 8))),
-			("boardNum", PieceTests.Layer(9, 18, "board0", (13, 4))), ("boardNum", PieceTests.Layer(9, 18, "board1", (4, 4))), ("probability", PieceTests.Layer(9, 18, ""))))
+			("boardNum", PieceTests.Layer(9, 18, "board0", (13, 4))), ("boardNum", PieceTests.Layer(9, 18, "board1", (4, 4)))))
 		{
 			s = Play(13);
 			coc = Map.m_dictTileLayers["coc"].Tiles;
