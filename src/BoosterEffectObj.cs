@@ -11,7 +11,7 @@ public class BoosterEffectObj : MonoBehaviour {
 
 	public static BoosterEffectObj CreateAndShow( Vector3 pos, string strGameItemKey )
 	{
-		GameObject go	= (GameObject)Instantiate( Resources.Load<GameObject>( "prefabs/effects/" + strGameItemKey ) );
+		GameObject go	= Instantiate( Resources.Load<GameObject>( "prefabs/effects/" + strGameItemKey ) );
 		go.transform.SetParent( LevelDataMapUtil.instance.m_objEffectDir.transform );
 		go.transform.position	= pos;
 		return go.GetComponent<BoosterEffectObj>();

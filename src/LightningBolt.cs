@@ -12,7 +12,7 @@ public class LightningBolt : MonoBehaviour {
 
 	public static LightningBolt CreateAndShow( Tile startTile, Tile targetTile, Transform parent )
 	{
-		GameObject go	= (GameObject)Instantiate( Resources.Load<GameObject>( "prefabs/effects/LightningBolt" ) );
+		GameObject go	= Instantiate( Resources.Load<GameObject>( "prefabs/effects/LightningBolt" ) );
 		go.transform.SetParent( parent );
 		go.transform.position	= startTile.transform.position;
 		LightningBolt bolt	= go.GetComponent<LightningBolt>();

@@ -18,7 +18,7 @@ public class ParticleEffectObj : MonoBehaviour {
 	{
 		string strName	= enumType.ToString().Substring( EFFECT_TYPE_PREFIX.Length );
 		Transform parent	= LevelDataMapUtil.instance.m_objEffectDir.transform;
-		GameObject go	= (GameObject)Instantiate( Resources.Load<GameObject>( "prefabs/effects/" + strName ) );
+		GameObject go	= Instantiate( Resources.Load<GameObject>( "prefabs/effects/" + strName ) );
 		go.transform.SetParent( parent );
 		go.transform.position	= new Vector3( pos.x, pos.y, 0 );
 		return go.GetComponent<ParticleEffectObj>();
@@ -27,7 +27,7 @@ public class ParticleEffectObj : MonoBehaviour {
 	// Plays a prefab at a local position under the parent (the guide's effects).
 	public static ParticleEffectObj playEffect( string strResPath, Vector2 localPos, Transform parent )
 	{
-		GameObject go	= (GameObject)Instantiate( Resources.Load<GameObject>( strResPath ) );
+		GameObject go	= Instantiate( Resources.Load<GameObject>( strResPath ) );
 		go.transform.SetParent( parent, false );
 		go.transform.localPosition	= localPos;
 		return go.GetComponent<ParticleEffectObj>();
