@@ -222,13 +222,13 @@ public class DBHandler {
     /// </summary>
     public string getClimbCurTimeStr()
     {
-        string str = PlayerPrefs.GetString("climbStartTime", "");
-        if (str == "")
+        string startTime = PlayerPrefs.GetString("climbStartTime", "");
+        if (startTime == "")
         {
-            str = DateTime.Now.ToString(CLIMB_TIME_FORMAT, CultureInfo.InvariantCulture);
-            PlayerPrefs.SetString("climbStartTime", str);
+            startTime = DateTime.Now.ToString(CLIMB_TIME_FORMAT, CultureInfo.InvariantCulture);
+            PlayerPrefs.SetString("climbStartTime", startTime);
         }
-        return str;
+        return startTime;
     }
 
     // The climb levels left in the run, from 5 down.
