@@ -17,7 +17,7 @@ public class GridDirObj : MonoBehaviour {
 		foreach( string key in tileMap.m_dictTilesDir.Keys )
 		{
 			Tile headTile	= tileMap.m_dictTilesDir[key][0];
-			GameObject go	= (GameObject)Instantiate( Resources.Load<GameObject>( "prefabs/effects/gridDir" ) );
+			GameObject go	= Instantiate( Resources.Load<GameObject>( "prefabs/effects/gridDir" ) );
 			go.transform.SetParent( LevelDataMapUtil.instance.m_objEffectDir.transform );
 			go.transform.position	= headTile.transform.position;
 			m_listArrows.Add( go );
