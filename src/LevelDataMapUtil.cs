@@ -421,7 +421,7 @@ public class LevelDataMapUtil : MonoBehaviour {
 			// A layer not listed in SORTINGLAYERS uses its own name as the sorting layer, so such
 			// a sorting layer must exist.
 			if( (Config.SORTINGLAYERS.ContainsKey(strLayerName))) {
-				layer.SortingLayer = (string)Config.SORTINGLAYERS[strLayerName];
+				layer.SortingLayer = Config.SORTINGLAYERS[strLayerName];
 			}else {
 				layer.SortingLayer = strLayerName;
 			}
@@ -437,7 +437,7 @@ public class LevelDataMapUtil : MonoBehaviour {
 		m_nTotalSubLevelNum	= nSubLevelNum;
 		if( nSubLevelNum == 1 )
 		{
-			SubLevelData subData	= (SubLevelData)( listSubLevelData[0] );
+			SubLevelData subData	= listSubLevelData[0];
 			int nTotalMapWidth		= subData.nMapSizex;
 			int nTotalMapHeigth		= subData.nMapSizey;
 			// The cut-off is 9 cells: a single sub-level bigger than 9 in either direction takes
@@ -453,7 +453,7 @@ public class LevelDataMapUtil : MonoBehaviour {
 
 		for( int nSubIndex = 0; nSubIndex < nSubLevelNum; nSubIndex++ )
 		{
-			SubLevelData subData	= (SubLevelData)( listSubLevelData[nSubIndex] );
+			SubLevelData subData	= listSubLevelData[nSubIndex];
 
 			string tileMapName		= "Tile Map";
 			if( nSubIndex > 0)
@@ -697,7 +697,7 @@ public class LevelDataMapUtil : MonoBehaviour {
 				int col = param.nCol;
 				string tag = param.strTag;
 				// Indexing uses the total width. For a big board it is the same as MapSize.x.
-				int index = (int)(row * tileMap.m_nTotalMapWidth + col);
+				int index = row * tileMap.m_nTotalMapWidth + col;
 				
 				Tile tile = SodaUtil.getTileByTag( tag );
 				if(tile == null) {
@@ -725,7 +725,7 @@ public class LevelDataMapUtil : MonoBehaviour {
 			bool bContainsKey	= Config.SORTINGLAYERS.ContainsKey(strLayerName);
 			if( bContainsKey )
 			{
-				layer.SortingLayer = (string)Config.SORTINGLAYERS[strLayerName];
+				layer.SortingLayer = Config.SORTINGLAYERS[strLayerName];
 			}
 			else
 			{
@@ -1462,7 +1462,7 @@ public class LevelDataMapUtil : MonoBehaviour {
 				do {
 					// The dir layer must have a tile here. initTileMapElem fills every empty cell
 					// before this runs.
-					string tagDir	= ((Tile)layerDir.Tiles[index]).tag;
+					string tagDir	= layerDir.Tiles[index].tag;
 					string strTagRan;
 					Tile tile		= SodaUtil.getRandomTile( out strTagRan );
 
