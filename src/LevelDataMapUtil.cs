@@ -336,18 +336,18 @@ public class LevelDataMapUtil : MonoBehaviour {
 		// The stream is rewound before each new attempt, because a failed Deserialize has already
 		// moved the position.
 		stream.Seek( 0, SeekOrigin.Begin );
-		LevelDataMultiLevel data1 = bf.Deserialize( stream ) as LevelDataMultiLevel;
-		if( data1 != null ) 
+		LevelDataMultiLevel multiLevelData = bf.Deserialize( stream ) as LevelDataMultiLevel;
+		if( multiLevelData != null ) 
 		{
-			ParseLevelDataMultiLevel( ref data1 );
+			ParseLevelDataMultiLevel( ref multiLevelData );
 			return true;
 		}
 
 		stream.Seek( 0, SeekOrigin.Begin );
-		LevelDataMultiLevelCustomProb data2 = bf.Deserialize( stream ) as LevelDataMultiLevelCustomProb;
-		if( data2 != null ) 
+		LevelDataMultiLevelCustomProb customProbData = bf.Deserialize( stream ) as LevelDataMultiLevelCustomProb;
+		if( customProbData != null ) 
 		{
-			ParseLevelDataMultiLevelCustomProb( ref data2 );
+			ParseLevelDataMultiLevelCustomProb( ref customProbData );
 			return true;
 		}
 		
@@ -523,9 +523,9 @@ public class LevelDataMapUtil : MonoBehaviour {
 						}
 						else
 						{
-							List<Tile>	list2	= new List<Tile>();
-							list2.Add( tile );
-							m_mapGuideMaskTiles.Add( tag, list2 );
+							List<Tile>	listMaskTiles	= new List<Tile>();
+							listMaskTiles.Add( tile );
+							m_mapGuideMaskTiles.Add( tag, listMaskTiles );
 						}
 					}
 				}
@@ -1074,7 +1074,7 @@ public class LevelDataMapUtil : MonoBehaviour {
 		// straight Bezier segments. Example: 3 boards gives 2 hops and 8 points.
 		int		nPoints		= 4*(nSubBoardCount-1);
 		Vector3[]	aPath	= new Vector3[ nPoints ];
-		int	nNum	= 0;
+		int	nHopIndex	= 0;
 		// Walked from the last index down, so the camera ends on board 0.
 		for( int ii=nSubBoardCount-1; ii>0; ii--)
 		{
@@ -1092,11 +1092,11 @@ public class LevelDataMapUtil : MonoBehaviour {
 			ty	= nMapHeight/2.0f-ty-0.5f;
 
 			// z is -5 during the move.
-			aPath[ 4*nNum+0 ]	= new Vector3( fx, fy, -5);
-			aPath[ 4*nNum+1 ]	= new Vector3( fx, fy, -5);
-			aPath[ 4*nNum+2 ]	= new Vector3( tx, ty, -5);
-			aPath[ 4*nNum+3 ]	= new Vector3( tx, ty, -5);
-			nNum ++;
+			aPath[ 4*nHopIndex+0 ]	= new Vector3( fx, fy, -5);
+			aPath[ 4*nHopIndex+1 ]	= new Vector3( fx, fy, -5);
+			aPath[ 4*nHopIndex+2 ]	= new Vector3( tx, ty, -5);
+			aPath[ 4*nHopIndex+3 ]	= new Vector3( tx, ty, -5);
+			nHopIndex ++;
 		}
 		LTBezierPath	path	= new LTBezierPath(aPath);
 
@@ -1422,8 +1422,8 @@ public class LevelDataMapUtil : MonoBehaviour {
 		if( nSodaLine > -1 || tileMap.m_bSodaLevel )
 		{
 			float	mapHeigh	= m_curTileMap.MapSize.y;
-			float	fBashLine	= mapHeigh/2 + 0.5f;
-			float	newMax		= nSodaLine + 1 - fBashLine;
+			float	fBaseLine	= mapHeigh/2 + 0.5f;
+			float	newMax		= nSodaLine + 1 - fBaseLine;
 			instance.waterRise( newMax );
 		}
 
