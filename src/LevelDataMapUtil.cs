@@ -873,8 +873,8 @@ public class LevelDataMapUtil : MonoBehaviour {
 				// 清理 bear
 				TileLayer bearLayer	= SodaUtil.getLayerByName( "elemBear" );
 				// Last valid index, so the loop below runs over all width*height cells.
-				int	nTileCount	= (int)( tileMap.MapSize.x*tileMap.MapSize.y-1 );
-				for( int kk=0; kk<=nTileCount; kk++)
+				int	nLastIndex	= (int)( tileMap.MapSize.x*tileMap.MapSize.y-1 );
+				for( int kk=0; kk<=nLastIndex; kk++)
 				{
 					Tile tile	= bearLayer.Tiles[ kk ];
 					if( tile == null )
@@ -1847,8 +1847,8 @@ public class LevelDataMapUtil : MonoBehaviour {
 		bool bCheckNut1			= LevelTargetInfoLoader.getInstance().isLevelTargetType( m_nLevelID, "nut1" );
 		
 		// Last valid index. The loop covers every cell.
-		int nCount	= (int)( m_curTileMap.MapSize.x*m_curTileMap.MapSize.y-1 );
-		for( int nn=0; nn<=nCount; nn++)
+		int nLastIndex	= (int)( m_curTileMap.MapSize.x*m_curTileMap.MapSize.y-1 );
+		for( int nn=0; nn<=nLastIndex; nn++)
 		{
 			Tile tileBear			= bearLayer.Tiles[nn];
 			Tile tileElem			= elemLayer.Tiles[nn];
