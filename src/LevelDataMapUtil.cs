@@ -530,8 +530,7 @@ public class LevelDataMapUtil : MonoBehaviour {
 					}
 				}
 
-				bool bContainsKey2	= Config.SORTINGLAYERS.ContainsKey(strLayerName);
-				if( bContainsKey2 ) 
+				if( Config.SORTINGLAYERS.ContainsKey(strLayerName) ) 
 				{
 					layer.SortingLayer	= Config.SORTINGLAYERS[strLayerName];
 				}
@@ -776,8 +775,7 @@ public class LevelDataMapUtil : MonoBehaviour {
 		// where the preview begins.
 		tileMap.m_listSubBoardInfos.Sort( delegate( subBoardInfo p1, subBoardInfo p2)
 		                                 {
-			int ret	= p1.m_nSubBoardIndex.CompareTo( p2.m_nSubBoardIndex );
-			return ret;
+			return p1.m_nSubBoardIndex.CompareTo( p2.m_nSubBoardIndex );
 		});
 	}
 
@@ -989,8 +987,7 @@ public class LevelDataMapUtil : MonoBehaviour {
 
 		for( int ii=1; ii<m_nTotalSubLevelNum-1; ii++ )
 		{
-			int	nMapIndex	= ii;
-			string mapName		= "Tile Map"+nMapIndex;
+			string mapName		= "Tile Map"+ii;
 			
 			Transform	mapTrans	= this.transform.Find( mapName );
 			
@@ -1977,8 +1974,7 @@ public class LevelDataMapUtil : MonoBehaviour {
 		int nCount	= m_targetInfoList.Count;
 		for( int ii=0; ii<nCount; ii++ )
 		{
-			string kye	= m_targetInfoList[ii].key;
-			if( kye == key )
+			if( m_targetInfoList[ii].key == key )
 			{
 				m_targetInfoList[ii].collectCount	+= collectOffset;
 				m_targetInfoList[ii].targetCount	+= maxOffset;
@@ -1998,8 +1994,7 @@ public class LevelDataMapUtil : MonoBehaviour {
 			int nCount	= m_targetInfoList.Count;
 			for( int ii=0; ii<nCount; ii++ )
 			{
-				string kye	= m_targetInfoList[ii].key;
-				if( kye != strKey )
+				if( m_targetInfoList[ii].key != strKey )
 				{
 					continue;
 				}
