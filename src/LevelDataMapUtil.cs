@@ -199,7 +199,6 @@ public class LevelDataMapUtil : MonoBehaviour {
 				// With no sub-boards a 9x9 window is used, 4 being its centre cell. The window
 				// starts at the top when the followed nut sits in the top 9 rows or there is no
 				// nut, else at the bottom.
-				float	cx	= 4f;
 				float	cy	= 4f;
 
 				Vector3 vec1;
@@ -1141,7 +1140,6 @@ public class LevelDataMapUtil : MonoBehaviour {
 			return;
 		}
 
-		float	cx			= 4f;
 		float	cy			= 4f;
 		int nMapWidth	= m_curTileMap.m_nTotalMapWidth;
 		int	nMapHeight	= m_curTileMap.m_nTotalMapHeight;
