@@ -12,25 +12,25 @@ public class GuidEffectScript : MonoBehaviour
 	{
 		CookieLog.Log (strParams);
 
-		Dictionary<string,List<int>> params1 = new Dictionary<string,List<int>>();
+		Dictionary<string,List<int>> dictEffectPos = new Dictionary<string,List<int>>();
 		// Format is name:i,j;name2:k, with ';' between effects and ',' between indices into
 		// m_goElem; empty pieces are skipped.
 		string[] effects = strParams.Split (new char[]{';'});
 		int num = effects.Length;
 		for(int i=0;i<num;i++)
 		{
-			string str2 = effects[i];
-			if(str2 == string.Empty)
+			string strEffect = effects[i];
+			if(strEffect == string.Empty)
 			{
 				continue;
 			}
-			string[] effect = str2.Split (new char[]{':'});
+			string[] effect = strEffect.Split (new char[]{':'});
 			int num1 = effect.Length;
 			// A malformed piece stops the whole call, so no effect plays, including those parsed
 			// before it.
 			if(num1!=2)
 			{
-				CookieLog.Log(str2+"---error!!!----runAnimationEvent(string strParams)----");
+				CookieLog.Log(strEffect+"---error!!!----runAnimationEvent(string strParams)----");
 				return;
 			}
 			
@@ -56,13 +56,13 @@ public class GuidEffectScript : MonoBehaviour
 			}
 
 			// Dictionary.Add throws if the same effect name appears twice in one string.
-			params1.Add(name, list);
+			dictEffectPos.Add(name, list);
 		}
 
-		foreach(string key in params1.Keys)
+		foreach(string key in dictEffectPos.Keys)
 		{
 			string k = key;
-			List<int> value = params1[key];
+			List<int> value = dictEffectPos[key];
 			int n = value.Count;
 			for(int i=0;i<n;i++)
 			{
