@@ -16,8 +16,7 @@ public class GuidEffectScript : MonoBehaviour
 		// Format is name:i,j;name2:k, with ';' between effects and ',' between indices into
 		// m_goElem; empty pieces are skipped.
 		string[] effects = strParams.Split (new char[]{';'});
-		int num = effects.Length;
-		for(int i=0;i<num;i++)
+		for(int i=0;i<effects.Length;i++)
 		{
 			string strEffect = effects[i];
 			if(strEffect == string.Empty)
@@ -25,10 +24,9 @@ public class GuidEffectScript : MonoBehaviour
 				continue;
 			}
 			string[] effect = strEffect.Split (new char[]{':'});
-			int num1 = effect.Length;
 			// A malformed piece stops the whole call, so no effect plays, including those parsed
 			// before it.
-			if(num1!=2)
+			if(effect.Length!=2)
 			{
 				CookieLog.Log(strEffect+"---error!!!----runAnimationEvent(string strParams)----");
 				return;
@@ -39,10 +37,9 @@ public class GuidEffectScript : MonoBehaviour
 			
 			string posStr = effect[1];
 			string[] pos = posStr.Split(new char[]{','});
-			int num2 = pos.Length;
 
 			List<int> list = new List<int>();
-			for(int j=0;j<num2;j++)
+			for(int j=0;j<pos.Length;j++)
 			{
 				string posNum = pos[j];
 				if(posNum == string.Empty)
@@ -51,8 +48,7 @@ public class GuidEffectScript : MonoBehaviour
 				}
 				// int.Parse throws on anything non-numeric, and an index past m_goElem throws when
 				// the effects are played.
-				int posNum1 = int.Parse(posNum);
-				list.Add(posNum1);
+				list.Add(int.Parse(posNum));
 			}
 
 			// Dictionary.Add throws if the same effect name appears twice in one string.
@@ -61,7 +57,6 @@ public class GuidEffectScript : MonoBehaviour
 
 		foreach(string key in dictEffectPos.Keys)
 		{
-			string k = key;
 			List<int> value = dictEffectPos[key];
 			int n = value.Count;
 			for(int i=0;i<n;i++)
@@ -72,7 +67,7 @@ public class GuidEffectScript : MonoBehaviour
 					continue;
 				}
 				
-				playEffect(k, go);
+				playEffect(key, go);
 			}
 		}
 	}
