@@ -123,15 +123,15 @@ public class GameSceneUIScript : MonoBehaviour
 			// Each lambda captures its own itemButton, since the variable is declared inside the
 			// loop.
 			itemButton.onClick.AddListener( () => {OnGameItemClicked(itemButton); });
-			Text text = gameItemContainer.transform.GetChild(i).Find("CountText").GetComponent<Text>();
+			Text countText = gameItemContainer.transform.GetChild(i).Find("CountText").GetComponent<Text>();
 			int count = DBHandler.instance.GetGameItemCount(Config.GAMEITEM_KEY[i]);
 			if (count > 0)
 			{
-				text.text = count.ToString();
+				countText.text = count.ToString();
 			}
 			else
 			{
-				text.text = "+";
+				countText.text = "+";
 			}
 		}
 
@@ -534,16 +534,16 @@ public class GameSceneUIScript : MonoBehaviour
 		for (int i = 0; i < Config.GAMEITEM_KEY.Length; ++i)
 		{
 			Button itemButton = gameItemContainer.transform.GetChild(i).GetComponent<Button>();
-			Text text = gameItemContainer.transform.GetChild(i).Find("CountText").GetComponent<Text>();
+			Text countText = gameItemContainer.transform.GetChild(i).Find("CountText").GetComponent<Text>();
 
 			int count = DBHandler.instance.GetGameItemCount(Config.GAMEITEM_KEY[i]);
 			if (count > 0)
 			{
-				text.text = count.ToString();
+				countText.text = count.ToString();
 			}
 			else
 			{
-				text.text = "+";
+				countText.text = "+";
 			}
 		}
 	}
