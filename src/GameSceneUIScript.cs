@@ -208,7 +208,7 @@ public class GameSceneUIScript : MonoBehaviour
 			mTargetTotalCount = targetInfoList[i].targetCount;
 			targetText.text = targetInfoList[i].targetCount.ToString();
 
-			targetImage.sprite = Resources.Load<Sprite>(targetInfoList[i].targetImagePath) as Sprite;
+			targetImage.sprite = Resources.Load<Sprite>(targetInfoList[i].targetImagePath);
 
 			mTargetDict[targetInfoList[i].key] = targetTransform;
 		}
