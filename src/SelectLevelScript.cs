@@ -88,16 +88,16 @@ public class SelectLevelScript : MonoBehaviour
 		// children; index i is zero-based while level numbers shown and scored are i + 1.
 		for (int i = 0; i <= Config.MAX_LEVEL_COUNT; ++i)
         {
-			RectTransform rt1 = tempLevelsContainer.GetChild(i).GetComponent<RectTransform>();
-			mLevelsPosition.Add(rt1.anchoredPosition);
+			RectTransform tempLevelRt = tempLevelsContainer.GetChild(i).GetComponent<RectTransform>();
+			mLevelsPosition.Add(tempLevelRt.anchoredPosition);
 			// Each level is cloned out of the template container, which is destroyed after the
 			// loop, so only levelsContainer children survive and their order gives the level
 			// index.
-			RectTransform rt2 = Instantiate<RectTransform>(tempLevelsContainer.GetChild(i).GetComponent<RectTransform>());
-			rt2.anchoredPosition = rt1.anchoredPosition;
-			rt2.SetParent(levelsContainer, false);
-			Button btn = rt2.GetComponent<Button>();
-			Image btnImage = rt2.GetComponent<Image>();
+			RectTransform levelRt = Instantiate<RectTransform>(tempLevelsContainer.GetChild(i).GetComponent<RectTransform>());
+			levelRt.anchoredPosition = tempLevelRt.anchoredPosition;
+			levelRt.SetParent(levelsContainer, false);
+			Button btn = levelRt.GetComponent<Button>();
+			Image btnImage = levelRt.GetComponent<Image>();
 			// btn is declared inside the loop body, so each closure captures its own button rather
 			// than the last one.
 			btn.onClick.AddListener(() => 
@@ -105,8 +105,8 @@ public class SelectLevelScript : MonoBehaviour
 				OnLevelClicked(btn);
 			});
 			
-			Text text1 = rt2.Find("LevelText").GetComponent<Text>();
-			GameObject star = rt2.Find("StarsContainer").gameObject;
+			Text levelText = levelRt.Find("LevelText").GetComponent<Text>();
+			GameObject star = levelRt.Find("StarsContainer").gameObject;
 
 			if (i > maxPassedLevel)
 			{
@@ -136,7 +136,7 @@ public class SelectLevelScript : MonoBehaviour
 				}
 			}
 
-			text1.text = (i + 1).ToString();
+			levelText.text = (i + 1).ToString();
 		}
 
 		Destroy(tempLevelsContainer.gameObject);
@@ -223,7 +223,7 @@ public class SelectLevelScript : MonoBehaviour
     // 每隔一秒进行刷新操作
     private IEnumerator updateClimbCountDown()
     {
-        bool bFlag = false;
+        bool bTimeUp = false;
         while (true)
         {
             DateTime nowTime = DateTime.Now;
@@ -234,7 +234,7 @@ public class SelectLevelScript : MonoBehaviour
             if (timeSpan.Days < 0 || timeSpan.Hours < 0 || timeSpan.Minutes < 0 || timeSpan.Seconds < 0)
             {
                 m_trClimbButton.gameObject.SetActive(false);
-                bFlag = true;
+                bTimeUp = true;
                 break;
             }
 
@@ -255,7 +255,7 @@ public class SelectLevelScript : MonoBehaviour
             yield return new WaitForSeconds(1.0f);
         }
 
-        if (bFlag)
+        if (bTimeUp)
         {
             yield break;
         }
