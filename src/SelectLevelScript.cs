@@ -201,8 +201,7 @@ public class SelectLevelScript : MonoBehaviour
         // 更新生命状态
         StartCoroutine(updateLifeInfo());
 
-        bool bFlag = DBHandler.instance.isClimbEnable();
-        if( bFlag )
+        if( DBHandler.instance.isClimbEnable() )
         {
             m_trClimbButton.gameObject.SetActive(true);
             // 获取爬塔倒数时间
