@@ -20,9 +20,9 @@ public class FBTopListScript : MonoBehaviour
 		mNotLoginPart = transform.Find("NotLogin").gameObject;
 		mHasLoginPart = transform.Find("HasLogin").gameObject;
 
-		Button closeButton = mNotLoginPart.transform.Find("FBLoginButton").GetComponent<Button>();
-		closeButton.onClick.RemoveAllListeners();
-		closeButton.onClick.AddListener( () => {OnFBClicked();} );
+		Button loginButton = mNotLoginPart.transform.Find("FBLoginButton").GetComponent<Button>();
+		loginButton.onClick.RemoveAllListeners();
+		loginButton.onClick.AddListener( () => {OnFBClicked();} );
 
 		// Observers are removed in Hide and in OnDestroy; calling Show again adds them again.
 		NotificationCenter.defaultCenter.AddObserver(this, "OnFBLoginNotifictation");
@@ -94,12 +94,12 @@ public class FBTopListScript : MonoBehaviour
 		// than the scroll content, and no rank items are built.
 		if (mRankInfoList.Count <= 0)
 		{
-			GameObject inviteInfoPrefab = GameObject.Instantiate(
+			GameObject inviteLong = GameObject.Instantiate(
 				Resources.Load<GameObject>("prefabs/UI/RankInviteLong"));
-			Button closeButton2 = inviteInfoPrefab.GetComponent<Button>();
-			closeButton2.onClick.AddListener( () => {OnInviteClicked();} );
-			inviteInfoPrefab.transform.SetParent(mHasLoginPart.transform, false);
-			mInviteLong = inviteInfoPrefab;
+			Button inviteLongButton = inviteLong.GetComponent<Button>();
+			inviteLongButton.onClick.AddListener( () => {OnInviteClicked();} );
+			inviteLong.transform.SetParent(mHasLoginPart.transform, false);
+			mInviteLong = inviteLong;
 			return;
 		}
 
@@ -131,13 +131,13 @@ public class FBTopListScript : MonoBehaviour
 			fbnameText.text = user.Name;
 		}
 
-		GameObject inviteInfoPrefab1 = GameObject.Instantiate(
+		GameObject inviteShort = GameObject.Instantiate(
 			Resources.Load<GameObject>("prefabs/UI/RankInviteShort"));
-		RectTransform rankItemRectTransform1 = inviteInfoPrefab1.GetComponent<RectTransform>();
-		rankItemRectTransform1.anchoredPosition = new Vector2(200 * mRankInfoList.Count + 10, -5.0f);
-		Button closeButton1 = inviteInfoPrefab1.GetComponent<Button>();
-		closeButton1.onClick.AddListener( () => {OnInviteClicked();} ); 
-		inviteInfoPrefab1.transform.SetParent(scrollContent, false);
+		RectTransform inviteShortRectTransform = inviteShort.GetComponent<RectTransform>();
+		inviteShortRectTransform.anchoredPosition = new Vector2(200 * mRankInfoList.Count + 10, -5.0f);
+		Button inviteShortButton = inviteShort.GetComponent<Button>();
+		inviteShortButton.onClick.AddListener( () => {OnInviteClicked();} ); 
+		inviteShort.transform.SetParent(scrollContent, false);
 	}
 
 	public void OnSynScoreSuccessNotifictation()
