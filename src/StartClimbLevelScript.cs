@@ -106,11 +106,11 @@ public class StartClimbLevelScript : PopPanel
         mNormalMaterial = Resources.Load<Material>("Materials/ui_default");
         mGrayMaterial = Resources.Load<Material>("Materials/ui_gray");
 
-        int nDonePanelNum = DBHandler.instance.nClimbLevelLeft;
+        int nLeftPanelNum = DBHandler.instance.nClimbLevelLeft;
         // Rows before the index are passed, the index row is current, and later rows are gray. For
         // example, 2 levels left gives index 3. Above 5 the index goes negative and nothing is
         // marked. At 0 all rows are passed and the effect stays put.
-        int nTargetPanelIndex = 5 - nDonePanelNum;
+        int nTargetPanelIndex = 5 - nLeftPanelNum;
 
         for (int i = 0; i < 5; i++)
         {
