@@ -50,8 +50,7 @@ public class StartClimbLevelScript : PopPanel
         // Reseeding from the current second makes two opens within the same second pick the same
         // level.
         UnityEngine.Random.seed = Util.GetSecondNow();
-        int climbLevelRand = UnityEngine.Random.Range(startLevel, startLevel + 5);
-        int climbLevel = climbLevelRand;
+        int climbLevel = UnityEngine.Random.Range(startLevel, startLevel + 5);
         climbLevel += 900;
         Debug.Log("----------- Climb Level: " + climbLevel);
         List<TargetInfo> levelInfo = LevelTargetInfoLoader.getInstance().getLevelTargetParams(climbLevel);
