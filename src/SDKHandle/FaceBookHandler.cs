@@ -131,15 +131,15 @@ namespace SDKHandle{
 			mUser.MUserID = (string)dict ["id"];
             mUser.Name = (string)dict["name"];
 			fbidList.Add(mUser.MUserID);
-			object temp;
-			if (dict.TryGetValue ("friends", out temp)) {
-				var dict2 = (Dictionary<string, object>)temp;
-				List<object> friendlist = (List<object>)dict2 ["data"];
+			object friendsObj;
+			if (dict.TryGetValue ("friends", out friendsObj)) {
+				var friendsDict = (Dictionary<string, object>)friendsObj;
+				List<object> friendlist = (List<object>)friendsDict ["data"];
 				for (int i = 0; i < friendlist.Count; i++) {
 					FaceBookUserData friend = new FaceBookUserData ();
-					var dict3 = friendlist [i] as Dictionary<string, object>;
-					friend.MUserID = (string)dict3 ["id"];
-					friend.Name = (string)dict3 ["name"];
+					var friendDict = friendlist [i] as Dictionary<string, object>;
+					friend.MUserID = (string)friendDict ["id"];
+					friend.Name = (string)friendDict ["name"];
 					// Keyed by id, so a repeated friend overwrites the earlier entry.
 					mFriends [friend.MUserID] = friend;
 
