@@ -73,9 +73,9 @@ public class SendMessagesScript : PopPanel
 
         int i = 0;
         Sprite mailSprite = Resources.Load<Sprite>("ui/mainui_mail");
-        foreach (KeyValuePair<string, SDKHandle.FaceBookMessage> messageKey in SDKMgr.Instance.faceBook.message)
+        foreach (KeyValuePair<string, SDKHandle.FaceBookMessage> messagePair in SDKMgr.Instance.faceBook.message)
         {
-            SDKHandle.FaceBookMessage msg = messageKey.Value;
+            SDKHandle.FaceBookMessage msg = messagePair.Value;
             mMessages.Add(msg);
             RectTransform rt = GameObject.Instantiate(messageButtonPrefab).GetComponent<RectTransform>();
             rt.SetParent(scrollContent.transform, false);
