@@ -90,7 +90,7 @@ namespace SODA
         // The bee flies with a drop of jam on it.
         public static void addBeeJamToTile(ParticleEffectObj beeEffect)
         {
-            GameObject go = (GameObject)Object.Instantiate(Resources.Load<GameObject>("prefabs/effects/beeJam"));
+            GameObject go = Object.Instantiate(Resources.Load<GameObject>("prefabs/effects/beeJam"));
             go.transform.SetParent(beeEffect.getEffectGO().transform, false);
         }
 
