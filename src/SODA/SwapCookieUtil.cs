@@ -89,8 +89,8 @@ namespace SODA
             // same way.
             int nkey = (int)((LevelDataMapUtil.instance.m_curTileMap.MapSize.x * nRow) + nCol);
             TileLayer elemBaseLayer = SodaUtil.getLayerByName("elem");
-            bool bTwo5Swap = false;
-            bool bTwo5SwapGreaterZero = false;
+            bool bCheckDesChain = false;
+            bool bSwapMatched = false;
             bool bCheckSrcChain = false;
             /** 查找五连及五以上，然后插入消除list队列 */
             List<Tile> chain = new List<Tile>();
@@ -103,7 +103,7 @@ namespace SODA
                 bFind = get5PlusChain(ref desHorizontalChain, ref desVerticalChain, ref chain);
                 if (bFind)
                 {
-                    // bCheckSrcChain means the match was found on the des side. It stops bTwo5Swap
+                    // bCheckSrcChain means the match was found on the des side. It stops bCheckDesChain
                     // being set, and the src side is then re-checked in the else-if below.
                     bCheckSrcChain = true;
                 }
@@ -114,9 +114,9 @@ namespace SODA
                 chain[0].m_strSamekindSubTag = string.Empty;
                 if (!bCheckSrcChain)
                 {
-                    bTwo5Swap = true;
+                    bCheckDesChain = true;
                 }
-                bTwo5SwapGreaterZero = true;
+                bSwapMatched = true;
                 rewardPropElems(ref chain, false, 0);
                 LevelDataMapUtil.instance.m_curTileMap.m_nAutoMatchNum = LevelDataMapUtil.instance.m_curTileMap.m_nAutoMatchNum + 5;
             }
@@ -137,9 +137,9 @@ namespace SODA
                     chain[0].m_enumRewardPropType = enumPROPTYPE.PropType_T; /** 可消除，奖励T道具 */
                     if (!bCheckSrcChain)
                     {
-                        bTwo5Swap = true;
+                        bCheckDesChain = true;
                     }
-                    bTwo5SwapGreaterZero = true;
+                    bSwapMatched = true;
                     rewardPropElems(ref chain, false, 0);
                     LevelDataMapUtil.instance.m_curTileMap.m_nAutoMatchNum = LevelDataMapUtil.instance.m_curTileMap.m_nAutoMatchNum + 3;
                 }
@@ -167,9 +167,9 @@ namespace SODA
                         }
                         if (!bCheckSrcChain)
                         {
-                            bTwo5Swap = true;
+                            bCheckDesChain = true;
                         }
-                        bTwo5SwapGreaterZero = true;
+                        bSwapMatched = true;
                         rewardPropElems(ref chain, false, 0);
                         LevelDataMapUtil.instance.m_curTileMap.m_nAutoMatchNum = LevelDataMapUtil.instance.m_curTileMap.m_nAutoMatchNum + 2;
                     }
@@ -178,17 +178,17 @@ namespace SODA
                         /** 是否交换处[srcTile] 形成 四方矩阵 */
                         List<Tile> squareList = new List<Tile>();
                         List<Tile> sortList = new List<Tile>();
-                        bool bSquareSrcChain = getSquareChain(ref srcTile, ref squareList, ref sortList);
-                        if (!bSquareSrcChain)
+                        bool bFindSquare = getSquareChain(ref srcTile, ref squareList, ref sortList);
+                        if (!bFindSquare)
                         {
-                            bSquareSrcChain = getSquareChain(ref desTile, ref squareList, ref sortList);
-                            if (bSquareSrcChain)
+                            bFindSquare = getSquareChain(ref desTile, ref squareList, ref sortList);
+                            if (bFindSquare)
                             {
                                 bCheckSrcChain = true;
                             }
                         }
                         
-                        if (bSquareSrcChain)
+                        if (bFindSquare)
                         {
                             LTDescr ltMoveSrcTile = LeanTween.move(srcTile.gameObject, srcTilePos, Config.SWAPTIME);
                             LTDescr ltMoveDesTile = LeanTween.move(desTile.gameObject, desTilePos, Config.SWAPTIME);
@@ -198,9 +198,9 @@ namespace SODA
                             squareList[0].m_enumRewardPropType = enumPROPTYPE.PropType_FISH; /** 可消除，奖励四方矩阵道具 */
                             if (!bCheckSrcChain)
                             {
-                                bTwo5Swap = true;
+                                bCheckDesChain = true;
                             }
-                            bTwo5SwapGreaterZero = true;
+                            bSwapMatched = true;
                             rewardPropElems(ref squareList, false, 0);
                             LevelDataMapUtil.instance.m_curTileMap.m_nAutoMatchNum = LevelDataMapUtil.instance.m_curTileMap.m_nAutoMatchNum + 2;
                         }
@@ -221,9 +221,9 @@ namespace SODA
                                 dealMatch3Chain(ref chain);
                                 if (!bCheckSrcChain)
                                 {
-                                    bTwo5Swap = true;
+                                    bCheckDesChain = true;
                                 }
-                                bTwo5SwapGreaterZero = true;
+                                bSwapMatched = true;
                                 LevelDataMapUtil.instance.m_curTileMap.m_nAutoMatchNum = LevelDataMapUtil.instance.m_curTileMap.m_nAutoMatchNum + 1;
                             }
                             else
@@ -237,19 +237,19 @@ namespace SODA
             // Both tiles of a swap can match. If the src side matched, the des side is checked
             // here. If only the des side matched, the src side is checked in the next branch. A
             // second match adds its own reward and counter increment.
-            if (bTwo5Swap) /** 判断下另外一个点是否可以生成五个元素 */
+            if (bCheckDesChain) /** 判断下另外一个点是否可以生成五个元素 */
             {
                 List<Tile> checkChain = new List<Tile>();
                 bool bCheckSwapRightResult = checkOperateMatch3(ref desTile, ref desHorizontalChain, ref desVerticalChain, ref checkChain);
-                bTwo5SwapGreaterZero = bTwo5SwapGreaterZero | bCheckSwapRightResult;
+                bSwapMatched = bSwapMatched | bCheckSwapRightResult;
             }
-            else if (bTwo5SwapGreaterZero)
+            else if (bSwapMatched)
             {
                 List<Tile> checkChain = new List<Tile>();
                 bool bCheckSwapLeftResult = checkOperateMatch3(ref srcTile, ref srcHorizontalChain, ref srcVerticalChain, ref checkChain);
-                bTwo5SwapGreaterZero = bTwo5SwapGreaterZero | bCheckSwapLeftResult;
+                bSwapMatched = bSwapMatched | bCheckSwapLeftResult;
             }
-            if (bTwo5SwapGreaterZero)
+            if (bSwapMatched)
             {
                 return true;
             } else 
