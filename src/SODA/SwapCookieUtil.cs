@@ -240,14 +240,14 @@ namespace SODA
             if (bCheckDesChain) /** 判断下另外一个点是否可以生成五个元素 */
             {
                 List<Tile> checkChain = new List<Tile>();
-                bool bCheckSwapRightResult = checkOperateMatch3(ref desTile, ref desHorizontalChain, ref desVerticalChain, ref checkChain);
-                bSwapMatched = bSwapMatched | bCheckSwapRightResult;
+                bool bCheckDesResult = checkOperateMatch3(ref desTile, ref desHorizontalChain, ref desVerticalChain, ref checkChain);
+                bSwapMatched = bSwapMatched | bCheckDesResult;
             }
             else if (bSwapMatched)
             {
                 List<Tile> checkChain = new List<Tile>();
-                bool bCheckSwapLeftResult = checkOperateMatch3(ref srcTile, ref srcHorizontalChain, ref srcVerticalChain, ref checkChain);
-                bSwapMatched = bSwapMatched | bCheckSwapLeftResult;
+                bool bCheckSrcResult = checkOperateMatch3(ref srcTile, ref srcHorizontalChain, ref srcVerticalChain, ref checkChain);
+                bSwapMatched = bSwapMatched | bCheckSrcResult;
             }
             if (bSwapMatched)
             {
