@@ -313,8 +313,8 @@ namespace SODA
             
             List<Tile> squareList = new List<Tile>();
             List<Tile> sortList = new List<Tile>();
-            bool bSquareSrcChain = getSquareChain(ref desTile, ref squareList, ref sortList);
-            if (bSquareSrcChain)
+            bool bFindSquare = getSquareChain(ref desTile, ref squareList, ref sortList);
+            if (bFindSquare)
             {
                 squareList[0].m_enumRewardPropType = enumPROPTYPE.PropType_FISH; /** 可消除，奖励四方矩阵道具 */
                 rewardPropElems(ref squareList, false, 0);
@@ -2842,18 +2842,18 @@ namespace SODA
                 {
                     bHasBottle = bHasBottle | isChainHasBottle(ref verticalChain);
                 }
-                bool bTwo3Result = false;
+                bool bFindSquare = false;
                 // The 2x2 test runs only when no straight line formed. It is taken around
                 // tileSelect after the swap.
                 if (horCount < 3 && verCount < 3)                             /** 单独监测2X2矩阵中是否有交换后的匹配 **/
                 {
                     List<Tile> square = new List<Tile>();
                     List<Tile> sortTiles = new List<Tile>();
-                    bTwo3Result = getSquareChain(ref tileSelect, ref square, ref sortTiles);
+                    bFindSquare = getSquareChain(ref tileSelect, ref square, ref sortTiles);
                 }
                 SodaUtil.swapTileInMemory(ref tile0, ref tileSelect);
 
-                if (horCount >= 3 || verCount >= 3 || bTwo3Result)
+                if (horCount >= 3 || verCount >= 3 || bFindSquare)
                 {
                     tile1 = tile0;
                     tile2 = tileSelect;
