@@ -1711,8 +1711,8 @@ namespace SODA
                     {
                         continue;
                     }
-                    int num = (int)(TileMap.GetInstance().MapSize.x * row + col);
-                    Tile em = elemBaseLayer.Tiles[num];
+                    int nCellKey = (int)(TileMap.GetInstance().MapSize.x * row + col);
+                    Tile em = elemBaseLayer.Tiles[nCellKey];
                     if (em != null)
                     {
                         // 2T cells are skipped entirely. Plain elements get remove type 3. Other
@@ -1728,9 +1728,9 @@ namespace SODA
                     }
                     if ( fish.bJamFish || bIsJamKey)
                     { 
-                        SodaJamUtil.delayGrowJam(num, 0.1f);
+                        SodaJamUtil.delayGrowJam(nCellKey, 0.1f);
                     }
-                    SodaUtil.useRemovePropInKey(num, true);
+                    SodaUtil.useRemovePropInKey(nCellKey, true);
                 }
             }
             TileMap.GetInstance().m_bUseFishPropTime = false;
@@ -1814,9 +1814,9 @@ namespace SODA
             // below, so the landing cell is hit only once.
             for (int i = nRow; i >= kStartRow; i--)
             {
-                int num = (int)(TileMap.GetInstance().MapSize.x * i + nCol);
-                bool bIsTransKey = SodaPretzelUtil.isNoNetPretzelKey(num);
-                Tile em = elemBaseLayer.Tiles[num];
+                int nCellKey = (int)(TileMap.GetInstance().MapSize.x * i + nCol);
+                bool bIsTransKey = SodaPretzelUtil.isNoNetPretzelKey(nCellKey);
+                Tile em = elemBaseLayer.Tiles[nCellKey];
                 if (em != null)
                 {
                     if (em.m_enumPropType == enumPROPTYPE.PropType_2T)
@@ -1831,9 +1831,9 @@ namespace SODA
                 }
                 if (fish.bJamFish || bIsJamKey)
                 {
-                    SodaJamUtil.delayGrowJam(num, 0.1f);
+                    SodaJamUtil.delayGrowJam(nCellKey, 0.1f);
                 }
-                SodaUtil.useRemovePropInKey(num, false);
+                SodaUtil.useRemovePropInKey(nCellKey, false);
                 // A pretzel cell without net is still cleared, then the line stops. The blast does
                 // not pass through it.
                 if (bIsTransKey)
@@ -1843,9 +1843,9 @@ namespace SODA
             }
             for (int t = nRow + 1; t < kEndRow; t++)
             {
-                int num = (int)(TileMap.GetInstance().MapSize.x * t + nCol);
-                bool bIsTransKey = SodaPretzelUtil.isNoNetPretzelKey(num);
-                Tile em = elemBaseLayer.Tiles[num];
+                int nCellKey = (int)(TileMap.GetInstance().MapSize.x * t + nCol);
+                bool bIsTransKey = SodaPretzelUtil.isNoNetPretzelKey(nCellKey);
+                Tile em = elemBaseLayer.Tiles[nCellKey];
                 if (em != null)
                 {
                     if (em.m_enumPropType == enumPROPTYPE.PropType_2T)
@@ -1859,9 +1859,9 @@ namespace SODA
                 }
                 if (fish.bJamFish || bIsJamKey)
                 {
-                    SodaJamUtil.delayGrowJam(num, 0.1f);
+                    SodaJamUtil.delayGrowJam(nCellKey, 0.1f);
                 }
-                SodaUtil.useRemovePropInKey(num, false);
+                SodaUtil.useRemovePropInKey(nCellKey, false);
                 if (bIsTransKey)
                 {
                     break;
@@ -1942,9 +1942,9 @@ namespace SODA
 
             for (int i = nCol; i >= kStartCol; i--)
             {
-                int num = (int)(TileMap.GetInstance().MapSize.x * nRow + i);
-                bool bIsTransKey = SodaPretzelUtil.isNoNetPretzelKey(num);
-                Tile em = elemBaseLayer.Tiles[num];
+                int nCellKey = (int)(TileMap.GetInstance().MapSize.x * nRow + i);
+                bool bIsTransKey = SodaPretzelUtil.isNoNetPretzelKey(nCellKey);
+                Tile em = elemBaseLayer.Tiles[nCellKey];
                 if (em != null)
                 {
                     if (em.m_enumPropType == enumPROPTYPE.PropType_2T)
@@ -1958,9 +1958,9 @@ namespace SODA
                 }
                 if (fish.bJamFish || bIsJamKey)
                 {
-                    SodaJamUtil.delayGrowJam(num, 0.1f);
+                    SodaJamUtil.delayGrowJam(nCellKey, 0.1f);
                 }
-                SodaUtil.useRemovePropInKey(num, false);
+                SodaUtil.useRemovePropInKey(nCellKey, false);
                 if (bIsTransKey)
                 {
                     break;
@@ -1968,9 +1968,9 @@ namespace SODA
             }
             for (int t = nCol + 1; t < kEndCol; t++)
             {
-                int num = (int)(TileMap.GetInstance().MapSize.x * nRow + t);
-                bool bIsTransKey = SodaPretzelUtil.isNoNetPretzelKey(num);
-                Tile em = elemBaseLayer.Tiles[num];
+                int nCellKey = (int)(TileMap.GetInstance().MapSize.x * nRow + t);
+                bool bIsTransKey = SodaPretzelUtil.isNoNetPretzelKey(nCellKey);
+                Tile em = elemBaseLayer.Tiles[nCellKey];
                 if (em != null)
                 {
                     if (em.m_enumPropType == enumPROPTYPE.PropType_2T)
@@ -1984,9 +1984,9 @@ namespace SODA
                 }
                 if (fish.bJamFish || bIsJamKey)
                 {
-                    SodaJamUtil.delayGrowJam(num, 0.1f);
+                    SodaJamUtil.delayGrowJam(nCellKey, 0.1f);
                 }
-                SodaUtil.useRemovePropInKey(num, false);
+                SodaUtil.useRemovePropInKey(nCellKey, false);
                 if (bIsTransKey)
                 {
                     break;
@@ -2070,10 +2070,10 @@ namespace SODA
             int kEndRow = TileMap.GetInstance().getSubBoardEndY();
             for (int i = tRow; i >= kStartRow; i--)
             {
-                int num = (int)(TileMap.GetInstance().MapSize.x * i + tCol);
+                int nCellKey = (int)(TileMap.GetInstance().MapSize.x * i + tCol);
                 // dealNeedRemoveElem result 1 skips the cell and 2 stops this direction. Any other
                 // value carries on to the next cell.
-                int nResult = SodaUtil.dealNeedRemoveElem(num);
+                int nResult = SodaUtil.dealNeedRemoveElem(nCellKey);
                 if (nResult == 1)
                 {
                     continue;
@@ -2085,8 +2085,8 @@ namespace SODA
             }
             for (int j = tRow + 1; j < kEndRow; j++)
             {
-                int num = (int)(TileMap.GetInstance().MapSize.x * j + tCol);
-                int nResult = SodaUtil.dealNeedRemoveElem(num);
+                int nCellKey = (int)(TileMap.GetInstance().MapSize.x * j + tCol);
+                int nResult = SodaUtil.dealNeedRemoveElem(nCellKey);
                 if (nResult == 1)
                 {
                     continue;
@@ -2098,8 +2098,8 @@ namespace SODA
             }
             for (int k = tCol - 1; k >= kStartCol; k--)
             {
-                int num = (int)(TileMap.GetInstance().MapSize.x * tRow + k);
-                int nResult = SodaUtil.dealNeedRemoveElem(num);
+                int nCellKey = (int)(TileMap.GetInstance().MapSize.x * tRow + k);
+                int nResult = SodaUtil.dealNeedRemoveElem(nCellKey);
                 if (nResult == 1)
                 {
                     continue;
@@ -2111,8 +2111,8 @@ namespace SODA
             }
             for (int k = tCol + 1; k < kEndCol; k++)
             {
-                int num = (int)(TileMap.GetInstance().MapSize.x * tRow + k);
-                int nResult = SodaUtil.dealNeedRemoveElem(num);
+                int nCellKey = (int)(TileMap.GetInstance().MapSize.x * tRow + k);
+                int nResult = SodaUtil.dealNeedRemoveElem(nCellKey);
                 if (nResult == 1)
                 {
                     continue;
@@ -2171,17 +2171,17 @@ namespace SODA
                 }
                 for (int j = tubeRow; j >= startRow; j--)
                 {
-                    int nR = (int)(TileMap.GetInstance().MapSize.x * j + nCol);
-                    bool bIsTransKey = SodaPretzelUtil.isNoNetPretzelKey(nR);
-                    Tile em = elemBaseLayer.Tiles[nR];
-                    Tile em2 = trans.Tiles[nR];
+                    int nCellKey = (int)(TileMap.GetInstance().MapSize.x * j + nCol);
+                    bool bIsTransKey = SodaPretzelUtil.isNoNetPretzelKey(nCellKey);
+                    Tile em = elemBaseLayer.Tiles[nCellKey];
+                    Tile em2 = trans.Tiles[nCellKey];
                     // Elements under trans keep their remove type. Only uncovered elements get
                     // type 3.
                     if (em != null && em2 == null)
                     {
                         em.m_nRemoveType = 3;
                     }
-                    SodaUtil.useRemovePropInKey(nR, true);
+                    SodaUtil.useRemovePropInKey(nCellKey, true);
                     if (bIsTransKey)
                     {
                         break;
@@ -2189,15 +2189,15 @@ namespace SODA
                 }
                 for (int j = tubeRow + 1; j < endRow; j++)
                 {
-                    int nR = (int)(TileMap.GetInstance().MapSize.x * j + nCol);
-                    bool bIsTransKey = SodaPretzelUtil.isNoNetPretzelKey(nR);
-                    Tile em = elemBaseLayer.Tiles[nR];
-                    Tile em2 = trans.Tiles[nR];
+                    int nCellKey = (int)(TileMap.GetInstance().MapSize.x * j + nCol);
+                    bool bIsTransKey = SodaPretzelUtil.isNoNetPretzelKey(nCellKey);
+                    Tile em = elemBaseLayer.Tiles[nCellKey];
+                    Tile em2 = trans.Tiles[nCellKey];
                     if (em != null && em2 == null)
                     {
                         em.m_nRemoveType = 3;
                     }
-                    SodaUtil.useRemovePropInKey(nR, true);
+                    SodaUtil.useRemovePropInKey(nCellKey, true);
                     if (bIsTransKey)
                     {
                         break;
@@ -2214,15 +2214,15 @@ namespace SODA
                 }
                 for (int k = tubeCol - 1; k >= startCol; k--)
                 {
-                    int nCol = (int)(TileMap.GetInstance().MapSize.x * nRow + k);
-                    bool bIsTransKey = SodaPretzelUtil.isNoNetPretzelKey(nCol);
-                    Tile em = elemBaseLayer.Tiles[nCol];
-                    Tile em2 = trans.Tiles[nCol];
+                    int nCellKey = (int)(TileMap.GetInstance().MapSize.x * nRow + k);
+                    bool bIsTransKey = SodaPretzelUtil.isNoNetPretzelKey(nCellKey);
+                    Tile em = elemBaseLayer.Tiles[nCellKey];
+                    Tile em2 = trans.Tiles[nCellKey];
                     if (em != null && em2 == null)
                     {
                         em.m_nRemoveType = 3;
                     }
-                    SodaUtil.useRemovePropInKey(nCol, true);
+                    SodaUtil.useRemovePropInKey(nCellKey, true);
                     if (bIsTransKey)
                     {
                         break;
@@ -2230,15 +2230,15 @@ namespace SODA
                 }
                 for (int k = tubeCol + 1; k < endCol; k++)
                 {
-                    int nCol = (int)(TileMap.GetInstance().MapSize.x * nRow + k);
-                    bool bIsTransKey = SodaPretzelUtil.isNoNetPretzelKey(nCol);
-                    Tile em = elemBaseLayer.Tiles[nCol];
-                    Tile em2 = trans.Tiles[nCol];
+                    int nCellKey = (int)(TileMap.GetInstance().MapSize.x * nRow + k);
+                    bool bIsTransKey = SodaPretzelUtil.isNoNetPretzelKey(nCellKey);
+                    Tile em = elemBaseLayer.Tiles[nCellKey];
+                    Tile em2 = trans.Tiles[nCellKey];
                     if (em != null && em2 == null)
                     {
                         em.m_nRemoveType = 3;
                     }
-                    SodaUtil.useRemovePropInKey(nCol, true);
+                    SodaUtil.useRemovePropInKey(nCellKey, true);
                     if (bIsTransKey)
                     {
                         break;
@@ -2364,8 +2364,8 @@ namespace SODA
                     {
                         continue;
                     }
-                    int num = (int)(TileMap.GetInstance().MapSize.x * row + col);
-                    Tile em = elemBaseLayer.Tiles[num];
+                    int nCellKey = (int)(TileMap.GetInstance().MapSize.x * row + col);
+                    Tile em = elemBaseLayer.Tiles[nCellKey];
                     // Cells that checkNeedRemoveUFOprop reports are skipped before any other
                     // handling.
                     bool bIsNeedRemove = SodaUtil.checkNeedRemoveUFOprop(em);
@@ -2382,7 +2382,7 @@ namespace SODA
                         }
                         em.m_nRemoveType = 3;
                     }
-                    SodaUtil.useRemovePropInKey(num, true);
+                    SodaUtil.useRemovePropInKey(nCellKey, true);
                 }
             }
         }
@@ -3444,8 +3444,8 @@ namespace SODA
             {
                 for (int j = kStartCol; j < kEndCol; j++)
                 {
-                    int num = (int)(TileMap.GetInstance().MapSize.x * i + j);
-                    Tile em = elemBaseLayer.Tiles[num];
+                    int nkey = (int)(TileMap.GetInstance().MapSize.x * i + j);
+                    Tile em = elemBaseLayer.Tiles[nkey];
                     if (em == null)
                     {
                         continue;
@@ -3454,23 +3454,23 @@ namespace SODA
                     {
                         continue;
                     }
-                    Tile cookieTile = cookieLayer.Tiles[num];
+                    Tile cookieTile = cookieLayer.Tiles[nkey];
                     if (cookieTile != null)
                     {
                         continue;
                     }
-                    Tile cocTile = cocLayer.Tiles[num];
+                    Tile cocTile = cocLayer.Tiles[nkey];
                     if (cocTile != null)
                     {
                         continue;
                     }
-                    Tile transTile = transLayer.Tiles[num];
+                    Tile transTile = transLayer.Tiles[nkey];
                     if (transTile != null)
                     {
                         continue;
                     }
-                    Tile netTile = net.Tiles[num];
-                    Tile netTerrainTile = netTerrain.Tiles[num];
+                    Tile netTile = net.Tiles[nkey];
+                    Tile netTerrainTile = netTerrain.Tiles[nkey];
                     // Plain elements of the same colour are replaced by a copy of the partner's
                     // special. Variant tags that only contain the colour, such as other specials,
                     // are fired by useProp5 instead.
