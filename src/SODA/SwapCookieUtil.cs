@@ -1815,7 +1815,7 @@ namespace SODA
             for (int i = nRow; i >= kStartRow; i--)
             {
                 int nCellKey = (int)(TileMap.GetInstance().MapSize.x * i + nCol);
-                bool bIsTransKey = SodaPretzelUtil.isNoNetPretzelKey(nCellKey);
+                bool bIsPretzelKey = SodaPretzelUtil.isNoNetPretzelKey(nCellKey);
                 Tile em = elemBaseLayer.Tiles[nCellKey];
                 if (em != null)
                 {
@@ -1836,7 +1836,7 @@ namespace SODA
                 SodaUtil.useRemovePropInKey(nCellKey, false);
                 // A pretzel cell without net is still cleared, then the line stops. The blast does
                 // not pass through it.
-                if (bIsTransKey)
+                if (bIsPretzelKey)
                 {
                     break;
                 }
@@ -1844,7 +1844,7 @@ namespace SODA
             for (int t = nRow + 1; t < kEndRow; t++)
             {
                 int nCellKey = (int)(TileMap.GetInstance().MapSize.x * t + nCol);
-                bool bIsTransKey = SodaPretzelUtil.isNoNetPretzelKey(nCellKey);
+                bool bIsPretzelKey = SodaPretzelUtil.isNoNetPretzelKey(nCellKey);
                 Tile em = elemBaseLayer.Tiles[nCellKey];
                 if (em != null)
                 {
@@ -1862,7 +1862,7 @@ namespace SODA
                     SodaJamUtil.delayGrowJam(nCellKey, 0.1f);
                 }
                 SodaUtil.useRemovePropInKey(nCellKey, false);
-                if (bIsTransKey)
+                if (bIsPretzelKey)
                 {
                     break;
                 }
@@ -1943,7 +1943,7 @@ namespace SODA
             for (int i = nCol; i >= kStartCol; i--)
             {
                 int nCellKey = (int)(TileMap.GetInstance().MapSize.x * nRow + i);
-                bool bIsTransKey = SodaPretzelUtil.isNoNetPretzelKey(nCellKey);
+                bool bIsPretzelKey = SodaPretzelUtil.isNoNetPretzelKey(nCellKey);
                 Tile em = elemBaseLayer.Tiles[nCellKey];
                 if (em != null)
                 {
@@ -1961,7 +1961,7 @@ namespace SODA
                     SodaJamUtil.delayGrowJam(nCellKey, 0.1f);
                 }
                 SodaUtil.useRemovePropInKey(nCellKey, false);
-                if (bIsTransKey)
+                if (bIsPretzelKey)
                 {
                     break;
                 }
@@ -1969,7 +1969,7 @@ namespace SODA
             for (int t = nCol + 1; t < kEndCol; t++)
             {
                 int nCellKey = (int)(TileMap.GetInstance().MapSize.x * nRow + t);
-                bool bIsTransKey = SodaPretzelUtil.isNoNetPretzelKey(nCellKey);
+                bool bIsPretzelKey = SodaPretzelUtil.isNoNetPretzelKey(nCellKey);
                 Tile em = elemBaseLayer.Tiles[nCellKey];
                 if (em != null)
                 {
@@ -1987,7 +1987,7 @@ namespace SODA
                     SodaJamUtil.delayGrowJam(nCellKey, 0.1f);
                 }
                 SodaUtil.useRemovePropInKey(nCellKey, false);
-                if (bIsTransKey)
+                if (bIsPretzelKey)
                 {
                     break;
                 }
@@ -2172,17 +2172,17 @@ namespace SODA
                 for (int j = tubeRow; j >= startRow; j--)
                 {
                     int nCellKey = (int)(TileMap.GetInstance().MapSize.x * j + nCol);
-                    bool bIsTransKey = SodaPretzelUtil.isNoNetPretzelKey(nCellKey);
+                    bool bIsPretzelKey = SodaPretzelUtil.isNoNetPretzelKey(nCellKey);
                     Tile em = elemBaseLayer.Tiles[nCellKey];
-                    Tile em2 = trans.Tiles[nCellKey];
+                    Tile transTile = trans.Tiles[nCellKey];
                     // Elements under trans keep their remove type. Only uncovered elements get
                     // type 3.
-                    if (em != null && em2 == null)
+                    if (em != null && transTile == null)
                     {
                         em.m_nRemoveType = 3;
                     }
                     SodaUtil.useRemovePropInKey(nCellKey, true);
-                    if (bIsTransKey)
+                    if (bIsPretzelKey)
                     {
                         break;
                     }
@@ -2190,15 +2190,15 @@ namespace SODA
                 for (int j = tubeRow + 1; j < endRow; j++)
                 {
                     int nCellKey = (int)(TileMap.GetInstance().MapSize.x * j + nCol);
-                    bool bIsTransKey = SodaPretzelUtil.isNoNetPretzelKey(nCellKey);
+                    bool bIsPretzelKey = SodaPretzelUtil.isNoNetPretzelKey(nCellKey);
                     Tile em = elemBaseLayer.Tiles[nCellKey];
-                    Tile em2 = trans.Tiles[nCellKey];
-                    if (em != null && em2 == null)
+                    Tile transTile = trans.Tiles[nCellKey];
+                    if (em != null && transTile == null)
                     {
                         em.m_nRemoveType = 3;
                     }
                     SodaUtil.useRemovePropInKey(nCellKey, true);
-                    if (bIsTransKey)
+                    if (bIsPretzelKey)
                     {
                         break;
                     }
@@ -2215,15 +2215,15 @@ namespace SODA
                 for (int k = tubeCol - 1; k >= startCol; k--)
                 {
                     int nCellKey = (int)(TileMap.GetInstance().MapSize.x * nRow + k);
-                    bool bIsTransKey = SodaPretzelUtil.isNoNetPretzelKey(nCellKey);
+                    bool bIsPretzelKey = SodaPretzelUtil.isNoNetPretzelKey(nCellKey);
                     Tile em = elemBaseLayer.Tiles[nCellKey];
-                    Tile em2 = trans.Tiles[nCellKey];
-                    if (em != null && em2 == null)
+                    Tile transTile = trans.Tiles[nCellKey];
+                    if (em != null && transTile == null)
                     {
                         em.m_nRemoveType = 3;
                     }
                     SodaUtil.useRemovePropInKey(nCellKey, true);
-                    if (bIsTransKey)
+                    if (bIsPretzelKey)
                     {
                         break;
                     }
@@ -2231,15 +2231,15 @@ namespace SODA
                 for (int k = tubeCol + 1; k < endCol; k++)
                 {
                     int nCellKey = (int)(TileMap.GetInstance().MapSize.x * nRow + k);
-                    bool bIsTransKey = SodaPretzelUtil.isNoNetPretzelKey(nCellKey);
+                    bool bIsPretzelKey = SodaPretzelUtil.isNoNetPretzelKey(nCellKey);
                     Tile em = elemBaseLayer.Tiles[nCellKey];
-                    Tile em2 = trans.Tiles[nCellKey];
-                    if (em != null && em2 == null)
+                    Tile transTile = trans.Tiles[nCellKey];
+                    if (em != null && transTile == null)
                     {
                         em.m_nRemoveType = 3;
                     }
                     SodaUtil.useRemovePropInKey(nCellKey, true);
-                    if (bIsTransKey)
+                    if (bIsPretzelKey)
                     {
                         break;
                     }
