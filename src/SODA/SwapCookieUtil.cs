@@ -2155,8 +2155,8 @@ namespace SODA
             desTile.m_enumPropType = enumPROPTYPE.PropType_NULL;
             TileLayer elemBaseLayer = SodaUtil.getLayerByName("elem");
             TileLayer trans = SodaUtil.getLayerByName("trans");
-            int tubeRow = desTile.m_nRow;
-            int tubeCol = desTile.m_nCol;
+            int centerRow = desTile.m_nRow;
+            int centerCol = desTile.m_nCol;
             int startCol = TileMap.GetInstance().getSubBoardStartX();
             int startRow = TileMap.GetInstance().getSubBoardStartY();
             int endCol = TileMap.GetInstance().getSubBoardEndX();
@@ -2165,11 +2165,11 @@ namespace SODA
             // each clipped to the sub-board. Each direction stops after a no-net pretzel cell.
             for (int i = -1; i <= 1; i++)
             {
-                int nCol = tubeCol + i;
+                int nCol = centerCol + i;
                 if (nCol < startCol || nCol > endCol - 1){
                     continue;
                 }
-                for (int j = tubeRow; j >= startRow; j--)
+                for (int j = centerRow; j >= startRow; j--)
                 {
                     int nCellKey = (int)(TileMap.GetInstance().MapSize.x * j + nCol);
                     bool bIsPretzelKey = SodaPretzelUtil.isNoNetPretzelKey(nCellKey);
@@ -2187,7 +2187,7 @@ namespace SODA
                         break;
                     }
                 }
-                for (int j = tubeRow + 1; j < endRow; j++)
+                for (int j = centerRow + 1; j < endRow; j++)
                 {
                     int nCellKey = (int)(TileMap.GetInstance().MapSize.x * j + nCol);
                     bool bIsPretzelKey = SodaPretzelUtil.isNoNetPretzelKey(nCellKey);
@@ -2207,12 +2207,12 @@ namespace SODA
             
             for (int i = -1; i <= 1; i++)
             {
-                int nRow = tubeRow + i;
+                int nRow = centerRow + i;
                 if (nRow < startRow || nRow > endRow - 1)
                 {
                     continue;
                 }
-                for (int k = tubeCol - 1; k >= startCol; k--)
+                for (int k = centerCol - 1; k >= startCol; k--)
                 {
                     int nCellKey = (int)(TileMap.GetInstance().MapSize.x * nRow + k);
                     bool bIsPretzelKey = SodaPretzelUtil.isNoNetPretzelKey(nCellKey);
@@ -2228,7 +2228,7 @@ namespace SODA
                         break;
                     }
                 }
-                for (int k = tubeCol + 1; k < endCol; k++)
+                for (int k = centerCol + 1; k < endCol; k++)
                 {
                     int nCellKey = (int)(TileMap.GetInstance().MapSize.x * nRow + k);
                     bool bIsPretzelKey = SodaPretzelUtil.isNoNetPretzelKey(nCellKey);
