@@ -1654,7 +1654,7 @@ namespace SODA
             effectObjSel.delayRemoveEffect(effectMoveTime);
 
             ParticleEffectObj effectFish = ParticleEffectObj.CreateAndShow(propTile, enumParticleEffectType.EnumPSEffectType_FISHFLY_T); 
-            GameObject monster2 = effectFish.getEffectGO();
+            GameObject fishGo = effectFish.getEffectGO();
             effectFish.delayRemoveEffect(effectMoveTime);
 
             if (propTile.m_bJamBeeFlag == true)
@@ -1662,7 +1662,7 @@ namespace SODA
                SodaJamUtil.addBeeJamToTile(effectFish);
             }
             LTBezierPath aBezierPath = SodaUtil.getFishFlyPath(srcPos, fishTargetPos);
-            LTDescr ltMove = LeanTween.move(monster2, aBezierPath.pts, effectMoveTime).setOrientToPath2d(true);
+            LTDescr ltMove = LeanTween.move(fishGo, aBezierPath.pts, effectMoveTime).setOrientToPath2d(true);
             FISHTARGETINFO fishTargetPosInfo = new FISHTARGETINFO();
             fishTargetPosInfo.pos = fishTargetPos;
             // The jam state is copied into the callback data now, because the source tile may be
@@ -1769,14 +1769,14 @@ namespace SODA
             effectObjSel.delayRemoveEffect(effectMoveTime);
 
             ParticleEffectObj effectFish = ParticleEffectObj.CreateAndShow(propTile, enumParticleEffectType.EnumPSEffectType_FISHFLY_HV);
-            GameObject monster2 = effectFish.getEffectGO();
+            GameObject fishGo = effectFish.getEffectGO();
             effectFish.delayRemoveEffect(effectMoveTime);
             if (propTile.m_bJamBeeFlag == true)
             {
                 SodaJamUtil.addBeeJamToTile(effectFish);
             } 
             LTBezierPath aBezierPath = SodaUtil.getFishFlyPath(srcPos, fishTargetPos);
-            LTDescr ltMove = LeanTween.move(monster2, aBezierPath.pts, effectMoveTime).setOrientToPath2d(true);
+            LTDescr ltMove = LeanTween.move(fishGo, aBezierPath.pts, effectMoveTime).setOrientToPath2d(true);
             FISHTARGETINFO fishTargetPosInfo = new FISHTARGETINFO();
             fishTargetPosInfo.pos = fishTargetPos;
             fishTargetPosInfo.bJamFish = propTile.m_bNeedGrowJam;
@@ -1902,14 +1902,14 @@ namespace SODA
             ParticleEffectObj effectObjSel = ParticleEffectObj.CreateAndShow((Vector2)fishTargetPos, enumParticleEffectType.EnumPSEffectType_FishSel);
             effectObjSel.delayRemoveEffect(effectMoveTime);
             ParticleEffectObj effectFish = ParticleEffectObj.CreateAndShow(propTile, enumParticleEffectType.EnumPSEffectType_FISHFLY_HV);
-            GameObject monster2 = effectFish.getEffectGO();
+            GameObject fishGo = effectFish.getEffectGO();
             effectFish.delayRemoveEffect(effectMoveTime);
             if (propTile.m_bJamBeeFlag == true)
             {
                 SodaJamUtil.addBeeJamToTile(effectFish);
             } 
             LTBezierPath aBezierPath = SodaUtil.getFishFlyPath(srcPos, fishTargetPos);
-            LTDescr ltMove = LeanTween.move(monster2, aBezierPath.pts, effectMoveTime).setOrientToPath2d(true);
+            LTDescr ltMove = LeanTween.move(fishGo, aBezierPath.pts, effectMoveTime).setOrientToPath2d(true);
             FISHTARGETINFO fishTargetPosInfo = new FISHTARGETINFO();
             fishTargetPosInfo.pos = fishTargetPos;
             fishTargetPosInfo.bJamFish = propTile.m_bNeedGrowJam;
