@@ -2604,8 +2604,8 @@ namespace SODA
             int nEndX = TileMap.GetInstance().getSubBoardEndX();
             int nEndY = TileMap.GetInstance().getSubBoardEndY();
 
+            List<Tile> prop5Tiles = new List<Tile>();
             List<Tile> propTiles = new List<Tile>();
-            List<Tile> bottleTiles = new List<Tile>();
             for (int i = nStartX; i < nEndX; i++)
             {
                 for (int j = nStartY; j < nEndY; j++)
@@ -2625,17 +2625,17 @@ namespace SODA
                     // the second pass.
                     if (curTile.m_enumPropType != enumPROPTYPE.PropType_NULL)
                     {
-                        bottleTiles.Add(curTile);
+                        propTiles.Add(curTile);
                     }
                     if (curTile.m_enumPropType == enumPROPTYPE.PropType_5)
                     {
-                        propTiles.Add(curTile);
+                        prop5Tiles.Add(curTile);
                     }
                 }
             }
             // Hint priority is: a special next to a movable special, then a 5 next to a base
             // element, then any ordinary swap that makes a match.
-            foreach (Tile curTile in bottleTiles)
+            foreach (Tile curTile in propTiles)
             {
                 int nRow = curTile.m_nRow;
                 int nCol = curTile.m_nCol;
@@ -2679,7 +2679,7 @@ namespace SODA
                     }
                 }
             }
-            foreach (Tile curTile in propTiles)
+            foreach (Tile curTile in prop5Tiles)
             {
                 int nRow = curTile.m_nRow;
                 int nCol = curTile.m_nCol;
