@@ -3402,7 +3402,7 @@ namespace SODA
             // The base colour is the tag up to the first '_'. For example, "elem3_4H" gives
             // "elem3". The partner's tag must contain '_'.
             int nIndex = propTile.m_strTag.IndexOf('_');
-            string sVTypeElemTag = propTile.m_strTag.Substring(0, nIndex);
+            string baseElemTag = propTile.m_strTag.Substring(0, nIndex);
             TileLayer elemBaseLayer = SodaUtil.getLayerByName("elem");
             TileLayer cookieLayer = SodaUtil.getLayerByName("cookie");
             TileLayer cocLayer = SodaUtil.getLayerByName("coc");
@@ -3415,21 +3415,21 @@ namespace SODA
             int kEndCol = TileMap.GetInstance().getSubBoardEndX();
             int kEndRow = TileMap.GetInstance().getSubBoardEndY();
             enumPROPTYPE replacePropType = enumPROPTYPE.PropType_NULL;
-            string tag5 = propTile.m_strTag;
-            if (tag5.Contains("_fish"))
+            string propTag = propTile.m_strTag;
+            if (propTag.Contains("_fish"))
             {
                 TileMap.GetInstance().m_bSwapProp5AndPropFish = true;
                 replacePropType = enumPROPTYPE.PropType_FISH;
             }
-            else if (tag5.Contains("_4H"))
+            else if (propTag.Contains("_4H"))
             {
                 replacePropType = enumPROPTYPE.PropType_4H;
             }
-            else if (tag5.Contains("_4V"))
+            else if (propTag.Contains("_4V"))
             {
                 replacePropType = enumPROPTYPE.PropType_4V;
             }
-            else if (tag5.Contains("_T"))
+            else if (propTag.Contains("_T"))
             {
                 replacePropType = enumPROPTYPE.PropType_T;
             }
@@ -3474,7 +3474,7 @@ namespace SODA
                     // Plain elements of the same colour are replaced by a copy of the partner's
                     // special. Variant tags that only contain the colour, such as other specials,
                     // are fired by useProp5 instead.
-                    if (em.m_strTag == sVTypeElemTag)
+                    if (em.m_strTag == baseElemTag)
                     {
                         Tile tileNewProp = null;
                         if (replacePropType == enumPROPTYPE.PropType_4H || replacePropType == enumPROPTYPE.PropType_4V)
@@ -3484,14 +3484,14 @@ namespace SODA
                             int nPropRandom = UnityEngine.Random.Range(0, 100);
                             if (nPropRandom < 50)
                             {
-                                string oldTag = sVTypeElemTag + "_4H";
-                                tileNewProp = SodaUtil.getTileByTag(oldTag);
+                                string newPropTag = baseElemTag + "_4H";
+                                tileNewProp = SodaUtil.getTileByTag(newPropTag);
                                 tileNewProp.m_enumPropType = enumPROPTYPE.PropType_4H;
                             }
                             else
                             {
-                                string oldTag = sVTypeElemTag + "_4V";
-                                tileNewProp = SodaUtil.getTileByTag(oldTag);
+                                string newPropTag = baseElemTag + "_4V";
+                                tileNewProp = SodaUtil.getTileByTag(newPropTag);
                                 tileNewProp.m_enumPropType = enumPROPTYPE.PropType_4V;
                             }
                         }
@@ -3504,7 +3504,7 @@ namespace SODA
                         SodaUtil.useProp5ReplaceProp(Prop5Tile, em, tileNewProp); 
                         SodaJamUtil.checkProp5TargetJamEnable(Prop5Tile, propTile, em);
                     }
-                    else if (em.m_strTag.Contains(sVTypeElemTag))
+                    else if (em.m_strTag.Contains(baseElemTag))
                     {                        
                         SodaUtil.useProp5(Prop5Tile, em); 
                         SodaJamUtil.checkProp5TargetJamEnable(Prop5Tile, propTile, em);
