@@ -1351,16 +1351,16 @@ namespace SODA
 
             if (bIsProp7)
             {
-                enumPROPTYPE rewardPropType1 = chain[nPropIndex].m_enumRewardPropType;
+                enumPROPTYPE rewardPropType = chain[nPropIndex].m_enumRewardPropType;
                 // An auto match resolves elem7 at once. A player swap waits Config.SWAPTIME so the
                 // swap tween finishes first.
                 if (bAutoMatch)
                 {
-                    dealElem7Prop(ref chain, rewardPropType1);
+                    dealElem7Prop(ref chain, rewardPropType);
                 }
                 else
                 {            
-                    TileMap.GetInstance().delayDealElem7Prop(ref chain, rewardPropType1, Config.SWAPTIME);
+                    TileMap.GetInstance().delayDealElem7Prop(ref chain, rewardPropType, Config.SWAPTIME);
                 }
             }
             else
