@@ -2493,9 +2493,9 @@ namespace SODA
                         continue;
                     }
                     int nkey = (int)(TileMap.GetInstance().MapSize.x * i + j);
-                    bool bSrcJam = TileMap.GetInstance().m_bSwapJamProp5;
-                    bool bIsJamKey = SodaJamUtil.isCanGrowJam(nkey);
-                    if (bSrcJam == true && bIsJamKey)
+                    bool bSwapJam = TileMap.GetInstance().m_bSwapJamProp5;
+                    bool bCanGrowJam = SodaJamUtil.isCanGrowJam(nkey);
+                    if (bSwapJam == true && bCanGrowJam)
                     {
                         SodaJamUtil.delayGrowJam(nkey, 0);
                     }
