@@ -1476,15 +1476,15 @@ namespace SODA
                 LTDescr ltMoveTile = LeanTween.move(elemTile.gameObject, targetPos, moveDelay);
                 ltMoveTile.setOnComplete(setMovePropElemComplete).setOnCompleteParam(elemTile.gameObject);
             }
-            Tile firstTile = chain[nPropIndex];
-            firstTile.m_bPlayDelElemEffect = false;
-            firstTile.m_bEnableDelScale = false;
+            Tile rewardTile = chain[nPropIndex];
+            rewardTile.m_bPlayDelElemEffect = false;
+            rewardTile.m_bEnableDelScale = false;
 
             // The reward tile itself is marked for removal at once. What replaces it with the
             // special is decided later from m_enumRewardPropType.
-            firstTile.m_bStableFlag = true;
-            firstTile.m_bMovePropElemComplete = true;
-            SodaUtil.markTileNeedRemove(ref firstTile);
+            rewardTile.m_bStableFlag = true;
+            rewardTile.m_bMovePropElemComplete = true;
+            SodaUtil.markTileNeedRemove(ref rewardTile);
         }
 
         public static void setMovePropElemComplete(object obj)
