@@ -2349,15 +2349,15 @@ namespace SODA
             // (range - 1) / 2. Range 5 gives 2 and a 5x5 area. Range 7, as used for the elem7
             // reward, gives 3 and a 7x7 area. An even range is rounded down by integer division,
             // so 6 also gives 2.
-            int nTNum = (nBombRange - 1) / 2;
-            for (int i = -nTNum; i <= nTNum; i++)
+            int nHalfRange = (nBombRange - 1) / 2;
+            for (int i = -nHalfRange; i <= nHalfRange; i++)
             {
                 int row = desTile.m_nRow + i;
                 if (row < kStartRow || row > kEndRow - 1)
                 {
                     continue;
                 }
-                for (int j = -nTNum; j <= nTNum; j++)
+                for (int j = -nHalfRange; j <= nHalfRange; j++)
                 {
                     int col = desTile.m_nCol + j;
                     if (col < kStartCol || col > kEndCol - 1)
