@@ -371,8 +371,8 @@ namespace SODA
 			bool bMaxEnableFlag = false;
 			int nRandom = UnityEngine.Random.Range(0, 100);
 			string strNut = string.Empty;
-			int nCurGingers = 0;
-			int nMaxGingers = 0;
+			int nCurNuts = 0;
+			int nMaxNuts = 0;
 			// nut1 has 49 of 100 outcomes (51..99) and nut2 has 51 (0..50).
 			if (nRandom > 50)
 			{
@@ -382,15 +382,15 @@ namespace SODA
 			{
 				strNut = "nut2";
 			}
-			nCurGingers = m_tileMapInstance.getCurLevelNuts(strNut);
-			nMaxGingers = Util.getRefreshNutValue(LevelDataMapUtil.instance.m_nLevelID, strNut);
+			nCurNuts = m_tileMapInstance.getCurLevelNuts(strNut);
+			nMaxNuts = Util.getRefreshNutValue(LevelDataMapUtil.instance.m_nLevelID, strNut);
 			// A nut is issued only while the level is under both its refresh cap and the number of
 			// nuts still needed for the target. The live count is incremented here so the next
 			// spawn sees it.
-			if (nCurGingers < nMaxGingers)
+			if (nCurNuts < nMaxNuts)
 			{
 				var nCurRestNutNum = LevelDataMapUtil.instance.getRestTargetNum(strNut);
-				if (nCurGingers < nCurRestNutNum )
+				if (nCurNuts < nCurRestNutNum )
 				{
 					randomTile = getTileByTag(strNut);
 					m_tileMapInstance.addCurLevelNuts(strNut);
@@ -906,9 +906,9 @@ namespace SODA
             {
                 return true;
             }
-            int row1 = key / (int)m_tileMapInstance.MapSize.x;
-			int col1 = key % (int)m_tileMapInstance.MapSize.x;
-			return isDeathCorner(row1, col1);
+            int preRow = key / (int)m_tileMapInstance.MapSize.x;
+			int preCol = key % (int)m_tileMapInstance.MapSize.x;
+			return isDeathCorner(preRow, preCol);
         }
 
         
