@@ -1489,22 +1489,22 @@ namespace SODA
 		/// </summary>
 		public static void setMoveElem(System.Object obj)
 		{
-			object[] array = obj as object[];
-			Tile tile = array[0] as Tile;
-            TILEPOINT p2 = array[1] as TILEPOINT;
-            TILEPOINT p3 = array[2] as TILEPOINT;
-            TILEPOINT p4 = array[3] as TILEPOINT;
+			object[] arrayParam = obj as object[];
+			Tile tile = arrayParam[0] as Tile;
+            TILEPOINT endPoint = arrayParam[1] as TILEPOINT;
+            TILEPOINT arrivePoint = arrayParam[2] as TILEPOINT;
+            TILEPOINT middlePoint = arrayParam[3] as TILEPOINT;
 
-			object[] array2 = new object[] { tile, p2 };
+			object[] arrayData = new object[] { tile, endPoint };
 			if (tile != null)
 			{
-				Vector3 middlePos = (p4.pos + p3.pos) / 2;
+				Vector3 middlePos = (middlePoint.pos + arrivePoint.pos) / 2;
 				float offSet = 0.25f;
 				// A horizontal gap under 0.5 means the two points are stacked vertically, so the
 				// bulge is applied on the other axis.
-				if(Math.Abs(p4.pos.x - p3.pos.x) < 0.5f)
+				if(Math.Abs(middlePoint.pos.x - arrivePoint.pos.x) < 0.5f)
 				{
-					if (p4.pos.x < p2.pos.x)
+					if (middlePoint.pos.x < endPoint.pos.x)
 					{
 						middlePos += new Vector3(-offSet, 0.0f, 0.0f);
 					}
@@ -1515,7 +1515,7 @@ namespace SODA
 				}
 				else
 				{
-					if (p4.pos.y < p2.pos.y)
+					if (middlePoint.pos.y < endPoint.pos.y)
 					{
 						middlePos += new Vector3(0.0f, -offSet, 0.0f);
 					}
@@ -1524,11 +1524,11 @@ namespace SODA
 						middlePos += new Vector3(0.0f, offSet, 0.0f);
 					}
 				}
-				LTBezierPath path = new LTBezierPath(new Vector3[] { p4.pos, middlePos, middlePos, p3.pos });
+				LTBezierPath path = new LTBezierPath(new Vector3[] { middlePoint.pos, middlePos, middlePos, arrivePoint.pos });
 				LTDescr tween = LeanTween.move(tile.gameObject, path.pts, 0.45f).setOrientToPath2d(false);
 				// The tile is handed back with its final point so delayResetScale can snap it into
 				// the cell and undo the 1.08 scale-up.
-				tween.setOnComplete(m_tileMapInstance.delayResetScale).setOnCompleteParam(array2);
+				tween.setOnComplete(m_tileMapInstance.delayResetScale).setOnCompleteParam(arrayData);
 			}
 		}
 
@@ -1550,8 +1550,8 @@ namespace SODA
 			TileLayer transLayer = getLayerByName("trans");
 
 			bool bPlaySoundFlag = false;
-			int nMoveCount = m_tileMapInstance.m_bears.Count;
-			for (int i = 0; i < nMoveCount; i++)
+			int nBearCount = m_tileMapInstance.m_bears.Count;
+			for (int i = 0; i < nBearCount; i++)
             {      
                 var bear = m_tileMapInstance.m_bears[i];
                 var flag = bear.bFindFlag;
@@ -1559,7 +1559,7 @@ namespace SODA
                 {
                     continue;
                 }
-                bool isStable = false;
+                bool isCovered = false;
 				foreach (var gridIndex in bear.useGrids)
                 {
                     var key = (int)(m_tileMapInstance.MapSize.x * gridIndex.nRow + gridIndex.nCol);
@@ -1569,11 +1569,11 @@ namespace SODA
 					var transIterTile = transLayer.Tiles[key];
 					if (iceIterTile != null || cocIterTile != null || cookieIterTile != null || transIterTile != null)
                     {
-                        isStable = true;
+                        isCovered = true;
                         break;
                     }
                 }
-                if(!isStable)
+                if(!isCovered)
                 {
                     m_tileMapInstance.m_fStableTime = 0.0f;
                     bear.bFindFlag = true;
