@@ -1713,15 +1713,15 @@ namespace SODA
                     {
                         continue;
                     }
-                    var gideElem = layerCoc.Tiles[dirKey[iii]];
-					if (gideElem != null)
+                    var nearTile = layerCoc.Tiles[dirKey[iii]];
+					if (nearTile != null)
 					{
 						// A neighbour under a net loses its net first and keeps its coc, trans or
 						// cookie for a later hit.
 						bool bHasNetGrid = handleNetTile(dirKey[iii]);
 						if (!bHasNetGrid)
 						{
-							gideElem.m_bIsNeedRemove = true;
+							nearTile.m_bIsNeedRemove = true;
 						}
                     }                    
                 }
@@ -1737,13 +1737,13 @@ namespace SODA
 					{
 						continue;
 					}
-					var gideElem = layerTrans.Tiles[dirKey[iii]];
-					if (gideElem != null)
+					var nearTile = layerTrans.Tiles[dirKey[iii]];
+					if (nearTile != null)
 					{
 						bool bHasNetGrid = handleNetTile(dirKey[iii]);
 						if (!bHasNetGrid)
 						{
-							gideElem.m_bIsNeedRemove = true;
+							nearTile.m_bIsNeedRemove = true;
 						}
 					}
 				}
@@ -1760,17 +1760,17 @@ namespace SODA
                     {
                         continue;
                     }
-                    var gideElem = layerCookie.Tiles[dirKey[iii]];
-					if (gideElem == null)
+                    var nearTile = layerCookie.Tiles[dirKey[iii]];
+					if (nearTile == null)
 					{
-						gideElem = layerElemBear.Tiles[dirKey[iii]];
+						nearTile = layerElemBear.Tiles[dirKey[iii]];
 					}
-					if (gideElem != null)
+					if (nearTile != null)
 					{
 						bool bHasNetGrid = handleNetTile(dirKey[iii]);
 						if (!bHasNetGrid)
 						{
-							gideElem.m_bIsNeedRemove = true;
+							nearTile.m_bIsNeedRemove = true;
 						}
                     }                    
                 }
@@ -1801,14 +1801,14 @@ namespace SODA
 		{
 			//-- Whether there is a net grid in the grid
 			TileLayer layerNet = getLayerByName("net");
-			Tile iterTile = layerNet.Tiles[nKey];
-			if (iterTile != null)
+			Tile netTile = layerNet.Tiles[nKey];
+			if (netTile != null)
 			{
-				if (!iterTile.m_bIsNeedRemove)
+				if (!netTile.m_bIsNeedRemove)
 				{
-					iterTile.m_bIsNeedRemove = true;
+					netTile.m_bIsNeedRemove = true;
 				}
-				var bRemoveAll = iterTile.m_bRemoveAll;
+				var bRemoveAll = netTile.m_bRemoveAll;
 				if(bRemoveAll)
 				{
 					return false;
@@ -1817,14 +1817,14 @@ namespace SODA
 			}
 
 			TileLayer layerNetTerrain = getLayerByName("netTerrain");
-			Tile iterTile2 = layerNetTerrain.Tiles[nKey];
-			if (iterTile2 != null)
+			Tile netTerrainTile = layerNetTerrain.Tiles[nKey];
+			if (netTerrainTile != null)
 			{
-				if (!iterTile2.m_bIsNeedRemove)
+				if (!netTerrainTile.m_bIsNeedRemove)
 				{
-					iterTile2.m_bIsNeedRemove = true;
+					netTerrainTile.m_bIsNeedRemove = true;
 				}
-				var bRemoveAll = iterTile2.m_bRemoveAll;
+				var bRemoveAll = netTerrainTile.m_bRemoveAll;
 				if (bRemoveAll)
 				{
 					return false;
@@ -4786,8 +4786,8 @@ namespace SODA
 					{
 						continue;
 					}
-					Tile layerTransTile1 = layerTrans.Tiles[key];
-					if (layerTransTile1 != null){
+					Tile layerTransTile = layerTrans.Tiles[key];
+					if (layerTransTile != null){
 						continue;
 					}
 					Tile layerNetTerrainTile = layerNetTerrain.Tiles[key];
@@ -4837,12 +4837,12 @@ namespace SODA
 						{
 							continue;
 						}
-						var gideElem = elemLayer.Tiles[dirKey[iii]];
-						if (gideElem == null)
+						var nearElem = elemLayer.Tiles[dirKey[iii]];
+						if (nearElem == null)
 						{
 							continue;
 						}
-						if(gideElem.m_strTag == "pretzel")
+						if(nearElem.m_strTag == "pretzel")
 						{
 							continue;
 						}
@@ -4857,19 +4857,19 @@ namespace SODA
 							continue;
 						}
                         if (strLayerName == "coc"){
-                            Tile layerNetTerrainTile2 = layerNetTerrain.Tiles[dirKey[iii]];
-							if (layerNetTerrainTile2 != null){
+                            Tile nearNetTerrainTile = layerNetTerrain.Tiles[dirKey[iii]];
+							if (nearNetTerrainTile != null){
 								continue;
 							}
 						}
-						var gTag = gideElem.m_strTag;
+						var gTag = nearElem.m_strTag;
 						if (gTag.Contains("man") || gTag.Contains("nut") || gTag.Contains("bird") || gTag.Contains("rainbowcake"))
 						{
 							continue;
 						}
-						Tile cocTileGide = cocLayer.Tiles[dirKey[iii]];
+						Tile nearCocTile = cocLayer.Tiles[dirKey[iii]];
 
-						if (cocTileGide != null)
+						if (nearCocTile != null)
 						{
 							continue;
 						}
@@ -4878,7 +4878,7 @@ namespace SODA
 						// The list was built in sub-board order, so a neighbour's entry is found
 						// by its row and column within the sub-board.
 						int nIndex = (dirKey[iii] / (int)m_tileMapInstance.MapSize.x - nStartPosY) * (nEndPosX - nStartPosX) + dirKey[iii] % (int)m_tileMapInstance.MapSize.x - nStartPosX;
-						if ((int)gideElem.m_enumPropType != (int)enumPROPTYPE.PropType_NULL)
+						if ((int)nearElem.m_enumPropType != (int)enumPROPTYPE.PropType_NULL)
 						{
 							listJointInfos[nIndex].nJointValue += 1;
 						}
