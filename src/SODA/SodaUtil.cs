@@ -2010,12 +2010,12 @@ namespace SODA
                 Vector2 gridIndex = TransformPositionToGridIndex(checkPathPos);
 
                 string dirTag = SodaUtil.getDirTagByGrid((int)gridIndex.y, (int)gridIndex.x);
-				Grid ggg = new Grid((int)gridIndex.y, (int)gridIndex.x);
+				Grid dirGrid = new Grid((int)gridIndex.y, (int)gridIndex.x);
                 bool hasDirKey = m_mapPathDirGrid.ContainsKey(dirTag);
 				    
 				if (!hasDirKey)
                 {
-                    m_mapPathDirGrid.Add(dirTag, ggg);
+                    m_mapPathDirGrid.Add(dirTag, dirGrid);
 				}
                 
             }
@@ -2157,13 +2157,13 @@ namespace SODA
 				foreach (var dirKey in m_tileMapInstance.m_dictTilesDir.Keys)
 				{
 					List<Tile> iterDir = m_tileMapInstance.m_dictTilesDir[dirKey];
-					var row1 = iterDir[0].m_nRow;
-					var col1 = iterDir[0].m_nCol;
-					var key1 = (int)(m_tileMapInstance.MapSize.x * row1 + col1);
+					var headRow = iterDir[0].m_nRow;
+					var headCol = iterDir[0].m_nCol;
+					var headKey = (int)(m_tileMapInstance.MapSize.x * headRow + headCol);
 					
 					if (layerSoda != null)
 					{
-						Tile sodaTile = layerSoda.Tiles[key1];
+						Tile sodaTile = layerSoda.Tiles[headKey];
 						// A head cell covered by soda is refilled by sodaNewElement from the other
 						// end of the list, so it is skipped here.
 						if (sodaTile != null)
@@ -2171,10 +2171,10 @@ namespace SODA
 							continue;
 						}
 					}
-					Tile iterTile1 = layerElem.Tiles[key1];
+					Tile iterTile1 = layerElem.Tiles[headKey];
 					// A spawn needs both an empty cell and a cell that accepts drops; blockers
 					// such as coc, cookie, trans or a balloon leave the head unfilled.
-					bool bCanDropFlag = iterTile1 == null && isCanDropGrid(row1, col1);
+					bool bCanDropFlag = iterTile1 == null && isCanDropGrid(headRow, headCol);
 					if (!bCanDropFlag) {
 						continue;
 					}
@@ -2183,7 +2183,7 @@ namespace SODA
 					// and those are passed as row + offset into the world-position mapping. The
 					// first new element therefore starts one cell away from the board along the
 					// incoming side.
-					switch (getGridDropDir(row1, col1)) {
+					switch (getGridDropDir(headRow, headCol)) {
 						case enumDropDir.DropDir_TB:
 							iterDir[0].m_nRoundx = 0;
 							iterDir[0].m_nRoundy += 1;
@@ -2211,10 +2211,10 @@ namespace SODA
 					// otherwise a plain random element.
 					if(nutInfoLayer != null)
 					{
-						Tile nutTarget = nutInfoLayer.Tiles[key1];
+						Tile nutTarget = nutInfoLayer.Tiles[headKey];
 						if(nutTarget != null && nutTarget.tag == "nutIn")
 						{
-							bool flag = getRandomNutTile(out newElem, col1);
+							bool flag = getRandomNutTile(out newElem, headCol);
 							if(flag)
 							{
 								bNeedProp5Flag = true;
@@ -2228,7 +2228,7 @@ namespace SODA
 					// during level-end or other states never produce custom-probability props.
 					if(probLayer != null && newElem == null  && bProbFlag)
 					{
-						Tile probTile = probLayer.Tiles[key1];
+						Tile probTile = probLayer.Tiles[headKey];
 						if(probTile != null)
 						{
 							// The rotation counter only advances for probability tiles inside the
@@ -2274,24 +2274,24 @@ namespace SODA
 
 					
 
-					int key = (int)(m_tileMapInstance.MapSize.x * row1 + col1);
-					newElem.m_nRow = row1;
-					newElem.m_nCol = col1;
+					int key = (int)(m_tileMapInstance.MapSize.x * headRow + headCol);
+					newElem.m_nRow = headRow;
+					newElem.m_nCol = headCol;
 					newElem.m_dirTag = dirKey;
 
 
 					// The element is placed at the offset start cell but recorded in the target
 					// cell immediately. Lookups see the cell as filled on the next sweep, so the
 					// same head does not spawn twice for one hole.
-					var desPos = GetGridIndexPosInWorldSpace(new Vector2(col1 + offRoundx, row1 + offRoundy));
+					var desPos = GetGridIndexPosInWorldSpace(new Vector2(headCol + offRoundx, headRow + offRoundy));
 					newElem.gameObject.transform.position = desPos;
 					layerElem.Tiles[key] = newElem;
 					
-					var path1 = GetGridIndexPosInWorldSpace(new Vector2(col1, row1));
+					var targetPos = GetGridIndexPosInWorldSpace(new Vector2(headCol, headRow));
 					// A two-point path (start, target) is the minimum that drop() animates;
 					// dropTileFunc ignores shorter paths.
 					newElem.m_dropPath.Add(desPos);
-					newElem.m_dropPath.Add(path1);
+					newElem.m_dropPath.Add(targetPos);
 
 					newElem.drop();
 					bNewElemFlag = true;
@@ -2351,24 +2351,24 @@ namespace SODA
 				foreach (var dirKey in m_tileMapInstance.m_dictTilesDir.Keys)
 				{
 					List<Tile> iterDir = m_tileMapInstance.m_dictTilesDir[dirKey];
-					var row1 = iterDir[0].m_nRow;
-					var col1 = iterDir[0].m_nCol;
-					var key1 = (int)(m_tileMapInstance.MapSize.x * row1 + col1);
+					var headRow = iterDir[0].m_nRow;
+					var headCol = iterDir[0].m_nCol;
+					var headKey = (int)(m_tileMapInstance.MapSize.x * headRow + headCol);
 					
 					if (layerSoda != null)
 					{
-						Tile sodaTile = layerSoda.Tiles[key1];
+						Tile sodaTile = layerSoda.Tiles[headKey];
 						if (sodaTile != null)
 						{
 							continue;
 						}
 					}
-					Tile iterTile1 = layerElem.Tiles[key1];
-					bool bCanDropFlag = iterTile1 == null && isCanDropGrid(row1, col1);
+					Tile iterTile1 = layerElem.Tiles[headKey];
+					bool bCanDropFlag = iterTile1 == null && isCanDropGrid(headRow, headCol);
 					if (!bCanDropFlag) {
 						continue;
 					}
-					switch (getGridDropDir(row1, col1)) {
+					switch (getGridDropDir(headRow, headCol)) {
 						case enumDropDir.DropDir_TB:
 							iterDir[0].m_nRoundx = 0;
 							iterDir[0].m_nRoundy += 1;
@@ -2393,10 +2393,10 @@ namespace SODA
 					bool bNeedProp5Flag = false;
 					if(nutInfoLayer != null)
 					{
-						Tile nutTarget = nutInfoLayer.Tiles[key1];
+						Tile nutTarget = nutInfoLayer.Tiles[headKey];
 						if(nutTarget != null && nutTarget.tag == "nutIn")
 						{
-							bool flag = getRandomNutTile(out newElem, col1);
+							bool flag = getRandomNutTile(out newElem, headCol);
 							if(flag)
 							{
 								bNeedProp5Flag = true;
@@ -2408,7 +2408,7 @@ namespace SODA
 					bool bProbElemFlag = false;
 					if(probLayer != null && newElem == null  && bProbFlag)
 					{
-						Tile probTile = probLayer.Tiles[key1];
+						Tile probTile = probLayer.Tiles[headKey];
 						if(probTile != null)
 						{
 							bool inXCorrect = probTile.m_nCol >= nStartPosX && !(probTile.m_nCol > nEndPosX - 1);
@@ -2451,19 +2451,19 @@ namespace SODA
 
 					
 
-					int key = (int)(m_tileMapInstance.MapSize.x * row1 + col1);
-					newElem.m_nRow = row1;
-					newElem.m_nCol = col1;
+					int key = (int)(m_tileMapInstance.MapSize.x * headRow + headCol);
+					newElem.m_nRow = headRow;
+					newElem.m_nCol = headCol;
 					newElem.m_dirTag = dirKey;
 
 
-					var desPos = GetGridIndexPosInWorldSpace(new Vector2(col1 + offRoundx, row1 + offRoundy));
+					var desPos = GetGridIndexPosInWorldSpace(new Vector2(headCol + offRoundx, headRow + offRoundy));
 					newElem.gameObject.transform.position = desPos;
 					layerElem.Tiles[key] = newElem;
 
-					var path1 = GetGridIndexPosInWorldSpace(new Vector2(col1, row1));
+					var targetPos = GetGridIndexPosInWorldSpace(new Vector2(headCol, headRow));
 					newElem.m_dropPath.Add(desPos);
-					newElem.m_dropPath.Add(path1);
+					newElem.m_dropPath.Add(targetPos);
 					
 					newElem.drop();
 					bFinish = false;
@@ -2614,10 +2614,10 @@ namespace SODA
 						newElem.gameObject.transform.position = desPos;
 						layerElem.Tiles[key1] = newElem;
 
-						var path1 = GetGridIndexPosInWorldSpace(new Vector2(col, row));
+						var targetPos = GetGridIndexPosInWorldSpace(new Vector2(col, row));
 
 						newElem.m_dropPath.Add(desPos);
-						newElem.m_dropPath.Add(path1);
+						newElem.m_dropPath.Add(targetPos);
 
 						newElem.drop();
 
@@ -3900,8 +3900,8 @@ namespace SODA
 							continue;
 						}   
 
-						Grid ggg = new Grid(row, col);
-						nutRowindex.Add(ggg);
+						Grid nutGrid = new Grid(row, col);
+						nutRowindex.Add(nutGrid);
 						break;
 					}
 				}
@@ -5933,9 +5933,9 @@ namespace SODA
 			foreach (var dirKey in m_tileMapInstance.m_dictTilesDir.Keys)
 			{
 				List<Tile> iterDir = m_tileMapInstance.m_dictTilesDir[dirKey];
-				var row1 = iterDir[0].m_nRow;
-				var col1 = iterDir[0].m_nCol;
-				var key = (int)(m_tileMapInstance.MapSize.x*row1+col1);
+				var row = iterDir[0].m_nRow;
+				var col = iterDir[0].m_nCol;
+				var key = (int)(m_tileMapInstance.MapSize.x*row+col);
 				Tile probTile = probLayer.Tiles[key];	
 				if ( probTile == null )
 				{					
@@ -5957,16 +5957,16 @@ namespace SODA
 			foreach (var dirKey in m_tileMapInstance.m_dictTilesDir.Keys)
 			{
 				List<Tile> iterDir = m_tileMapInstance.m_dictTilesDir[dirKey];
-				var row1 = iterDir[0].m_nRow;
-				var col1 = iterDir[0].m_nCol;
-				var key = (int)(m_tileMapInstance.MapSize.x*row1+col1);
+				var row = iterDir[0].m_nRow;
+				var col = iterDir[0].m_nCol;
+				var key = (int)(m_tileMapInstance.MapSize.x*row+col);
 				Tile probTile = probLayer.Tiles[key];	
 				if ( probTile == null )
 				{					
 					continue;
 				}
-				bool bXout = col1 < nStartPosX || col1 > nEndPosX - 1;
-				bool bYout = row1 < nStartPosY || row1 > nEndPosY - 1;
+				bool bXout = col < nStartPosX || col > nEndPosX - 1;
+				bool bYout = row < nStartPosY || row > nEndPosY - 1;
 				if(bXout || bYout)
 				{
 					continue;
