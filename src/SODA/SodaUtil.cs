@@ -2928,10 +2928,10 @@ namespace SODA
                 return;
             }
 
-			float maxRow = m_tileMapInstance.MapSize.x;
-			float maxCol = m_tileMapInstance.MapSize.y;
+			float maxCol = m_tileMapInstance.MapSize.x;
+			float maxRow = m_tileMapInstance.MapSize.y;
 
-			var middleRow = maxCol / 2.0f + 0.5f;
+			var middleRow = maxRow / 2.0f + 0.5f;
 
 			// Target height of the water surface. For example, with a 9-row map (middle 5.0) and
 			// soda at row 3, it rises to 3 + 2 - 5 = 0.
@@ -2960,9 +2960,9 @@ namespace SODA
         //-- The bee prop has reached its target
         public static void setUseFishComplete(System.Object obj)
         {
-			object[] array = obj as object[];
-            TILEPOINT p2 = array[0] as TILEPOINT;
-			Vector2 targetPos = new Vector2(p2.pos.x, p2.pos.y);
+			object[] arrayParam = obj as object[];
+            TILEPOINT targetPoint = arrayParam[0] as TILEPOINT;
+			Vector2 targetPos = new Vector2(targetPoint.pos.x, targetPoint.pos.y);
             
             useEffect(targetPos, enumParticleEffectType.EnumPSEffectType_FISH_PRECRUSH);
 			Vector2 gridIndex = TransformPositionToGridIndex(targetPos);
@@ -3026,25 +3026,25 @@ namespace SODA
 		{
 			m_tileMapInstance.m_bUseFishPropTime = true;
 			m_tileMapInstance.m_bGridStableFlag = false;
-			var nTargetPos = new Vector3(0.0f, 0.0f, 0.0f);
+			var targetPos = new Vector3(0.0f, 0.0f, 0.0f);
             
-            enumTILETYPE enumType = fishSelectRandomTile(ref proptile, ref nTargetPos, false);
+            enumTILETYPE enumType = fishSelectRandomTile(ref proptile, ref targetPos, false);
             var srcPos = proptile.transform.position;
-			float dis = Vector3.Distance(srcPos, nTargetPos);
+			float dis = Vector3.Distance(srcPos, targetPos);
 			float fFlyTime = getFishFlyTime(dis);
 
 			// Both effects are timed to the flight so they vanish as the bee lands.
-			var pg = ParticleEffectObj.CreateAndShow((Vector2)nTargetPos, enumParticleEffectType.EnumPSEffectType_FishSel);
+			var pg = ParticleEffectObj.CreateAndShow((Vector2)targetPos, enumParticleEffectType.EnumPSEffectType_FishSel);
 			pg.delayRemoveEffect(fFlyTime);
 
-			var pg2 = ParticleEffectObj.CreateAndShow(proptile, enumParticleEffectType.EnumPSEffectType_FISHFLY);
-			GameObject effectGo = pg2.getEffectGO();
-			pg2.delayRemoveEffect(fFlyTime);
+			var flyPg = ParticleEffectObj.CreateAndShow(proptile, enumParticleEffectType.EnumPSEffectType_FISHFLY);
+			GameObject effectGo = flyPg.getEffectGO();
+			flyPg.delayRemoveEffect(fFlyTime);
 
 			if(proptile.m_bJamBeeFlag)
 			{
-				SodaJamUtil.addBeeJamToTile(pg2);
-				Vector2 gridIndex = TransformPositionToGridIndex(nTargetPos);
+				SodaJamUtil.addBeeJamToTile(flyPg);
+				Vector2 gridIndex = TransformPositionToGridIndex(targetPos);
 				var row = (int)gridIndex.y;
 				var col = (int)gridIndex.x;
 				var key = (int)(TileMap.GetInstance().MapSize.x * row + col);
@@ -3057,7 +3057,7 @@ namespace SODA
 
             
 
-			int key1 = (int)(TileMap.GetInstance().MapSize.x * proptile.m_nRow + proptile.m_nCol);
+			int propKey = (int)(TileMap.GetInstance().MapSize.x * proptile.m_nRow + proptile.m_nCol);
             // With super bees enabled, a bee on the board hits its own cell with every
             // neighbour-effect bit set (65535) before leaving.
             if (Config.SUPERFISHFLAG && proptile.m_bGridElemFlag)
@@ -3066,13 +3066,13 @@ namespace SODA
                 proptile.m_bStableFlag = true;
                 
                 proptile.m_nRemoveType = 65535;
-                useRemovePropInKey(key1, true);
+                useRemovePropInKey(propKey, true);
             }
             else
             {
                 proptile.m_bStableFlag = true;
                 if (proptile.m_bGridElemFlag) {
-                    useRemovePropInKey(key1, true);
+                    useRemovePropInKey(propKey, true);
                 }
                 else {
                     // A bee made outside the grid, such as the one spawned from elem7, owns no
@@ -3081,15 +3081,15 @@ namespace SODA
                 }
             }
 
-            LTBezierPath srcPath = getFishFlyPath(srcPos, nTargetPos);
+            LTBezierPath srcPath = getFishFlyPath(srcPos, targetPos);
             LTDescr effectFishTween = LeanTween.move(effectGo, srcPath.pts, fFlyTime).setOrientToPath2d(true);
 			TILEPOINT tp = new TILEPOINT();
-			tp.pos = nTargetPos;
-			object[] array = new object[]
+			tp.pos = targetPos;
+			object[] arrayData = new object[]
 			{
 				tp
 			};
-            effectFishTween.setOnComplete(setUseFishComplete).setOnCompleteParam(array);
+            effectFishTween.setOnComplete(setUseFishComplete).setOnCompleteParam(arrayData);
         }
 
 		//-- Props flash effect
