@@ -3207,7 +3207,7 @@ namespace SODA
 				nTimer++;
 				var rnd = UnityEngine.Random.Range(0, 6);
 				var strRndTag = String.Format("elem{0}", rnd + 1);
-				var nRet = 0;
+				var nFoundCount = 0;
 				for(var i = 0; i <= nEnd; i++)
 				{
 					var iterTile = layerElem.Tiles[i];
@@ -3217,11 +3217,11 @@ namespace SODA
 					}
 					if (iterTile.tag == strRndTag && isTileFishTargetEnable(iterTile))
 					{
-						nRet++;
+						nFoundCount++;
 						strRetTag = strRndTag;
 					}
 				    
-				    if (nRet > 3)
+				    if (nFoundCount > 3)
 				    {
 				        return strRndTag;
 				    }
@@ -3316,8 +3316,8 @@ namespace SODA
 								// are cleared too.
 								if (iterTile.m_strTag.Contains(basicElemTag))
 								{
-									Tile iceIterTile = cookieLayer.Tiles[key];
-									if (iceIterTile != null)
+									Tile cookieIterTile = cookieLayer.Tiles[key];
+									if (cookieIterTile != null)
 									{
 										continue;
 									}
@@ -3434,7 +3434,7 @@ namespace SODA
 						for (var rowIndex = row; rowIndex >= nStartRow; rowIndex--)
 						{
 							int _key = (int)(m_tileMapInstance.MapSize.x * rowIndex + col);
-							var bFlag = SodaPretzelUtil.isNoNetPretzelKey(_key);
+							var bNoNetPretzel = SodaPretzelUtil.isNoNetPretzelKey(_key);
 							Tile iterTile = layerElem.Tiles[_key];
 							if (iterTile != null)
 							{
@@ -3453,7 +3453,7 @@ namespace SODA
 								iterTile.m_nRemoveType = 3;
 							}
 							useRemovePropInKey(_key, bImmediately);
-							if(bFlag)
+							if(bNoNetPretzel)
 							{
 								break;
 							}
@@ -3462,7 +3462,7 @@ namespace SODA
 						for (var rowIndex = row + 1; rowIndex < nEndRow; rowIndex++)
 						{
 							var key = (int)(m_tileMapInstance.MapSize.x * rowIndex + col);
-							var bFlag = SodaPretzelUtil.isNoNetPretzelKey(key);
+							var bNoNetPretzel = SodaPretzelUtil.isNoNetPretzelKey(key);
 							Tile iterTile = layerElem.Tiles[key];
 							if (iterTile != null)
 							{
@@ -3481,7 +3481,7 @@ namespace SODA
 								iterTile.m_nRemoveType = 3;
 							}
 							useRemovePropInKey(key, bImmediately);
-							if(bFlag)
+							if(bNoNetPretzel)
 							{
 								break;
 							}
@@ -3503,7 +3503,7 @@ namespace SODA
 						for (var colIndex = col; colIndex >= nStartCol; colIndex--)
 						{
 							var key = (int)(m_tileMapInstance.MapSize.x * row + colIndex);
-							var bFlag = SodaPretzelUtil.isNoNetPretzelKey(key);
+							var bNoNetPretzel = SodaPretzelUtil.isNoNetPretzelKey(key);
 							Tile iterTile = layerElem.Tiles[key];
 							if (iterTile != null)
 							{
@@ -3522,7 +3522,7 @@ namespace SODA
 								iterTile.m_nRemoveType = 3;
 							}
 							useRemovePropInKey(key, bImmediately);
-							if(bFlag)
+							if(bNoNetPretzel)
 							{
 								break;
 							}
@@ -3530,7 +3530,7 @@ namespace SODA
 						for (var colIndex = col + 1; colIndex < nEndCol; colIndex++)
 						{
 							var key = (int)(m_tileMapInstance.MapSize.x * row + colIndex);
-							var bFlag = SodaPretzelUtil.isNoNetPretzelKey(key);
+							var bNoNetPretzel = SodaPretzelUtil.isNoNetPretzelKey(key);
 							Tile iterTile = layerElem.Tiles[key];
 							if (iterTile != null)
 							{
@@ -3549,7 +3549,7 @@ namespace SODA
 								iterTile.m_nRemoveType = 3;
 							}
 							useRemovePropInKey(key, bImmediately);
-							if(bFlag)
+							if(bNoNetPretzel)
 							{
 								break;
 							}
