@@ -3735,11 +3735,11 @@ namespace SODA
 			int nStartPosY = m_tileMapInstance.getSubBoardStartY();
 			int nEndPosX = m_tileMapInstance.getSubBoardEndX();
 			int nEndPosY = m_tileMapInstance.getSubBoardEndY();
-			for (int nRowIndex = nStartPosX; nRowIndex < nEndPosX; nRowIndex++)
+			for (int nColIndex = nStartPosX; nColIndex < nEndPosX; nColIndex++)
 			{
-				for (int nColIndex = nStartPosY; nColIndex < nEndPosY; nColIndex++)
+				for (int nRowIndex = nStartPosY; nRowIndex < nEndPosY; nRowIndex++)
 				{
-					int nKey = (int)(TileMap.GetInstance().MapSize.x * nColIndex + nRowIndex);
+					int nKey = (int)(TileMap.GetInstance().MapSize.x * nRowIndex + nColIndex);
 					Tile layerElemTile = layerElem.Tiles[nKey];
 					if (layerElemTile != null && !layerElemTile.m_bStableFlag)
 					{
@@ -5077,9 +5077,9 @@ namespace SODA
 		    int nStartPosY = TileMap.GetInstance().getSubBoardStartY();
 		    int nEndPosX = TileMap.GetInstance().getSubBoardEndX();
 		    int nEndPosY = TileMap.GetInstance().getSubBoardEndY();
-		    for (int rowIndex = nStartPosX; rowIndex < nEndPosX; rowIndex ++) {
-		        for (int colIndex = nStartPosY; colIndex < nEndPosY; colIndex ++) {
-					int nKey = (int)(m_tileMapInstance.MapSize.x * colIndex + rowIndex);
+		    for (int colIndex = nStartPosX; colIndex < nEndPosX; colIndex ++) {
+		        for (int rowIndex = nStartPosY; rowIndex < nEndPosY; rowIndex ++) {
+					int nKey = (int)(m_tileMapInstance.MapSize.x * rowIndex + colIndex);
 		            Tile layerElemTile = layerElem.Tiles [nKey];
 				    if(layerElemTile == null) {
 						continue;
@@ -5225,9 +5225,9 @@ namespace SODA
             int nStartPosY = TileMap.GetInstance().getSubBoardStartY();
             int nEndPosX = TileMap.GetInstance().getSubBoardEndX();
             int nEndPosY = TileMap.GetInstance().getSubBoardEndY();
-            for (int rowIndex = nStartPosX; rowIndex < nEndPosX; rowIndex ++) {
-                for (int colIndex = nStartPosY; colIndex < nEndPosY; colIndex ++) {
-                    int nKey = (int)(TileMap.GetInstance().MapSize.x * colIndex + rowIndex);
+            for (int colIndex = nStartPosX; colIndex < nEndPosX; colIndex ++) {
+                for (int rowIndex = nStartPosY; rowIndex < nEndPosY; rowIndex ++) {
+                    int nKey = (int)(TileMap.GetInstance().MapSize.x * rowIndex + colIndex);
                     Tile layerElemTile = layerElem.Tiles [nKey];
 					if(layerElemTile == null) {
 						continue;
