@@ -3820,9 +3820,9 @@ namespace SODA
             {
                 var row = dirTiles[i].m_nRow;
                 var col = dirTiles[i].m_nCol;
-                var bCanUse = row >= nStartPosY && row < nEndPosY;
-                var bCanUse2 = col >= nStartPosX && col < nEndPosX;
-                if(bCanUse && bCanUse2)
+                var bRowInBoard = row >= nStartPosY && row < nEndPosY;
+                var bColInBoard = col >= nStartPosX && col < nEndPosX;
+                if(bRowInBoard && bColInBoard)
                 {
                     if(nStartIndex == -1)
                     {
@@ -3855,12 +3855,12 @@ namespace SODA
             TileLayer layerTrans = getLayerByName("trans");
             TileLayer layerNet = getLayerByName("net");
             
-            List<Tile> pileUpWheels = new List<Tile>();
-            getAllTilesByLayerName("elem", out pileUpWheels);
-            var pileUpCount = pileUpWheels.Count;
-            for (var i = 0; i < pileUpCount; i++)
+            List<Tile> elemTiles = new List<Tile>();
+            getAllTilesByLayerName("elem", out elemTiles);
+            var nTileCount = elemTiles.Count;
+            for (var i = 0; i < nTileCount; i++)
             {
-                tile = pileUpWheels[i];
+                tile = elemTiles[i];
                 if (isTileFishTargetEnable(tile))
                 {
                     var bFull = isSodaFull();
@@ -3907,8 +3907,8 @@ namespace SODA
 				}
 				
 				List<Tile> nutTiles = new List<Tile>();
-				pileUpCount = nutRowindex.Count;
-				for (int i = 0; i < pileUpCount; i++)
+				nTileCount = nutRowindex.Count;
+				for (int i = 0; i < nTileCount; i++)
 				{
 					int nRow = nutRowindex[i].nRow;
 					int nCol = nutRowindex[i].nCol;
@@ -3945,9 +3945,9 @@ namespace SODA
 					for (; ; )
 					{
 						int key = 0;
-						bool bEndFlag = bSodaFlag && !(tmpNextIndex < nMinStartIndex);
-						bool bEndFlag2 = !bSodaFlag && !(tmpNextIndex > nMinEndIndex);
-						if (bEndFlag || bEndFlag2)
+						bool bSodaInRange = bSodaFlag && !(tmpNextIndex < nMinStartIndex);
+						bool bDryInRange = !bSodaFlag && !(tmpNextIndex > nMinEndIndex);
+						if (bSodaInRange || bDryInRange)
 						{
 							var row = dirTiles[tmpNextIndex].m_nRow;
 							var col = dirTiles[tmpNextIndex].m_nCol;
@@ -3965,10 +3965,10 @@ namespace SODA
 							tile = netIterTile;
 							return true;
 						}
-						Tile cookieTile1 = layerCookie.Tiles[key];
-						if (cookieTile1 != null && isTileFishTargetEnable(cookieTile1))
+						Tile cookieIterTile = layerCookie.Tiles[key];
+						if (cookieIterTile != null && isTileFishTargetEnable(cookieIterTile))
 						{  
-							tile = cookieTile1;
+							tile = cookieIterTile;
 							return true;
 						}
 						Tile cocIterTile = layerCoc.Tiles[key];
