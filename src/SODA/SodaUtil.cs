@@ -4985,7 +4985,7 @@ namespace SODA
 		public static void growWhiteCoc()
 		{
 			TileLayer cocLayer = getLayerByName("coc");     
-            var bHandleGrowFlag = 0;
+            var nUpgradeCount = 0;
 			int nStartPosX = TileMap.GetInstance().getSubBoardStartX();
 			int nStartPosY = TileMap.GetInstance().getSubBoardStartY();
 			int nEndPosX = TileMap.GetInstance().getSubBoardEndX();
@@ -5006,8 +5006,8 @@ namespace SODA
                         ParticleEffectObj pg = ParticleEffectObj.CreateAndShow(cocTile, enumParticleEffectType.EnumPSEffectType_GROWWHITECOC2);
                         pg.delayRemoveEffect(1.5f);
                         m_tileMapInstance.handleGrowCOC(key, "coc2");
-                        bHandleGrowFlag++;
-                        if(bHandleGrowFlag == 2)
+                        nUpgradeCount++;
+                        if(nUpgradeCount == 2)
                         {
                             return;
                         }
@@ -5026,7 +5026,7 @@ namespace SODA
             growCoc1(nMaxJointKey);
 
 
-            if(bHandleGrowFlag == 0)
+            if(nUpgradeCount == 0)
             {
                 nMaxJointKey = listJointInfos[1].nKey;
                 nMaxJointValue = listJointInfos[1].nJointValue;
@@ -5322,23 +5322,23 @@ namespace SODA
                     }      
 					bool isLeftJam = false;
 					bool isRightJam = false;
-					Tile iClocTileLeft = null;
-					Tile iClocTileRight = null;
+					Tile leftTile = null;
+					Tile rightTile = null;
 					int dirKeyLeft = (int)(m_tileMapInstance.MapSize.x * row + col - 1);
                     if (col > nStartPosX)
                     {
-                        iClocTileLeft = layerElem.Tiles[dirKeyLeft];
+                        leftTile = layerElem.Tiles[dirKeyLeft];
                     }
 					int dirKeyRight = (int)(m_tileMapInstance.MapSize.x * row + col + 1);
 					if (col < nEndPosX - 1)
 					{
-						iClocTileRight = layerElem.Tiles[dirKeyRight];
+						rightTile = layerElem.Tiles[dirKeyRight];
 					}
-					if (iClocTileLeft != null && iClocTileLeft.isGingerman())
+					if (leftTile != null && leftTile.isGingerman())
 					{
 						isLeftJam = true;
 					}
-					if (iClocTileRight != null && iClocTileRight.isGingerman())
+					if (rightTile != null && rightTile.isGingerman())
 					{
 						isRightJam = true;
 					}	
@@ -5456,14 +5456,14 @@ namespace SODA
 			Vector3 toPos = new Vector3(offSetX, offSetY, srcPos.z);
 			float distance = Vector3.Distance(tile.gameObject.transform.position, toPos);
 
-			float mm = getShuffleTime1(distance);
-			LTDescr toCenterTween = LeanTween.move(tile.gameObject, toPos, mm).setEase (LeanTweenType.easeInQuad);
+			float fMoveTime = getShuffleTime1(distance);
+			LTDescr toCenterTween = LeanTween.move(tile.gameObject, toPos, fMoveTime).setEase (LeanTweenType.easeInQuad);
 			TILEPOINT p1 = new TILEPOINT();
 			p1.pos = toPos;
 			TILEPOINT p2 = new TILEPOINT();
 			p2.pos = srcPos;
-			object[] array2 = new object[]{ tile, p1, p2 };
-			toCenterTween.setOnComplete(suffleTileToCenter).setOnCompleteParam(array2);
+			object[] arrayData = new object[]{ tile, p1, p2 };
+			toCenterTween.setOnComplete(suffleTileToCenter).setOnCompleteParam(arrayData);
 		}
 
 		//-- Restore normal levels after cookies are shuffled
@@ -5520,26 +5520,26 @@ namespace SODA
 			Vector3 toPos2 = new Vector3(offSetX1, offSetY1, srcPos.z);
 			float distance = Vector3.Distance(tile1.gameObject.transform.position, toPos1);
 
-			float mm = getShuffleTime1(distance);
-			LTDescr toCenterTween1 = LeanTween.move(tile1.gameObject, toPos1, mm).setEase (LeanTweenType.easeInQuad);
+			float fMoveTime = getShuffleTime1(distance);
+			LTDescr toCenterTween1 = LeanTween.move(tile1.gameObject, toPos1, fMoveTime).setEase (LeanTweenType.easeInQuad);
 			distance = Vector3.Distance(tile2.gameObject.transform.position, toPos2);
-			mm = getShuffleTime1(distance);
-			LTDescr toCenterTween2 = LeanTween.move(tile2.gameObject, toPos2, mm).setEase (LeanTweenType.easeInQuad);
+			fMoveTime = getShuffleTime1(distance);
+			LTDescr toCenterTween2 = LeanTween.move(tile2.gameObject, toPos2, fMoveTime).setEase (LeanTweenType.easeInQuad);
 
 			
 			TILEPOINT p1 = new TILEPOINT();
 			p1.pos = toPos1;
 			TILEPOINT p2 = new TILEPOINT();
 			p2.pos = targetPos;
-			object[] array2 = new object[]{ tile1, p1, p2 };
-			toCenterTween1.setOnComplete(suffleTileToCenter).setOnCompleteParam(array2);
+			object[] arrayData1 = new object[]{ tile1, p1, p2 };
+			toCenterTween1.setOnComplete(suffleTileToCenter).setOnCompleteParam(arrayData1);
 
 			TILEPOINT p3 = new TILEPOINT();
 			p3.pos = toPos2;
 			TILEPOINT p4 = new TILEPOINT();
 			p4.pos = srcPos;
-			object[] array3 = new object[]{ tile2, p3, p4 };
-			toCenterTween2.setOnComplete(suffleTileToCenter).setOnCompleteParam(array3);
+			object[] arrayData2 = new object[]{ tile2, p3, p4 };
+			toCenterTween2.setOnComplete(suffleTileToCenter).setOnCompleteParam(arrayData2);
 		}
 
 		//-- Swap two tiles in the element layer
@@ -5631,9 +5631,9 @@ namespace SODA
 		{
 			GameObject tileLayerObject = new GameObject("Tile Layer");
 			TileLayer tileLayer = tileLayerObject.AddComponent(typeof(TileLayer)) as TileLayer;
-            var posX = (int)tileMap.MapSize.x;
-			var posY = (int)tileMap.MapSize.y;
-			tileLayer.Tiles = new Tile[posX * posY];
+            var nMapWidth = (int)tileMap.MapSize.x;
+			var nMapHeight = (int)tileMap.MapSize.y;
+			tileLayer.Tiles = new Tile[nMapWidth * nMapHeight];
 			tileLayer.transform.parent = tileMap.transform;
 			tileLayerObject.transform.position = tileMap.transform.position;
 			return tileLayer;
@@ -5746,18 +5746,18 @@ namespace SODA
 					isH4 = false;
 				}
 
-				Tile srcTile = getTileByTag(strCreateTag);
-				srcTile.m_bStableFlag = true;
-				srcTile.m_enumPropType = enumPROPTYPE.PropType_4H;
+				Tile propTile = getTileByTag(strCreateTag);
+				propTile.m_bStableFlag = true;
+				propTile.m_enumPropType = enumPROPTYPE.PropType_4H;
 				if(!isH4)
 				{
-					srcTile.m_enumPropType = enumPROPTYPE.PropType_4V;
+					propTile.m_enumPropType = enumPROPTYPE.PropType_4V;
 				}
-				replaceTileSrcToDes(tile, ref srcTile);
+				replaceTileSrcToDes(tile, ref propTile);
 
 
 				AudioManager.instance.PlayRestMoveToPropSound();
-                ParticleEffectObj pg = ParticleEffectObj.CreateAndShow(srcTile, enumParticleEffectType.EnumPSEffectType_CreateProp);
+                ParticleEffectObj pg = ParticleEffectObj.CreateAndShow(propTile, enumParticleEffectType.EnumPSEffectType_CreateProp);
                 pg.delayRemoveEffect(0.5f);
 			}
 		}
@@ -5781,8 +5781,8 @@ namespace SODA
             UnityEngine.Random.seed = Util.GetSecondNow();
 			do {
 				int nRandomTileIndex = UnityEngine.Random.Range(0, nBasicTileCount);
-				bool isFish = randomIndexs.Contains(nRandomTileIndex) || fishIndexs.Contains(nRandomTileIndex);
-				if(!isFish)
+				bool isChosen = randomIndexs.Contains(nRandomTileIndex) || fishIndexs.Contains(nRandomTileIndex);
+				if(!isChosen)
 				{
 					int nTileKey = (int)(LevelDataMapUtil.instance.m_curTileMap.MapSize.x * allBasicTiles[nRandomTileIndex].m_nRow + allBasicTiles[nRandomTileIndex].m_nCol);
 					if(isFishTargetGrid(nTileKey) == false)
