@@ -367,8 +367,6 @@ namespace SODA
 				return false;
 			}
 
-			bool bEnableFlag = false;
-			bool bMaxEnableFlag = false;
 			int nRandom = UnityEngine.Random.Range(0, 100);
 			string strNut = string.Empty;
 			int nCurNuts = 0;
@@ -1271,8 +1269,7 @@ namespace SODA
             {
                 return string.Empty;
             }
-            var ret = tile.m_dirTag;
-            return ret;
+            return tile.m_dirTag;
         }
         /// <summary>
         /// Rotates the four elements under each wheel one step around the ring. The slots are used
@@ -1554,8 +1551,7 @@ namespace SODA
 			for (int i = 0; i < nBearCount; i++)
             {      
                 var bear = m_tileMapInstance.m_bears[i];
-                var flag = bear.bFindFlag;
-                if(flag)
+                if(bear.bFindFlag)
                 {
                     continue;
                 }
@@ -2019,8 +2015,7 @@ namespace SODA
 				}
                 
             }
-            int cc = m_mapPathDirGrid.Count;
-            if (cc < 2)
+            if (m_mapPathDirGrid.Count < 2)
             {
                 return false;
             }
@@ -2085,7 +2080,6 @@ namespace SODA
         public static void dropOldElement_oldFunc()
         {
 			m_tileMapInstance.m_acrossVector.Clear();
-			int inur = 0;
 
 			TileLayer layerElem = getLayerByName("elem");
 			foreach (var dirKey in m_tileMapInstance.m_dictTilesDir.Keys)
@@ -2144,7 +2138,6 @@ namespace SODA
 
 			TileLayer layerSoda = getLayerByName("soda");
 			int waterRiseRandom = UnityEngine.Random.Range(3, 6);
-			var row = 0;
 			bool bProbFlag = true;
 			if(m_tileMapInstance.m_enumGameStatus != enumGameStatus.STATUS_RUNNING)
 			{
@@ -2171,10 +2164,9 @@ namespace SODA
 							continue;
 						}
 					}
-					Tile iterTile1 = layerElem.Tiles[headKey];
 					// A spawn needs both an empty cell and a cell that accepts drops; blockers
 					// such as coc, cookie, trans or a balloon leave the head unfilled.
-					bool bCanDropFlag = iterTile1 == null && isCanDropGrid(headRow, headCol);
+					bool bCanDropFlag = layerElem.Tiles[headKey] == null && isCanDropGrid(headRow, headCol);
 					if (!bCanDropFlag) {
 						continue;
 					}
@@ -2214,8 +2206,7 @@ namespace SODA
 						Tile nutTarget = nutInfoLayer.Tiles[headKey];
 						if(nutTarget != null && nutTarget.tag == "nutIn")
 						{
-							bool flag = getRandomNutTile(out newElem, headCol);
-							if(flag)
+							if(getRandomNutTile(out newElem, headCol))
 							{
 								bNeedProp5Flag = true;
 							}
@@ -2274,7 +2265,6 @@ namespace SODA
 
 					
 
-					int key = (int)(m_tileMapInstance.MapSize.x * headRow + headCol);
 					newElem.m_nRow = headRow;
 					newElem.m_nCol = headCol;
 					newElem.m_dirTag = dirKey;
@@ -2285,7 +2275,7 @@ namespace SODA
 					// same head does not spawn twice for one hole.
 					var desPos = GetGridIndexPosInWorldSpace(new Vector2(headCol + offRoundx, headRow + offRoundy));
 					newElem.gameObject.transform.position = desPos;
-					layerElem.Tiles[key] = newElem;
+					layerElem.Tiles[headKey] = newElem;
 					
 					var targetPos = GetGridIndexPosInWorldSpace(new Vector2(headCol, headRow));
 					// A two-point path (start, target) is the minimum that drop() animates;
@@ -2339,7 +2329,6 @@ namespace SODA
 
 			TileLayer layerSoda = getLayerByName("soda");
 			int waterRiseRandom = UnityEngine.Random.Range(3, 6);
-			var row = 0;
 			bool bProbFlag = true;
 			if(m_tileMapInstance.m_enumGameStatus != enumGameStatus.STATUS_RUNNING)
 			{
@@ -2363,8 +2352,7 @@ namespace SODA
 							continue;
 						}
 					}
-					Tile iterTile1 = layerElem.Tiles[headKey];
-					bool bCanDropFlag = iterTile1 == null && isCanDropGrid(headRow, headCol);
+					bool bCanDropFlag = layerElem.Tiles[headKey] == null && isCanDropGrid(headRow, headCol);
 					if (!bCanDropFlag) {
 						continue;
 					}
@@ -2396,8 +2384,7 @@ namespace SODA
 						Tile nutTarget = nutInfoLayer.Tiles[headKey];
 						if(nutTarget != null && nutTarget.tag == "nutIn")
 						{
-							bool flag = getRandomNutTile(out newElem, headCol);
-							if(flag)
+							if(getRandomNutTile(out newElem, headCol))
 							{
 								bNeedProp5Flag = true;
 							}
@@ -2451,7 +2438,6 @@ namespace SODA
 
 					
 
-					int key = (int)(m_tileMapInstance.MapSize.x * headRow + headCol);
 					newElem.m_nRow = headRow;
 					newElem.m_nCol = headCol;
 					newElem.m_dirTag = dirKey;
@@ -2459,7 +2445,7 @@ namespace SODA
 
 					var desPos = GetGridIndexPosInWorldSpace(new Vector2(headCol + offRoundx, headRow + offRoundy));
 					newElem.gameObject.transform.position = desPos;
-					layerElem.Tiles[key] = newElem;
+					layerElem.Tiles[headKey] = newElem;
 
 					var targetPos = GetGridIndexPosInWorldSpace(new Vector2(headCol, headRow));
 					newElem.m_dropPath.Add(desPos);
@@ -2604,7 +2590,6 @@ namespace SODA
 							newElem = getRandomTile(out strElemType);
 						}
 						
-						var key1 = (int)(m_tileMapInstance.MapSize.x * row + col);
 						newElem.m_nRow = row;
 						newElem.m_nCol = col;
 						newElem.m_dirTag = dirKey;
@@ -2612,7 +2597,7 @@ namespace SODA
 						// sweep spawns nothing.
 						var desPos = GetGridIndexPosInWorldSpace(new Vector2(col, row - offsetNextRow));
 						newElem.gameObject.transform.position = desPos;
-						layerElem.Tiles[key1] = newElem;
+						layerElem.Tiles[key] = newElem;
 
 						var targetPos = GetGridIndexPosInWorldSpace(new Vector2(col, row));
 
@@ -2996,9 +2981,7 @@ namespace SODA
 		public static LTBezierPath getFishFlyPath(Vector3 strtPos, Vector3 endPos)
 		{
 			Vector3 middlePos = (strtPos + endPos) / 2.0f;
-			Vector3 startPos = strtPos;
-			Vector3 gamePos = endPos;
-			Vector3 offSet = gamePos - middlePos;
+			Vector3 offSet = endPos - middlePos;
 			Vector3 midPosOffSet1 = new Vector3(-offSet.y, (offSet.x), offSet.z);
 			Vector3 midPosOffSet2 = new Vector3(offSet.y, (-offSet.x), offSet.z);
 
@@ -4195,8 +4178,7 @@ namespace SODA
 			bHasLayer = LevelDataMapUtil.instance.isTargetType("nut1");
 			if (bHasLayer)
 			{
-				bool bFlag = selectRandomTile_nutRow(out tile);
-				if (bFlag)
+				if (selectRandomTile_nutRow(out tile))
 				{
 					return enumTILETYPE.TileType_ELEM;
 				}
@@ -4303,8 +4285,7 @@ namespace SODA
 					tile = jewelToRemove[i];
 					if (isTileFishTargetEnable(tile))
 					{
-						bool bFlag1 = LevelDataMapUtil.instance.isTargetType(tile.m_strTag);
-						if (bFlag1)
+						if (LevelDataMapUtil.instance.isTargetType(tile.m_strTag))
 						{
 							bExitFlag = true;
 							return enumTILETYPE.TileType_ELEM;
@@ -5431,8 +5412,7 @@ namespace SODA
 		{
 			float basicDis = 1.0f;
 			float basicTime = 0.10f;
-			float fNumeratorStep1 = fDis;
-			float ret = basicTime * fNumeratorStep1; 
+			float ret = basicTime * fDis; 
 			return ret;
 		}
 		
@@ -5827,8 +5807,7 @@ namespace SODA
 				return;
 			}
 			Tile srcTile = allBasicTiles[randomIndexs[nIndex]];
-			bool checkBug = srcTile.m_bIsNeedRemove;
-			if(!checkBug)
+			if(!srcTile.m_bIsNeedRemove)
 			{
 				srcTile.m_bStableFlag = false;
 				playRestMoveToPropEffect(srcTile);
@@ -5909,8 +5888,7 @@ namespace SODA
 			if(strTag == "elem1" || strTag == "elem2" || strTag == "elem3" || strTag == "elem4" || strTag == "elem5" || strTag == "elem6")
 			{nRet = 6;}
 			var nLevelId = RamData.level;
-			bool bFlag = LevelDataMapUtil.instance.isTargetType(strTag);
-			if(bFlag)
+			if(LevelDataMapUtil.instance.isTargetType(strTag))
 			{
 				nRet = 200;
 				if(strTag.Contains("bear"))
