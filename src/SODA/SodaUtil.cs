@@ -5679,7 +5679,7 @@ namespace SODA
 			}
 			
 			Vector3 stepTarget = LevelDataMapUtil.instance.m_GameSceneUI.getMoveCountPosition();
-			Vector3 elemPos = (Vector3)elem.gameObject.transform.position;
+			Vector3 elemPos = elem.gameObject.transform.position;
 			Vector2 targetPos = new Vector2(stepTarget.x, stepTarget.y);
 			ParticleEffectObj pg = ParticleEffectObj.CreateAndShow(targetPos, enumParticleEffectType.EnumPSEffectType_MOVESTOPROP);
 			GameObject effectGo = pg.getEffectGO();
