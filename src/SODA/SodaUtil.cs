@@ -2850,7 +2850,7 @@ namespace SODA
 					// neighbour effects and is not a prop; props are flagged so their own effect
 					// still fires.
 					bool bHasPropCant = (elem.m_nRemoveType != 0? true : false);  
-					if(bBoosterFlag && (!bHasPropCant) && (int)elem.m_enumPropType == 0){
+					if(bBoosterFlag && (!bHasPropCant) && elem.m_enumPropType == enumPROPTYPE.PropType_NULL){
 						elem.m_bIsNeedRemove = true;
 						m_tileMapInstance.removeTile(elem.gameObject);
 					}else{
