@@ -4173,7 +4173,7 @@ namespace SODA
 		{
             tile = null;
 			var nLevelId = LevelDataMapUtil.instance.m_nLevelID;
-            List<Tile> jewelToRemove;
+            List<Tile> candidateTiles;
 			bool bHasLayer = false;
 			bHasLayer = LevelDataMapUtil.instance.isTargetType("nut1");
 			if (bHasLayer)
@@ -4185,16 +4185,16 @@ namespace SODA
 			}
 			
 			bHasLayer = LevelDataMapUtil.instance.isTargetType("net");
-            var pileUpCount = 0;
+            var nCandidateCount = 0;
             bool bExitFlag = false;
             if (bHasLayer)
             {
-                getAllTilesByLayerName("net", out jewelToRemove);
-                sortFishTargetList(ref fishProp, ref jewelToRemove);
-                pileUpCount = jewelToRemove.Count;
-                for (var i = 0; i < pileUpCount; i++)
+                getAllTilesByLayerName("net", out candidateTiles);
+                sortFishTargetList(ref fishProp, ref candidateTiles);
+                nCandidateCount = candidateTiles.Count;
+                for (var i = 0; i < nCandidateCount; i++)
                 {
-                    tile = jewelToRemove[i];
+                    tile = candidateTiles[i];
                     if (isTileFishTargetEnable(tile))
                     {
                         bExitFlag = true;
@@ -4206,12 +4206,12 @@ namespace SODA
 			bHasLayer = LevelDataMapUtil.instance.isTargetType("netTerrain");
 			if (bHasLayer)
 			{
-				getAllTilesByLayerName("netTerrain", out jewelToRemove);
-				sortFishTargetList(ref fishProp, ref jewelToRemove);
-				pileUpCount = jewelToRemove.Count;
-				for (var i = 0; i < pileUpCount; i++)
+				getAllTilesByLayerName("netTerrain", out candidateTiles);
+				sortFishTargetList(ref fishProp, ref candidateTiles);
+				nCandidateCount = candidateTiles.Count;
+				for (var i = 0; i < nCandidateCount; i++)
 				{
-					tile = jewelToRemove[i];
+					tile = candidateTiles[i];
 					if (isTileFishTargetEnable(tile))
 					{
 						bExitFlag = true;
@@ -4225,12 +4225,12 @@ namespace SODA
 			bool bDelBlackCoc = LevelDataMapUtil.instance.isTargetType("blackcoc");
             if (bHasLayer || bDelBlackCoc)
             {
-                getAllTilesByLayerName("coc", out jewelToRemove);
-                sortFishTargetList(ref fishProp, ref jewelToRemove);
-                pileUpCount = jewelToRemove.Count;
-                for (var i = 0; i < pileUpCount; i++)
+                getAllTilesByLayerName("coc", out candidateTiles);
+                sortFishTargetList(ref fishProp, ref candidateTiles);
+                nCandidateCount = candidateTiles.Count;
+                for (var i = 0; i < nCandidateCount; i++)
                 {
-                    tile = jewelToRemove[i];
+                    tile = candidateTiles[i];
                     if (isTileFishTargetEnable(tile))
                     {
                         bExitFlag = true;
@@ -4242,12 +4242,12 @@ namespace SODA
             bHasLayer = LevelDataMapUtil.instance.isTargetType("cookie1");
             if (bHasLayer)
             {
-                getAllTilesByLayerName("cookie", out jewelToRemove);
-                sortFishTargetList(ref fishProp, ref jewelToRemove);
-                pileUpCount = jewelToRemove.Count;
-                for (var i = 0; i < pileUpCount; i++)
+                getAllTilesByLayerName("cookie", out candidateTiles);
+                sortFishTargetList(ref fishProp, ref candidateTiles);
+                nCandidateCount = candidateTiles.Count;
+                for (var i = 0; i < nCandidateCount; i++)
                 {
-                    tile = jewelToRemove[i];
+                    tile = candidateTiles[i];
                     if (isTileFishTargetEnable(tile))
                     {
                         bExitFlag = true;
@@ -4259,12 +4259,12 @@ namespace SODA
 			bHasLayer = LevelDataMapUtil.instance.isTargetType("ice1");
 			if (bHasLayer)
 			{
-				getAllTilesByLayerName("ice", out jewelToRemove);
-				sortFishTargetList(ref fishProp, ref jewelToRemove);
-				pileUpCount = jewelToRemove.Count;
-				for (var i = 0; i < pileUpCount; i++)
+				getAllTilesByLayerName("ice", out candidateTiles);
+				sortFishTargetList(ref fishProp, ref candidateTiles);
+				nCandidateCount = candidateTiles.Count;
+				for (var i = 0; i < nCandidateCount; i++)
 				{
-					tile = jewelToRemove[i];
+					tile = candidateTiles[i];
 					if (isTileFishTargetEnable(tile))
 					{
 						bExitFlag = true;
@@ -4277,12 +4277,12 @@ namespace SODA
 			bool bHasMiceTarget = LevelDataMapUtil.instance.isTargetType("balloon");
 			if (bHasLayer || bHasMiceTarget)
 			{
-				getAllTilesByLayerName("elem", out jewelToRemove);
-				sortFishTargetList(ref fishProp, ref jewelToRemove);
-				pileUpCount = jewelToRemove.Count;
-				for (var i = 0; i < pileUpCount; i++)
+				getAllTilesByLayerName("elem", out candidateTiles);
+				sortFishTargetList(ref fishProp, ref candidateTiles);
+				nCandidateCount = candidateTiles.Count;
+				for (var i = 0; i < nCandidateCount; i++)
 				{
-					tile = jewelToRemove[i];
+					tile = candidateTiles[i];
 					if (isTileFishTargetEnable(tile))
 					{
 						if (LevelDataMapUtil.instance.isTargetType(tile.m_strTag))
@@ -4297,12 +4297,12 @@ namespace SODA
 			bHasLayer = LevelDataMapUtil.instance.isTargetType("trans1");
 			if (bHasLayer)
 			{
-				getAllTilesByLayerName("trans", out jewelToRemove);
-				sortFishTargetList(ref fishProp, ref jewelToRemove);
-				pileUpCount = jewelToRemove.Count;
-				for (var i = 0; i < pileUpCount; i++)
+				getAllTilesByLayerName("trans", out candidateTiles);
+				sortFishTargetList(ref fishProp, ref candidateTiles);
+				nCandidateCount = candidateTiles.Count;
+				for (var i = 0; i < nCandidateCount; i++)
 				{
-					tile = jewelToRemove[i];
+					tile = candidateTiles[i];
 					if (isTileFishTargetEnable(tile))
 					{
 						bExitFlag = true;
@@ -4314,12 +4314,12 @@ namespace SODA
 			bHasLayer = LevelDataMapUtil.instance.isTargetType("bubble");
 			if (bHasLayer)
 			{
-				getAllTilesByLayerName("bubble", out jewelToRemove);
-				sortFishTargetList(ref fishProp, ref jewelToRemove);
-				pileUpCount = jewelToRemove.Count;
-				for (var i = 0; i < pileUpCount; i++)
+				getAllTilesByLayerName("bubble", out candidateTiles);
+				sortFishTargetList(ref fishProp, ref candidateTiles);
+				nCandidateCount = candidateTiles.Count;
+				for (var i = 0; i < nCandidateCount; i++)
 				{
-					tile = jewelToRemove[i];
+					tile = candidateTiles[i];
 					if (isTileFishTargetEnable(tile))
 					{
 						bExitFlag = true;
@@ -4333,12 +4333,12 @@ namespace SODA
             bool bIsJamLeve = LevelTargetInfoLoader.getInstance().isJamLevel(nLevelId);
             if (bIsJamLeve)
             {
-                getAllTilesByLayerName("elem", out jewelToRemove);
-                sortFishTargetList(ref fishProp, ref jewelToRemove);
-                pileUpCount = jewelToRemove.Count;
-                for (var i = 0; i < pileUpCount; i++)
+                getAllTilesByLayerName("elem", out candidateTiles);
+                sortFishTargetList(ref fishProp, ref candidateTiles);
+                nCandidateCount = candidateTiles.Count;
+                for (var i = 0; i < nCandidateCount; i++)
                 {
-                    tile = jewelToRemove[i];
+                    tile = candidateTiles[i];
                     if (isTileFishTargetEnable(tile))
                     {
                         var jamKey = (int)(TileMap.GetInstance().MapSize.x * tile.m_nRow + tile.m_nCol);
@@ -4414,12 +4414,12 @@ namespace SODA
 				}
 			}
 
-            getAllTilesByLayerName("elem", out jewelToRemove);
-            sortFishTargetList(ref fishProp, ref jewelToRemove);
-            pileUpCount = jewelToRemove.Count;
-            for (var i = 0; i < pileUpCount; i++)
+            getAllTilesByLayerName("elem", out candidateTiles);
+            sortFishTargetList(ref fishProp, ref candidateTiles);
+            nCandidateCount = candidateTiles.Count;
+            for (var i = 0; i < nCandidateCount; i++)
             {
-                tile = jewelToRemove[i];
+                tile = candidateTiles[i];
                 if (isTileFishTargetEnable(tile) && tile.m_strTag.Contains("_bottle"))
                 {
                     //-- Soda flood or leak bottle
@@ -4436,20 +4436,20 @@ namespace SODA
 		/// </summary>
 		public static enumTILETYPE selectRandomTile(ref Tile tile, ref Vector3 posTarget)
 		{
-			List<Tile> jewelToRemove;
+			List<Tile> candidateTiles;
 
-			getAllTilesByLayerName("netTerrain", out jewelToRemove);
-			int pileUpCount = jewelToRemove.Count;
+			getAllTilesByLayerName("netTerrain", out candidateTiles);
+			int nCandidateCount = candidateTiles.Count;
 			bool bIsFindFlag = true;
             var nTimer = 0;
-			if (pileUpCount > 0)
+			if (nCandidateCount > 0)
 			{
 				nTimer = 0;
 				do
 				{
-					int nRandomIndex = UnityEngine.Random.Range(0, pileUpCount);
-					tile = jewelToRemove[nRandomIndex];
-					if (nTimer > 10 * pileUpCount)
+					int nRandomIndex = UnityEngine.Random.Range(0, nCandidateCount);
+					tile = candidateTiles[nRandomIndex];
+					if (nTimer > 10 * nCandidateCount)
 					{
 						bIsFindFlag = false;
 						break;
@@ -4465,16 +4465,16 @@ namespace SODA
 
 
 			bIsFindFlag = true;
-			getAllTilesByLayerName("coc", out jewelToRemove);
-			pileUpCount = jewelToRemove.Count;
-			if(pileUpCount > 0)
+			getAllTilesByLayerName("coc", out candidateTiles);
+			nCandidateCount = candidateTiles.Count;
+			if(nCandidateCount > 0)
 			{
 				nTimer = 0;
 				do
 				{
-					int nRandomIndex = UnityEngine.Random.Range(0, pileUpCount);
-					tile = jewelToRemove[nRandomIndex];
-					if (nTimer > 10 * pileUpCount)
+					int nRandomIndex = UnityEngine.Random.Range(0, nCandidateCount);
+					tile = candidateTiles[nRandomIndex];
+					if (nTimer > 10 * nCandidateCount)
 					{
 						bIsFindFlag = false;
 						break;
@@ -4489,19 +4489,19 @@ namespace SODA
 			}
 
 
-			getAllTilesByLayerName("ice", out jewelToRemove);
-			pileUpCount = jewelToRemove.Count;
+			getAllTilesByLayerName("ice", out candidateTiles);
+			nCandidateCount = candidateTiles.Count;
 			bIsFindFlag = true;
 			nTimer = 0;
-			pileUpCount = jewelToRemove.Count;
-			if (pileUpCount > 0)
+			nCandidateCount = candidateTiles.Count;
+			if (nCandidateCount > 0)
 			{
 				nTimer = 0;
 				do
 				{
-					int nRandomIndex = UnityEngine.Random.Range (0, pileUpCount);
-					tile = jewelToRemove [nRandomIndex];
-					if (nTimer > 10 * pileUpCount)
+					int nRandomIndex = UnityEngine.Random.Range (0, nCandidateCount);
+					tile = candidateTiles [nRandomIndex];
+					if (nTimer > 10 * nCandidateCount)
 					{
 						bIsFindFlag = false;
 						break;
@@ -4516,17 +4516,17 @@ namespace SODA
 			}
 
 
-			getAllTilesByLayerName("net", out jewelToRemove);
-			pileUpCount = jewelToRemove.Count;
+			getAllTilesByLayerName("net", out candidateTiles);
+			nCandidateCount = candidateTiles.Count;
 			bIsFindFlag = true;
-			if(pileUpCount > 0)
+			if(nCandidateCount > 0)
 			{
 				nTimer = 0;
 				do
 				{
-					int nRandomIndex = UnityEngine.Random.Range(0, pileUpCount);
-					tile = jewelToRemove[nRandomIndex];
-					if (nTimer > 10 * pileUpCount)
+					int nRandomIndex = UnityEngine.Random.Range(0, nCandidateCount);
+					tile = candidateTiles[nRandomIndex];
+					if (nTimer > 10 * nCandidateCount)
 					{
 						bIsFindFlag = false;
 						break;
@@ -4542,16 +4542,16 @@ namespace SODA
 
 
 			bIsFindFlag = true;
-			getAllTilesByLayerName("trans", out jewelToRemove);
-			pileUpCount = jewelToRemove.Count;
-			if (pileUpCount > 0)
+			getAllTilesByLayerName("trans", out candidateTiles);
+			nCandidateCount = candidateTiles.Count;
+			if (nCandidateCount > 0)
 			{
 				nTimer = 0;
 				do
 				{
-					int nRandomIndex = UnityEngine.Random.Range(0, pileUpCount);
-					tile = jewelToRemove[nRandomIndex];
-					if (nTimer > 10 * pileUpCount)
+					int nRandomIndex = UnityEngine.Random.Range(0, nCandidateCount);
+					tile = candidateTiles[nRandomIndex];
+					if (nTimer > 10 * nCandidateCount)
 					{
 						bIsFindFlag = false;
 						break;
@@ -4566,16 +4566,16 @@ namespace SODA
 			}
 
 			bIsFindFlag = true;
-			getAllTilesByLayerName("cookie", out jewelToRemove);
-			pileUpCount = jewelToRemove.Count;
-			if(pileUpCount > 0)
+			getAllTilesByLayerName("cookie", out candidateTiles);
+			nCandidateCount = candidateTiles.Count;
+			if(nCandidateCount > 0)
 			{
 				nTimer = 0;
 				do
 				{
-					int nRandomIndex = UnityEngine.Random.Range(0, pileUpCount);
-					tile = jewelToRemove[nRandomIndex];
-					if (nTimer > 10 * pileUpCount)
+					int nRandomIndex = UnityEngine.Random.Range(0, nCandidateCount);
+					tile = candidateTiles[nRandomIndex];
+					if (nTimer > 10 * nCandidateCount)
 					{
 						bIsFindFlag = false;
 						break;
@@ -4591,27 +4591,27 @@ namespace SODA
             
 
 			//-- Pretzels have top priority among elements
-			getAllTilesByLayerName("elem", out jewelToRemove);
+			getAllTilesByLayerName("elem", out candidateTiles);
             bIsFindFlag = true;
-            pileUpCount = jewelToRemove.Count;
+            nCandidateCount = candidateTiles.Count;
             
-            for(var i = 0; i < pileUpCount; i++)
+            for(var i = 0; i < nCandidateCount; i++)
             {
-                tile = jewelToRemove[i];
+                tile = candidateTiles[i];
                 if (isTileFishTargetEnable(tile) && tile.m_strTag == "pretzel")
                 {
                     return enumTILETYPE.TileType_ELEM;                
                 }
             }
 
-			if (pileUpCount > 0)
+			if (nCandidateCount > 0)
 			{
 				nTimer = 0;
 				do
 				{
-					int nRandomIndex = UnityEngine.Random.Range(0, pileUpCount);
-					tile = jewelToRemove[nRandomIndex];
-					if (nTimer > 10 * pileUpCount)
+					int nRandomIndex = UnityEngine.Random.Range(0, nCandidateCount);
+					tile = candidateTiles[nRandomIndex];
+					if (nTimer > 10 * nCandidateCount)
 					{
 						bIsFindFlag = false;
 						break;
